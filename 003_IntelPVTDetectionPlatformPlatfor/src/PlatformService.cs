@@ -22,6 +22,8 @@ namespace Intel.PVT.Detection.Platform.PlatformLib
         {
             Service,
             DeviceDriver,
+            /// <summary>Another name for DeviceDriver.</summary>
+            Driver = DeviceDriver,
         };
 
         /// <summary>

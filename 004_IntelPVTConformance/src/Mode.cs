@@ -30,6 +30,13 @@ namespace Intel.PVT.Conformance
         NO          = 3,
         RETRY       = 4,                    // only available with AbortRetryIgnore
         FAIL        = 5,                    // Only available with AbortRetryIgnore        
+
+        /// <summary>
+        /// The wizard's names for its answers: Success when the user confirmed, Failure when the
+        /// prompt was cancelled or closed.
+        /// </summary>
+        Success     = OK,
+        Failure     = CANCEL,
     }
 
     public enum UserAlertOptions
@@ -44,6 +51,19 @@ namespace Intel.PVT.Conformance
         YES_NO_CANCEL,
         YES_NO,
         RETRY_CANCEL,
+
+        /// <summary>
+        /// The wizard's names for the same button sets, with explicit values so they renumber
+        /// nothing. None, used for error boxes, shows the OK button alone.
+        /// </summary>
+        Ok          = OK,
+        OkOnly      = OK,
+        OKOnly      = OK,
+        None        = OK,
+        OkCancel    = OK_CANCEL,
+        OKCancel    = OK_CANCEL,
+        YesNo       = YES_NO,
+        RetryCancel = RETRY_CANCEL,
     }
 
     /*
@@ -77,7 +97,13 @@ namespace Intel.PVT.Conformance
     public enum UserAlertCondition
     {
         NONE = 0,
-        SLEEP
+        SLEEP,
+
+        /// <summary>
+        /// The wizard's name for SLEEP: it accepts the answer only after Windows has sent a power
+        /// broadcast, i.e. the system has slept and resumed.
+        /// </summary>
+        EnableDevice = SLEEP,
     }
 
     /*

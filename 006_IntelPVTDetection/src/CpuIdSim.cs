@@ -7,7 +7,6 @@
 using Intel.PVT.Common;
 using Intel.PVT.Detection.Platform.PlatformLib;
 using Intel.PVT.Detection.Chuck;
-using Intel.PVT.Detection.CommonCategory;
 using Intel.PVT.Common.Chipset;
 
 

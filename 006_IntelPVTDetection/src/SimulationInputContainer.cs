@@ -20,7 +20,6 @@ using Intel.PVT.Detection.Platform.PlatformLib.Bluetooth;
 using Intel.PVT.Detection.Platform.PlatformLib.OsData;
 using Intel.PVT.Detection.Platform.PlatformLib.ThunderboltData;
 using Intel.PVT.Detection.Platform.PlatformLib.WigigData;
-using Intel.PVT.Detection.TpmLib;
 using Intel.PVT.Detection.Wireless;
 using System.Xml.Schema;
 using Microsoft.Practices.EnterpriseLibrary.Logging;

@@ -9,7 +9,6 @@
 using System;
 using System.IO;
 using System.Runtime.InteropServices;
-using Intel.PVT.Detection.Platform.PlatformLib.Common;
 using Intel.PVT.Common.Exceptions;
 
 namespace Intel.PVT.Detection.Platform.PlatformLib.ME

@@ -5,7 +5,6 @@
  * DetectionException on any mismatch.
  */
 using System;
-using Intel.PVT.Detection.Platform.PlatformLib.Common;
 using Intel.PVT.Common.Exceptions;
 
 namespace Intel.PVT.Detection.Platform.PlatformLib.ME
