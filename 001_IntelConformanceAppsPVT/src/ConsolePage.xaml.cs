@@ -13,6 +13,7 @@ using System;
 using System.IO;
 using System.Windows;
 using System.Windows.Controls;
+using Intel.PVT.Forms;
 using Intel.PVT.Forms.LocControls;
 using Microsoft.Practices.EnterpriseLibrary.Logging;
 using Microsoft.Win32;

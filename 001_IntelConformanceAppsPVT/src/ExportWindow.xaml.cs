@@ -18,6 +18,7 @@ using Microsoft.Win32;
 using Microsoft.Practices.EnterpriseLibrary.Logging;
 using Intel.PVT.Conformance;
 using Intel.Cryptography;
+using Intel.PVT.UI.Forms;
 
 namespace Intel.ConformanceApps.PVT
 {
@@ -108,7 +109,7 @@ namespace Intel.ConformanceApps.PVT
             return true;
         }
 
-        private void CopyPlatformDumpFile(string timeStamp)
+        internal static void CopyPlatformDumpFile(string timeStamp)
         {
                 if (File.Exists("PlatformDump.xml"))
                 {
@@ -124,7 +125,7 @@ namespace Intel.ConformanceApps.PVT
                 }
         }
 
-        private void CopyZippedPlatformDumpToAttachmentsFolder(string platformDumpFile)
+        private static void CopyZippedPlatformDumpToAttachmentsFolder(string platformDumpFile)
         {
             if (File.Exists(platformDumpFile))
             {

@@ -40,7 +40,7 @@ namespace Intel.ConformanceApps.PVT
             get { return !string.Equals(FilePath, "No Files Selected"); }
         }
 
-        bool IFormControl.IsEnabled { set { IsEnabled = value; } }
+        bool IFormControl.IsEnabled { get { return IsEnabled; } set { IsEnabled = value; } }
 
     }
 }

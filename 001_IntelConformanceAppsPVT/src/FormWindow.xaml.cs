@@ -963,6 +963,7 @@ namespace Intel.ConformanceApps.PVT
         /// </summary>
         bool IFormControl.IsEnabled
         {
+            get { return IsEnabled; }
             set { IsEnabled = value; }
         }
     }
@@ -1003,6 +1004,7 @@ namespace Intel.ConformanceApps.PVT
         }
         bool IFormControl.IsEnabled
         {
+            get { return IsEnabled; }
             set { IsEnabled = value; }
         }
     }

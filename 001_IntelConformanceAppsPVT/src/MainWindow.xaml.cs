@@ -156,6 +156,8 @@ namespace Intel.ConformanceApps.PVT
             Close,
             EnableExport,
             DisableExport,
+            EnableImport,
+            DisableImport,
             DisableImportExport,
             OnPause,
             Release,
@@ -1128,6 +1130,12 @@ namespace Intel.ConformanceApps.PVT
                                 break;
                             case UIcallbackOptions.EnableExport:
                                 buttonSaveResults.Visibility = Visibility.Collapsed;
+                                break;
+                            case UIcallbackOptions.EnableImport:
+                                buttonImportResults.IsEnabled = true;
+                                break;
+                            case UIcallbackOptions.DisableImport:
+                                buttonImportResults.IsEnabled = false;
                                 break;
                             case UIcallbackOptions.NoResults:
                                 buttonViewResults.IsEnabled = false;

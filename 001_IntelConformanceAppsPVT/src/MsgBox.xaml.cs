@@ -110,6 +110,32 @@ namespace Intel.ConformanceApps.PVT
         }
 
         /// <summary>
+        /// constructor for a box with the OK button only
+        /// </summary>
+        /// <param name="parentWindow">parent of message box</param>
+        /// <param name="icon">icon to display in mesage</param>
+        /// <param name="message">message text</param>
+        /// <param name="OKtext">text for the OK button</param>
+        public MsgBox(Window parentWindow, int icon, string message, string OKtext)
+            : this(parentWindow, icon, message, OKtext, null)
+        {
+        }
+
+        /// <summary>
+        /// constructor for user selection boxes with blue text of normal weight; by default an OK
+        /// box with a warning icon and no caption
+        /// </summary>
+        /// <param name="parentWindow">parent of message box</param>
+        /// <param name="message">message text</param>
+        /// <param name="caption">caption text</param>
+        /// <param name="buttonOptions">buttons to show</param>
+        /// <param name="icon">icon to display in message</param>
+        public MsgBox(Window parentWindow, string message, string caption = "", UserAlertOptions buttonOptions = UserAlertOptions.OK, Icons icon = Icons.warning)
+            : this(parentWindow, message, caption, buttonOptions, icon, FontColor.Blue, FontWght.Normal)
+        {
+        }
+
+        /// <summary>
         /// constructor for user selection boxes
         /// </summary>
         /// <param name="parentWindow">parent of message box</param>

@@ -19,7 +19,7 @@ using System.Linq;
 using Intel.PVT.Common;
 using Intel.PVT.Common.Exceptions;
 using Intel.PVT.Detection.Resources;
-using Intel.PVT.Detection.TPM;
+using static Intel.PVT.Detection.TPM;
 using Intel.PVT.Detection.Platform;
 
 using Intel.PVT.Detection.Chuck;

@@ -404,7 +404,7 @@ namespace Intel.PVT.Detection.Platform.PlatformLib
         {
             // Clears the previous run's tables and text output, so GetNamespaceArguments does not
             // pick up stale table files.
-            var currentDirFiles = Directory.GetFiles(@".\");
+            var currentDirFiles = Directory.GetFiles(".");
 
             foreach (var currentDirFile in currentDirFiles)
             {

@@ -667,11 +667,13 @@ namespace Intel.PVT.Conformance
             // initiallyOwned true makes the constructing thread the owner when the mutex is new.
             // Any second engine, in this process or another one sharing the name, gets
             // mutexCreated false and throws.
-            _pvtEngineMutex = new Mutex(true, "PVT_Engine_Mutex", out mutexCreated);
+            Mutex engineMutex = new Mutex(true, "PVT_Engine_Mutex", out mutexCreated);
             if (!mutexCreated)
             {
+                engineMutex.Dispose();  // keeps the first engine's mutex, which its Dispose releases
                 throw new EngineException("BVT conformance engine is already in use by another application");
             }
+            _pvtEngineMutex = engineMutex;
             self.ConformancePolicy = new TestPolicy();
             self.ConformanceResults = new TestPolicyResult();
         }

@@ -117,7 +117,9 @@ namespace Intel.PVT.Conformance
         NONE = 0,
         WARN_FAIL, /* Warns user only on failure */
         WARN_PASS, /* Warns user only on success */
-        WARN_ALWAYS /* Warns the user always */
+        WARN_ALWAYS, /* Warns the user always */
+        NORMAL = NONE,      /* TestSpec's and TestList's spelling of NONE */
+        WARN_NONE = NONE    /* ConformanceEngine's spelling of NONE */
     };
 
     /*

@@ -25,7 +25,8 @@ namespace Intel.PVT.Conformance
         {
             DISPLAY_ALWAYS = 0,
             DISPLAY_ON_FAIL,
-            DISPLAY_ON_PASS
+            DISPLAY_ON_PASS,
+            ALWAYS_DISPLAY = DISPLAY_ALWAYS     // Testspec.2.cs's spelling
         };
 
         /// <summary>

@@ -949,13 +949,15 @@ namespace Intel.PVT.Conformance
         NREGEX
     };   
 
-    public enum Radix { HEX, DECIMAL }
+    // Radix16/Hex and Radix10/Decimal are the spellings of BinaryTestOfUInt64 and TernaryTestOfUInt64.
+    public enum Radix { HEX, DECIMAL, Radix16 = HEX, Radix10 = DECIMAL, Hex = HEX, Decimal = DECIMAL }
 
     public enum InfoType { ULONG, BOOLEAN, STRING, ULONG_DEC, DECIMAL, VERSION }; 
 
     public enum LogicalOperator { AND, OR, RANGE }
 
-    public enum RequiredValueType { CONSTANT = 0, PATH, TOKEN }
+    // LITERAL is TernaryTestOfVersion's spelling of CONSTANT.
+    public enum RequiredValueType { CONSTANT = 0, PATH, TOKEN, LITERAL = CONSTANT }
     
     public enum ResultWarningType { NONE, WARNING, INTERNAL_WARNING };
 

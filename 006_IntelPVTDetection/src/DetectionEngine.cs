@@ -530,7 +530,9 @@ namespace Intel.PVT.Detection
 
         public static bool IsAnyIoRegisterSimulated()
         {
-            return SimulationInput != null && SimulationInput.IoReadList.Count > 0;
+            // An IORegisters section without entries (the dump writes one when ABASE reads all
+            // Fs) loads as a null list, which counts as not simulated.
+            return SimulationInput != null && SimulationInput.IoReadList != null && SimulationInput.IoReadList.Count > 0;
         }
 
         public static bool IsFitTableSimulated()

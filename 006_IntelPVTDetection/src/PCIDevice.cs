@@ -81,7 +81,7 @@ namespace Intel.PVT.Detection
         private static void InitVendorIdMapping()
         {
             // Each non-empty line of the resource is one vendor entry.
-            String[] splitStr = Resources.VendorIdMapping.Split(
+            String[] splitStr = Properties.Resources.VendorIdMapping.Split(
                 new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
 
             foreach (String s in splitStr)
@@ -130,7 +130,7 @@ namespace Intel.PVT.Detection
         /// </summary>
         private static void InitDeviceMapping()
         {
-            String[] splitStr = Resources.PCIDeviceIDMapping.Split(
+            String[] splitStr = Properties.Resources.PCIDeviceIDMapping.Split(
                 new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
 
             foreach (String s in splitStr)

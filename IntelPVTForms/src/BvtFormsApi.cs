@@ -149,12 +149,51 @@ namespace Intel.PVT.Forms
             return new CultureInfo("en-US", false);
         }
 
+        /// <summary>
+        /// Returns the database's answers of the form, or null when it holds none. The record is
+        /// the database's own: what is changed in it is written by the next CommitDb.
+        /// </summary>
+        public FormData GetFormData(string formName)
+        {
+            return _db.GetForm(formName, false);
+        }
+
+        /// <summary>
+        /// Returns the names of the forms the database holds answers for.
+        /// </summary>
+        public List<string> GetDbFormNames()
+        {
+            return _db.Forms.Select(f => f.Name).ToList();
+        }
+
+        /// <summary>
+        /// Replaces the database's answers of the form that formData names with formData, and
+        /// binds the spec's fields of that form to its records (adding empty records for the
+        /// fields it lacks), so the fields answer what was set.
+        /// </summary>
+        public void SetFormData(FormData formData)
+        {
+            _db.Forms.RemoveAll(f => f.Name == formData.Name);
+            _db.Forms.Add(formData);
+            var form = FindForm(formData.Name);
+            if (form != null)
+            {
+                foreach (var field in form.AllFields)
+                {
+                    field.Bind(formData.GetField(field.Name, true));
+                }
+            }
+        }
+
         private BvtForm FindForm(string formName)
         {
             return _spec.Forms.FirstOrDefault(f => f.Name == formName);
         }
 
-        private string AttachmentsDirectory
+        /// <summary>
+        /// Folder beside the database file that the copies of attached files are kept in.
+        /// </summary>
+        public string AttachmentsDirectory
         {
             get { return Path.Combine(Path.GetDirectoryName(_dbFile), ATTACHMENTS_DIR); }
         }

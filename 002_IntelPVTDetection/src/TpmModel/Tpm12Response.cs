@@ -13,6 +13,17 @@ namespace Intel.PVT.Detection.TpmModel
 {
   public class Tpm12Response : TpmResponse
   {
+    /// <summary>
+    /// Revisions of the TPM 1.2 main specification (Level 2 Revision 62, 85, 94, 103, 116) that a
+    /// TPM_CAP_VERSION_INFO's specLevel and errataRev identify; the layout of some structures
+    /// depends on them.
+    /// </summary>
+    public const int TpmRev62 = 62;
+    public const int TpmRev85 = 85;
+    public const int TpmRev94 = 94;
+    public const int TpmRev103 = 103;
+    public const int TpmRev116 = 116;
+
     public Tpm12Response() { }
 
     public Tpm12Response(byte[] cmd, byte[] rsp) : base(cmd, rsp)

@@ -8,6 +8,7 @@
 using System;
 using Intel.PVT.Common;
 using Intel.PVT.Common.Exceptions;
+using TpmLib;
 using TpmLib.TddlAccess;
 using TpmLib.TpmObjModel;
 using Logger = Intel.PVT.Common.Logger;

@@ -89,7 +89,7 @@ namespace Intel.PVT.Detection.TpmModel
     /// If the read fails, for example because the buffer is shorter than 10 bytes, the error is
     /// logged and 0x100 is returned. Callers that test for zero therefore treat it as a failure.
     /// </summary>
-    protected static uint ReturnCode(byte[] rspBytes)
+    public static uint ReturnCode(byte[] rspBytes)
     {
       try
       {
@@ -98,9 +98,23 @@ namespace Intel.PVT.Detection.TpmModel
       }
       catch (Exception e)
       {
-        Logger.Instance.Debug(e.Message);
+        Microsoft.Practices.EnterpriseLibrary.Logging.Logger.Write(e.Message, "Tpm20Response", 4);
         return 0x100;
       }
+    }
+
+    /// <summary>
+    /// The size the reply declares at offset 2; a null reply is logged and gives 0.
+    /// </summary>
+    public static uint GetResponseSize(byte[] rspBytes)
+    {
+      if (rspBytes == null)
+      {
+        Microsoft.Practices.EnterpriseLibrary.Logging.Logger.Write(
+          "TPM 2.0: Attempt to determine ResponseSize from null value", "Tpm20Response", 4);
+        return 0;
+      }
+      return TpmLibUtils.ConvertDataUint(rspBytes, 2);
     }
 
     protected static string construct_ordinal_string(byte[] rspBytes)

@@ -60,6 +60,9 @@ namespace Intel.PVT.Detection.TpmModel
 
     }
 
+    // Tpm20Response is built from Tpm20Response.cs, whose ValidateResponseBytes throws on a bad
+    // reply as the NV_ReadPublic wrappers expect; this copy, which answers false, stays out.
+#if TPM20RESPONSE_RETURNS_FALSE
     /// <summary>
     /// Tpm 20 Response
     /// </summary>
@@ -156,6 +159,7 @@ namespace Intel.PVT.Detection.TpmModel
             return true;
         }
     }
+#endif
     /// <summary>
     /// TpmVersionInfo of Tpm response object/class
     /// </summary>

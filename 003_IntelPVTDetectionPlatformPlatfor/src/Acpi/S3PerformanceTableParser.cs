@@ -65,7 +65,7 @@ namespace Intel.PVT.Detection.Platform.PlatformLib.Acpi
 
             Logger.Write(string.Format("Found FPDT, number of bytes = {0}", largeFpdtRawBytes.Length));
 
-            FirmwarePerformanceDataTable fpdtTable = FpdtTableParser.GetParsedFpdtTable(largeFpdtRawBytes);
+            FpdtTable fpdtTable = FpdtTableParser.GetParsedFpdtTable(largeFpdtRawBytes);
 
             // List.Find returns the first match or null, which is why the null check below is
             // needed.

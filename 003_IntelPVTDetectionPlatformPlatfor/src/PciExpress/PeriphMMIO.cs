@@ -179,6 +179,15 @@ namespace Intel.PVT.Detection.Platform.PlatformLib.PciExpress
         public const ushort INVALID_PCI_VENDOR_ID = 0xFFFF;
 
         /// <summary>
+        /// The names PciExEnumeratorHw scans with: the vendor ID read from an absent function, its
+        /// offset, and the last device (31) and function (7) number of a bus.
+        /// </summary>
+        public const ushort INVALID_VENDORID = INVALID_PCI_VENDOR_ID;
+        public const int CFGSPACE_OFFSET_VENDOR_ID = REG_OFFSET_PCI_VENDOR_ID;
+        public const byte LAST_VALID_DEVICE_NUM = 31;
+        public const byte LAST_VALID_FUNCTION_NUM = 7;
+
+        /// <summary>
         /// When using BIT_MASK_PCI_CMD, bit position 0 must be turned off to return a valid IsEnabled result
         /// </summary>
         public const int BIT_GOLDRESULT_PCI_CMD = 0;

@@ -1,5 +1,5 @@
 using System;
-using Intel.PVT.Detection.DetectionEngine;
+using static Intel.PVT.Detection.DetectionEngine;
 using Intel.PVT.Detection.TpmModel;
 using Microsoft.Practices.EnterpriseLibrary.Logging;
 using TpmLib.TddlAccess;
@@ -102,6 +102,14 @@ namespace TpmLib.TpmObjModel
             }
 
             return offset+1;
+        }
+
+        /// <summary>
+        /// Size of an NV index, probed over the same range as Make (0 to 256)
+        /// </summary>
+        public static uint CalcNvIndexSizeBinary(uint index, ITddlAccess tlib)
+        {
+            return CalcNvIndexSizeBinary(index, tlib, 256, 0, 128);
         }
 
         private static uint SubmitAndValidate(byte[] cmdBuf, ITddlAccess tlib, out byte[] ResponseBuffer)

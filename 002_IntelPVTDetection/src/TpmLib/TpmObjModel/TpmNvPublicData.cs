@@ -1,7 +1,6 @@
-using Intel.PVT.Detection.DetectionEngine;
+using static Intel.PVT.Detection.DetectionEngine;
 using Intel.PVT.Detection.TpmModel;
 using TpmLib.TddlAccess;
-using tpmCmdRsp = Intel.PVT.Detection.DetectionEngine.TpmCmdRsp;
 
 namespace TpmLib.TpmObjModel
 {
@@ -39,7 +38,7 @@ namespace TpmLib.TpmObjModel
             var cmdBuf = TpmLibUtils.DuplicateArray(TddlAccessTpmCmdBuffs.TPMCapGetNvindex);
             TpmLibUtils.SetBufValueUint(index, ref cmdBuf, NVGETCAPS_INDEX_OFFSET);
 
-            var resultBuf = tpmCmdRsp.GetTpmCmdRspPair(cmdBuf);
+            var resultBuf = TpmCmdRsp.GetTpmCmdRspPair(cmdBuf);
 
             return new TpmNvPublicData(cmdBuf, resultBuf);
         }

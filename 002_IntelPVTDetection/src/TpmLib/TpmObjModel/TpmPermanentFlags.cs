@@ -1,9 +1,8 @@
 using System;
-using Intel.PVT.Detection.DetectionEngine;
+using static Intel.PVT.Detection.DetectionEngine;
 using Intel.PVT.Detection.TpmModel;
 using Microsoft.Practices.EnterpriseLibrary.Logging;
 using TpmLib.TddlAccess;
-using tpmCmdRsp = Intel.PVT.Detection.DetectionEngine.TpmCmdRsp;
 
 namespace TpmLib.TpmObjModel
 {
@@ -53,7 +52,7 @@ namespace TpmLib.TpmObjModel
         /// <returns></returns>
         public static TpmPermanentFlags Make(ITddlAccess tddl, int tpmSpecRev)
         {
-            return MakeInstanceFromValidatedBuffer(tpmCmdRsp.GetTpmCmdRspPair(TddlAccessTpmCmdBuffs.TPMCapPerm), tpmSpecRev);
+            return MakeInstanceFromValidatedBuffer(TpmCmdRsp.GetTpmCmdRspPair(TddlAccessTpmCmdBuffs.TPMCapPerm), tpmSpecRev);
         }
 
         /// <summary>

@@ -1,8 +1,7 @@
 using System.Security.Cryptography.X509Certificates;
-using Intel.PVT.Detection.DetectionEngine;
+using static Intel.PVT.Detection.DetectionEngine;
 using Intel.PVT.Detection.TpmModel;
 using TpmLib.TddlAccess;
-using tpmCmdRsp = Intel.PVT.Detection.DetectionEngine.TpmCmdRsp;
 
 namespace TpmLib.TpmObjModel
 {
@@ -38,7 +37,7 @@ namespace TpmLib.TpmObjModel
 
         public static TpmStClearFlags Make(ITddlAccess tddl)
         {
-            return MakeInstanceFromValidatedBuffer(tpmCmdRsp.GetTpmCmdRspPair(TddlAccessTpmCmdBuffs.TPMCapVol));
+            return MakeInstanceFromValidatedBuffer(TpmCmdRsp.GetTpmCmdRspPair(TddlAccessTpmCmdBuffs.TPMCapVol));
         }
 
         public static TpmStClearFlags Make(byte[] srcBytes)

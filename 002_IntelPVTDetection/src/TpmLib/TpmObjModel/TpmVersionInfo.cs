@@ -1,6 +1,6 @@
 using System;
 using System.Text;
-using Intel.PVT.Detection.DetectionEngine;
+using static Intel.PVT.Detection.DetectionEngine;
 using Intel.PVT.Detection.TpmModel;
 
 namespace TpmLib.TpmObjModel
@@ -42,7 +42,7 @@ namespace TpmLib.TpmObjModel
             return Properties.Resources.ResourceManager.GetString(vendorTag);
         }
 
-        private static readonly byte[] VersionInfoCmdBytes = TddlAccessTpmCmdBuffs.TPMCapVersionVal;
+        private static readonly byte[] VersionInfoCmdBytes = TddlAccess.TddlAccessTpmCmdBuffs.TPMCapVersionVal;
 
         public static TpmVersionInfo Make()
         {

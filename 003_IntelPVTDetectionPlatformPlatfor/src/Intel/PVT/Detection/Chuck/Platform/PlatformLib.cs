@@ -14,6 +14,7 @@ using System.Runtime.InteropServices;
 using Intel.PVT.Common.Exceptions;
 using Microsoft.Practices.EnterpriseLibrary.Logging;
 using Intel.PVT.Detection.Platform.PlatformLib;
+using SetupDi = Intel.PVT.Detection.Platform.PlatformLib.SetupDi;
 using Microsoft.Win32;
 
 namespace Intel.PVT.Detection.Chuck.Platform

@@ -1,0 +1,44 @@
+/*
+ * What an exported form says about itself: the platform, form and test, who exported it and why,
+ * when the answers were last saved and when they were exported, and the versions of the forms
+ * database and of the tool.
+ */
+using System;
+using Intel.PVT.Common;
+
+namespace Intel.PVT.ApplicationModel.ImportExport
+{
+    public class FormExportInfo
+    {
+        public string PlatformName { get; set; }
+
+        public string FormName { get; set; }
+
+        /// <summary>
+        /// Name of the test the form belongs to.
+        /// </summary>
+        public string Label { get; set; }
+
+        /// <summary>
+        /// The platform's EL, the key an import is matched on.
+        /// </summary>
+        public string EvaluationLevel { get; set; }
+
+        public string ProjectName { get; set; }
+
+        public string UserCompany { get; set; }
+
+        public string UserComments { get; set; }
+
+        public DateTime FormModifyDate { get; set; }
+
+        public DateTime ExportDate { get; set; }
+
+        /// <summary>
+        /// Version of the spec the answers were saved against.
+        /// </summary>
+        public string FormDbVersion { get; set; }
+
+        public UVTVersion AppVersion { get; set; }
+    }
+}
