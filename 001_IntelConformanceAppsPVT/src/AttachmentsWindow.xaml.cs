@@ -14,6 +14,7 @@ using Intel.PVT.Detection.Platform;
 using System.IO;
 using Intel.ConformanceApps.UX;
 using Intel.PVT.ApplicationModel;
+using Intel.PVT.ApplicationModel.TestInfo;
 
 namespace Intel.ConformanceApps.PVT
 {

@@ -24,6 +24,7 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using Intel.PVT.Detection.Platform.PlatformLib;
 using Intel.PVT.Detection.Platform.PlatformLib.ThunderboltData;
+using Intel.PVT.ApplicationModel.TestInfo;
 using Intel.PVT.Conformance;
 
 namespace Intel.ConformanceApps.PVT

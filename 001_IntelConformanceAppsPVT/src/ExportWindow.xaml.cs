@@ -16,6 +16,7 @@ using System.Windows.Input;
 using System.Windows.Navigation;
 using Microsoft.Win32;
 using Microsoft.Practices.EnterpriseLibrary.Logging;
+using Intel.PVT.ApplicationModel.TestInfo;
 using Intel.PVT.Conformance;
 using Intel.Cryptography;
 using Intel.PVT.UI.Forms;

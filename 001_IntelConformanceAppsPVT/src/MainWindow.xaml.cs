@@ -38,6 +38,7 @@ using Intel.ConformanceApps.PVT.Properties;
 using Intel.PVT.ApplicationModel;
 using Intel.PVT.Forms;
 
+using Intel.PVT.ApplicationModel.TestInfo;
 using Intel.PVT.ApplicationModel.UvtVersionUpgrade;
 using Intel.PVT.Common;
 using Intel.PVT.Conformance;

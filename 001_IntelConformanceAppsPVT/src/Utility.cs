@@ -3,14 +3,15 @@
  * recording of user actions, the Adobe Reader protected-mode switch (turned off while the wizard
  * runs, so the guides open from AcroRd32.exe, and put back on exit), window centring, saving the
  * result report, file-name time stamps, copies into the program data folder, XSLT rendering of
- * result files and the check of the result files' signatures.
- * TakeFingerprint waits for the application model's SystemFingerprintFactory.
+ * result files, the system fingerprint taken with a result and the check of the result files'
+ * signatures.
  */
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Windows;
 using System.Windows.Input;
+using Intel.PVT.ApplicationModel.SystemFingerprint;
 using Intel.PVT.Common;
 using Intel.PVT.Common.Entities;
 using Microsoft.Practices.EnterpriseLibrary.Logging;
@@ -236,6 +237,36 @@ namespace Intel.ConformanceApps.PVT
                 catch (Exception e)
                 {
                     Logger.Write(string.Format("Transform of {0} with {1} failed: {2}", xmlFile, xslFile, e.Message), THIS_MODULE, 1);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Takes the system fingerprint for a test's result and writes it beside the result as
+        /// path with the extension .fp.xml (BVTResult.xml gives BVTResult.fp.xml), stamped with
+        /// the tool's name and version. False when the fingerprint cannot be taken or written.
+        /// </summary>
+        public static bool TakeFingerprint(string path, string testName, UVTVersion version, string appName)
+        {
+            using (new Tracer(THIS_MODULE))
+            {
+                try
+                {
+                    SystemFingerprintInfo fingerprint = new SystemFingerprintFactory().Create(testName);
+                    if (fingerprint == null)
+                    {
+                        return false;
+                    }
+                    fingerprint.AppName = appName;
+                    fingerprint.AppVersion = version.VersionString;
+                    File.WriteAllText(Path.ChangeExtension(path, ".fp.xml"), Serializeable.Serialize(fingerprint),
+                        Serializeable.GetDefaultEncoding());
+                    return true;
+                }
+                catch (Exception e)
+                {
+                    Logger.Write("Unable to take the fingerprint: " + e.Message, THIS_MODULE, 1);
+                    return false;
                 }
             }
         }

@@ -195,7 +195,7 @@ namespace Intel.PVT.Detection
 					if (nullableValue != null)
 					{
 						AmtCmdRspStructures.CFG_GET_LAN_INTERFACE_SETTING_RESPONSE responseObj = nullableValue.Value;
-						if (responseObj.Status == AMT_STATUS.AMT_SUCCESS)
+						if (responseObj.Status == AMT_STATUS.AMT_STATUS_SUCCESS)
 						{
 							// Any value other than AMT_BOOLEAN.TRUE reads as "Disabled".
 							return responseObj.Enabled == AMT_BOOLEAN.TRUE ? "Enabled" : "Disabled";
@@ -228,7 +228,7 @@ namespace Intel.PVT.Detection
 					if (nullableValue != null)
 					{
 						AmtCmdRspStructures.CFG_GET_LAN_INTERFACE_SETTING_RESPONSE responseObj = nullableValue.Value;
-						if (responseObj.Status == AMT_STATUS.AMT_SUCCESS)
+						if (responseObj.Status == AMT_STATUS.AMT_STATUS_SUCCESS)
 						{
 							// For example the bytes 00 1A 2B 3C 4D 5E become "00-1A-2B-3C-4D-5E"
 							// and then "001A2B3C4D5E".
@@ -252,7 +252,7 @@ namespace Intel.PVT.Detection
 					if (nullableValue != null)
 					{
 						AmtCmdRspStructures.CFG_GET_PROVISIONING_MODE_RESPONSE responseObj = nullableValue.Value;
-						if (responseObj.Status == AMT_STATUS.AMT_SUCCESS)
+						if (responseObj.Status == AMT_STATUS.AMT_STATUS_SUCCESS)
 						{
 							// Enum ToString gives the member name, or the bare number for a value
 							// the enum does not define.
@@ -276,7 +276,7 @@ namespace Intel.PVT.Detection
 					if (nullableValue != null)
 					{
 						AmtCmdRspStructures.CFG_GET_PROVISIONING_STATE_RESPONSE responseObj = nullableValue.Value;
-						if (responseObj.Status == AMT_STATUS.AMT_SUCCESS)
+						if (responseObj.Status == AMT_STATUS.AMT_STATUS_SUCCESS)
 						{
 							return responseObj.ProvisioningState.ToString();
 						}
@@ -305,7 +305,7 @@ namespace Intel.PVT.Detection
 							// Only states 0 and 1 are accepted; a successful reply with a state of
 							// 2 or more is logged with its success status and falls through to
 							// "Not Supported".
-							if (responseObj.Status == AMT_STATUS.AMT_SUCCESS && (int)responseObj.EHBCState < 2)
+							if (responseObj.Status == AMT_STATUS.AMT_STATUS_SUCCESS && (int)responseObj.EHBCState < 2)
 							{
 								return responseObj.EHBCState.ToString();
 							}
@@ -334,7 +334,7 @@ namespace Intel.PVT.Detection
 						if (nullableValue != null)
 						{
 							AmtCmdRspStructures.CFG_GET_CONTROL_MODE_RESPONSE responseObj = nullableValue.Value;
-							if (responseObj.Status == AMT_STATUS.AMT_SUCCESS)
+							if (responseObj.Status == AMT_STATUS.AMT_STATUS_SUCCESS)
 							{
 								return responseObj.ControlMode.ToString();
 							}
@@ -358,7 +358,7 @@ namespace Intel.PVT.Detection
 					if (nullableValue != null)
 					{
 						AmtCmdRspStructures.CFG_GET_END_OF_POST_STATE_RESPONSE responseObj = nullableValue.Value;
-						if (responseObj.Status == AMT_STATUS.AMT_SUCCESS)
+						if (responseObj.Status == AMT_STATUS.AMT_STATUS_SUCCESS)
 						{
 							// BiosMode is cast straight to ENDOFPOSTSTATES, so a value outside
 							// that enum prints as its number.
@@ -387,7 +387,7 @@ namespace Intel.PVT.Detection
 				if (nullableValue != null)
 				{
 					AmtCmdRspStructures.FWU_MESSAGE_RESPONSE responseObj = nullableValue.Value;
-					if (responseObj.Status == AMT_STATUS.AMT_SUCCESS)
+					if (responseObj.Status == AMT_STATUS.AMT_STATUS_SUCCESS)
 					{
 						// Exactly one branch matches a known AMT_FW_INFO value; every mask helper
 						// decodes a different bit range of the same Info word.
@@ -496,7 +496,7 @@ namespace Intel.PVT.Detection
 						if (nullableValue != null)
 						{
 							AmtCmdRspStructures.AMT_FULL_TEST_COUNTER_RESPONSE responseObj = nullableValue.Value;
-							if (responseObj.Status == AMT_STATUS.AMT_SUCCESS)
+							if (responseObj.Status == AMT_STATUS.AMT_STATUS_SUCCESS)
 							{
 								// Formatted with the invariant culture so the digits do not depend
 								// on the machine's regional settings.
@@ -526,7 +526,7 @@ namespace Intel.PVT.Detection
 						if (nullableValue != null)
 						{
 							AmtCmdRspStructures.CFG_GET_FQDN_RESPONSE responseObj = nullableValue.Value;
-							if (responseObj.Status == AMT_STATUS.AMT_SUCCESS)
+							if (responseObj.Status == AMT_STATUS.AMT_STATUS_SUCCESS)
 							{
 								// Only the first HostNameLength bytes of the buffer are decoded as
 								// ASCII; a length of zero returns "Blank" instead of an empty
@@ -709,7 +709,7 @@ namespace Intel.PVT.Detection
 					if (nullableValue != null)
 					{
 						AmtCmdRspStructures.CFG_GET_FEATURE_STATUS_RESPONSE_WEB_UI_STATUS responseObj = nullableValue.Value;
-						if (responseObj.Status == AMT_STATUS.AMT_SUCCESS)
+						if (responseObj.Status == AMT_STATUS.AMT_STATUS_SUCCESS)
 						{
 							// The feature flag is mapped to "Enabled" or "Disabled" by
 							// AmtBoolToStringValue.
@@ -769,7 +769,7 @@ namespace Intel.PVT.Detection
 				{
 					// Each security property sends its own CFG_GetSecurityParameters and picks one
 					// field from the full reply.
-					return AMTCheckSecurityParams(SECURITY_TYPE_PARAMETER.ENTERPRISE_MODE);
+					return AMTCheckSecurityParams(SECURITY_TYPE_PARAMETER.EnterpriseMode);
 				}
 			}
 		}
@@ -781,7 +781,7 @@ namespace Intel.PVT.Detection
 			{
 				using (new Tracer("AMT"))
 				{
-					return AMTCheckSecurityParams(SECURITY_TYPE_PARAMETER.TLS_ENABLED);
+					return AMTCheckSecurityParams(SECURITY_TYPE_PARAMETER.TLSEnabled);
 				}
 			}
 		}
@@ -793,7 +793,7 @@ namespace Intel.PVT.Detection
 			{
 				using (new Tracer("AMT"))
 				{
-					return AMTCheckSecurityParams(SECURITY_TYPE_PARAMETER.HW_CRYPTO_ENABLED);
+					return AMTCheckSecurityParams(SECURITY_TYPE_PARAMETER.HWCryptoEnabled);
 				}
 			}
 		}
@@ -805,7 +805,7 @@ namespace Intel.PVT.Detection
 			{
 				using (new Tracer("AMT"))
 				{
-					return AMTCheckSecurityParams(SECURITY_TYPE_PARAMETER.NETWORK_INTERFACE_ENABLED);
+					return AMTCheckSecurityParams(SECURITY_TYPE_PARAMETER.NetworkInterfaceEnabled);
 				}
 			}
 		}
@@ -817,7 +817,7 @@ namespace Intel.PVT.Detection
 			{
 				using (new Tracer("AMT"))
 				{
-					return AMTCheckSecurityParams(SECURITY_TYPE_PARAMETER.SOL_ENABLED);
+					return AMTCheckSecurityParams(SECURITY_TYPE_PARAMETER.SOLEnabled);
 				}
 			}
 		}
@@ -829,7 +829,7 @@ namespace Intel.PVT.Detection
 			{
 				using (new Tracer("AMT"))
 				{
-					return AMTCheckSecurityParams(SECURITY_TYPE_PARAMETER.FW_UPDATE_ENABLED);
+					return AMTCheckSecurityParams(SECURITY_TYPE_PARAMETER.FWUpdateEnabled);
 				}
 			}
 		}
@@ -841,7 +841,7 @@ namespace Intel.PVT.Detection
 			{
 				using (new Tracer("AMT"))
 				{
-					return AMTCheckSecurityParams(SECURITY_TYPE_PARAMETER.LINK_IS_UP);
+					return AMTCheckSecurityParams(SECURITY_TYPE_PARAMETER.LinkIsUp);
 				}
 			}
 		}
@@ -853,7 +853,7 @@ namespace Intel.PVT.Detection
 			{
 				using (new Tracer("AMT"))
 				{
-					return AMTCheckSecurityParams(SECURITY_TYPE_PARAMETER.PROVISIONING_STATE);
+					return AMTCheckSecurityParams(SECURITY_TYPE_PARAMETER.ProvisioningState);
 				}
 			}
 		}
@@ -872,7 +872,7 @@ namespace Intel.PVT.Detection
 						if (nullableValue != null)
 						{
 							AmtCmdRspStructures.CFG_GET_CONFIG_SERVER_DATA_RESPONSE responseObj = nullableValue.Value;
-							if (responseObj.Status == AMT_STATUS.AMT_SUCCESS)
+							if (responseObj.Status == AMT_STATUS.AMT_STATUS_SUCCESS)
 							{
 								// Port number printed with the invariant culture.
 								return responseObj.ServerPort.ToString(CultureInfo.InvariantCulture);
@@ -937,7 +937,7 @@ namespace Intel.PVT.Detection
 
 					// Status is checked only after the entries are copied; a non-success status
 					// falls through to the "Unable" text.
-					if (responseObj.Status == AMT_STATUS.AMT_SUCCESS)
+					if (responseObj.Status == AMT_STATUS.AMT_STATUS_SUCCESS)
 					{
 						for (int index = 0; index < responseObj.VersionsCount; index++)
 						{
@@ -979,29 +979,29 @@ namespace Intel.PVT.Detection
 				if (nullableValue != null)
 				{
 					AmtCmdRspStructures.CFG_GET_SECURITY_PARAMETERS_RESPONSE responseObj = nullableValue.Value;
-					if (responseObj.Status == AMT_STATUS.AMT_SUCCESS)
+					if (responseObj.Status == AMT_STATUS.AMT_STATUS_SUCCESS)
 					{
 						switch (secParam)
 						{
-							case SECURITY_TYPE_PARAMETER.FW_UPDATE_ENABLED:
+							case SECURITY_TYPE_PARAMETER.FWUpdateEnabled:
 								return AmtBoolToStringValue(responseObj.FWUpdateEnabled);
-							case SECURITY_TYPE_PARAMETER.HW_CRYPTO_ENABLED:
+							case SECURITY_TYPE_PARAMETER.HWCryptoEnabled:
 								return AmtBoolToStringValue(responseObj.HWCryptoEnabled);
-							case SECURITY_TYPE_PARAMETER.IDER_ENABLED:
+							case SECURITY_TYPE_PARAMETER.IDEREnabled:
 								return AmtBoolToStringValue(responseObj.IDEREnabled);
-							case SECURITY_TYPE_PARAMETER.KVM_ENABLED:
+							case SECURITY_TYPE_PARAMETER.KvmEnabled:
 								return AmtBoolToStringValue(responseObj.KvmEnabled);
-							case SECURITY_TYPE_PARAMETER.LINK_IS_UP:
+							case SECURITY_TYPE_PARAMETER.LinkIsUp:
 								return AmtBoolToStringValue(responseObj.LinkIsUp);
-							case SECURITY_TYPE_PARAMETER.NETWORK_INTERFACE_ENABLED:
+							case SECURITY_TYPE_PARAMETER.NetworkInterfaceEnabled:
 								return AmtBoolToStringValue(responseObj.NetworkInterfaceEnabled);
-							case SECURITY_TYPE_PARAMETER.SOL_ENABLED:
+							case SECURITY_TYPE_PARAMETER.SOLEnabled:
 								return AmtBoolToStringValue(responseObj.SOLEnabled);
-							case SECURITY_TYPE_PARAMETER.TLS_ENABLED:
+							case SECURITY_TYPE_PARAMETER.TLSEnabled:
 								return AmtBoolToStringValue(responseObj.TLSEnabled);
-							case SECURITY_TYPE_PARAMETER.ENTERPRISE_MODE:
+							case SECURITY_TYPE_PARAMETER.EnterpriseMode:
 								return AmtBoolToStringValue(responseObj.EnterpriseMode);
-							case SECURITY_TYPE_PARAMETER.PROVISIONING_STATE:
+							case SECURITY_TYPE_PARAMETER.ProvisioningState:
 								// Returned as the enum name, not through AmtBoolToStringValue.
 								return responseObj.ProvisioningState.ToString();
 						}
@@ -1028,7 +1028,7 @@ namespace Intel.PVT.Detection
 					if (nullableValue != null)
 					{
 						AmtCmdRspStructures.CFG_GET_REDIRECTION_STATE_RESPONSE responseObj = nullableValue.Value;
-						if (responseObj.Status == AMT_STATUS.AMT_SUCCESS)
+						if (responseObj.Status == AMT_STATUS.AMT_STATUS_SUCCESS)
 						{
 							// "Unknown" survives only when redirection matches none of the three
 							// cases.

@@ -21,7 +21,7 @@ using Intel.PVT.Common.Exceptions;
 using Intel.PVT.Detection.Resources;
 using static Intel.PVT.Detection.TPM;
 using Intel.PVT.Detection.Platform;
-
+using Microsoft.Practices.EnterpriseLibrary.Logging;
 using Intel.PVT.Detection.Chuck;
 using Intel.PVT.Detection.Platform.PlatformLib.PciExpress;
 using Intel.PVT.Detection.Driver.DriverLib;
@@ -32,7 +32,6 @@ using System.Xml.XPath;
 using System.ServiceProcess;
 using System.Management;
 using System.Text.RegularExpressions;
-using Intel.PVT.Detection.Pch;
 
 namespace Intel.PVT.Detection
 {

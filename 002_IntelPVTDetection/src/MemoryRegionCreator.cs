@@ -347,6 +347,23 @@ namespace Intel.PVT.Detection
             return (pciCmdValue & mask) == mask;
         }
 
+        /// <summary>
+        /// Helper function that checks the Pci CMD Register for the Memory Space (bit 1) and Bus
+        /// Master (bit 2) enable bits. The bridge windows, GMADR and SATA ABAR use it; the
+        /// creators that need only Memory Space pass mask 0x2 to the overload above.
+        /// </summary>
+        /// <param name="regionBdf">BDF of the region's device</param>
+        /// <returns>true if both bits are set, false otherwise</returns>
+        public bool IsRegionPciCmdEnabled(BdfEx regionBdf)
+        {
+            return IsRegionPciCmdEnabled(regionBdf, PciCmdMemoryAndBusMasterEnable);
+        }
+
+        /// <summary>
+        /// Memory Space Enable (bit 1) and Bus Master Enable (bit 2) of the PCI command register.
+        /// </summary>
+        private const UInt32 PciCmdMemoryAndBusMasterEnable = 0x6;
+
         #endregion
 
         #region Private Methods

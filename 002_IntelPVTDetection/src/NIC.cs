@@ -30,7 +30,6 @@ using Intel.PVT.Detection.Platform.PlatformLib.Bluetooth;
 using Microsoft.Practices.EnterpriseLibrary.Logging;
 using Intel.PVT.Detection.Platform.PlatformLib.SetupDi;
 using Intel.PVT.Detection.Wireless;
-using Intel.PVT.Detection.Software;
 
 namespace Intel.PVT.Detection
 {

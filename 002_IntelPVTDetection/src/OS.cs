@@ -282,7 +282,7 @@ namespace Intel.PVT.Detection
             {
                 // True when at least one device reports a hardware ID that matches
                 // INTEL_SMARTCONNECT_HWID.
-                List<String> smartConnectDevices = SetupDi.Device.GetDevicesMatchingHwId(INTEL_SMARTCONNECT_HWID);
+                var smartConnectDevices = Platform.PlatformLib.SetupDi.Device.GetDevicesMatchingHwId(INTEL_SMARTCONNECT_HWID);
                 if (smartConnectDevices.Count > 0)
                 {
                     return true;

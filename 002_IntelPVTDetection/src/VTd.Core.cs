@@ -634,7 +634,7 @@ namespace Intel.PVT.Detection
                         var pciDevice = new PciExDevice(new BdfEx(segNum, curBusNum, device, function), _pciExCfg);
                         // FindSecondaryBus updates curBusNum in place, so the next pair is placed
                         // on the bridge's secondary bus.
-                        pciDevice.FindSecondaryBus(ref curBusNum);
+                        pciDevice.FindSecondaryBus(out curBusNum);
                     }
                 }
 

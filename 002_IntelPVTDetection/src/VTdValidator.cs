@@ -1845,8 +1845,8 @@ namespace Intel.PVT.Detection
                             // The secondary and subordinate buses are read before the CPU bus
                             // match, so a root port that is not on any recorded CPU bus is read
                             // but not stored.
-                            dev.FindSecondaryBus(ref downstreamStartBus);
-                            dev.FindSubordinateBus(ref downstreamEndBus);
+                            dev.FindSecondaryBus(out downstreamStartBus);
+                            dev.FindSubordinateBus(out downstreamEndBus);
 
                             foreach (CPUInfo cpu in _cpuinfoList)
                             {
@@ -2308,8 +2308,8 @@ namespace Intel.PVT.Detection
             {
                 if (dev.Bdf.Segment == seg)
                 {
-                    dev.FindSecondaryBus(ref secBus);
-                    dev.FindSubordinateBus(ref subBus);
+                    dev.FindSecondaryBus(out secBus);
+                    dev.FindSubordinateBus(out subBus);
                     if (bus >= secBus && bus <= subBus)
                     {
                         Logger.Write(string.Format("GetupstreamRootPort: Root Port is upstream {0}, deviceID = 0x{1:X}",

@@ -24,6 +24,10 @@ namespace Intel.PVT.Detection.Platform.PlatformLib
             DeviceDriver,
             /// <summary>Another name for DeviceDriver.</summary>
             Driver = DeviceDriver,
+            /// <summary>Another name for DeviceDriver (kernel-mode drivers).</summary>
+            KernelMode = DeviceDriver,
+            /// <summary>Another name for Service (Win32 services).</summary>
+            Win32Service = Service,
         };
 
         /// <summary>

@@ -20,6 +20,11 @@ namespace Intel.PVT.Detection.Platform.PlatformLib
         public static readonly Guid HECI_FWU = new Guid("309DCDE8-CCB1-4062-8F78-600115A34327");
 
         /// <summary>
+        /// ME client that answers NFC information queries (the interface version).
+        /// </summary>
+        public static readonly Guid HECI_NFC_INFO = new Guid("D2DE1625-382D-417D-48A4-EFABBA8A1206");
+
+        /// <summary>
         /// GUID_NDIS_LAN_CLASS: the device interface class of network adapters.
         /// </summary>
         public static readonly Guid NDIS_LAN_CLASS = new Guid("AD498944-762F-11D0-8DCB-00C04FC3358C");

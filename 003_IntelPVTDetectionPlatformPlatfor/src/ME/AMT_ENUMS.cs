@@ -16,7 +16,9 @@ namespace Intel.PVT.Detection.Platform.PlatformLib.ME
     public enum AMT_BOOLEAN
     {
         AMT_FALSE = 0,
-        AMT_TRUE = 1
+        AMT_TRUE = 1,
+        /// <summary>Another name for AMT_TRUE.</summary>
+        TRUE = AMT_TRUE
     };
 
     /// <summary>
@@ -78,7 +80,9 @@ namespace Intel.PVT.Detection.Platform.PlatformLib.ME
         ImageType = 1,
         PV = 2,
         PlatformType = 3,
-        SKUType = 4
+        SKUType = 4,
+        /// <summary>Another name for SKUType.</summary>
+        SkuType = SKUType
     };
 
     public enum AMT_PLATFORMS
@@ -374,6 +378,16 @@ namespace Intel.PVT.Detection.Platform.PlatformLib.ME
         GreaterThan,
         Equal,
         LessOrEqual,
-        GreaterOrEqual
+        GreaterOrEqual,
+
+        /// <summary>
+        /// Other names of the members above, with the same values.
+        /// </summary>
+        LessThanOrEqual = LessOrEqual,
+        GreaterThanOrEqual = GreaterOrEqual,
+        LT = LessThan,
+        GT = GreaterThan,
+        LT_EQUAL = LessOrEqual,
+        GT_EQUAL = GreaterOrEqual
     }
 }

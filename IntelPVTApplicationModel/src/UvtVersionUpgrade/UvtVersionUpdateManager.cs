@@ -50,8 +50,7 @@ namespace Intel.PVT.ApplicationModel.UvtVersionUpgrade
         /// </summary>
         public void Initialize()
         {
-            ProgramDataUVTVersion = UVTVersion.Make(_request.TestInfoListInProgramData == null
-                ? null : _request.TestInfoListInProgramData.AppVersion);
+            ProgramDataUVTVersion = UVTVersion.Make(_request.TestInfoListInProgramData.AppVersion);
             CurrentUVTVersion = UVTVersion.PvtVersionInfo();
             Logger.Write(string.Format("Program data version {0}, tool version {1}", ProgramDataUVTVersion, CurrentUVTVersion),
                 THIS_MODULE, 3);
