@@ -168,7 +168,7 @@ namespace Intel.PVT.Tests
 
         #region fresh domain
 
-        private static void Report(string name, string value)
+        internal static void Report(string name, string value)
         {
             var read = (List<string>)AppDomain.CurrentDomain.GetData("read") ?? new List<string>();
             read.Add(name + "=" + value);
@@ -179,7 +179,7 @@ namespace Intel.PVT.Tests
         /// Runs job in a new AppDomain, with content (if any) written to a file whose path the job
         /// reads as the "file" datum, and returns what the job reported.
         /// </summary>
-        private static Dictionary<string, string> RunInFreshDomain(CrossAppDomainDelegate job, string content)
+        internal static Dictionary<string, string> RunInFreshDomain(CrossAppDomainDelegate job, string content)
         {
             string file = Path.GetTempFileName();
             AppDomain domain = AppDomain.CreateDomain("DetectionCoreTests", null, AppDomain.CurrentDomain.SetupInformation);

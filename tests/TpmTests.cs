@@ -1,82 +1,44 @@
+/*
+ * /TPM paths asked through the dispatcher as the conformance engine joins it, on simulation files
+ * that hold a TPM 2.0 or a TPM 1.2 platform: the ACPI table, the MMIO vendor ID and TXT status,
+ * and the recorded TPM command/response pairs. Commands are written out per the TCG formats, so a
+ * replay only matches when the library sends the same bytes. TPM is a singleton that cannot be
+ * reset and DetectionEngine's state is static, so each platform runs in a fresh AppDomain
+ * (DetectionCoreTests.RunInFreshDomain) and hands back each path's value or the exception its
+ * getter threw.
+ */
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Intel.PVT.Common.Exceptions;
+using System.Reflection;
+using System.Text;
 using Intel.PVT.Detection;
-using Intel.PVT.Detection.TpmModel;
-using TpmLib;
-using TpmLib.TddlAccess;
-using TpmLib.TpmObjModel;
+using Intel.PVT.DetectionEngineDispatcher;
 using Xunit;
 
 namespace Intel.PVT.Tests
 {
-    /// <summary>
-    /// TPM 1.2 and 2.0 values read through DetectionEngine.TpmCmdRsp from command/response pairs
-    /// recorded the way a simulation file holds them. Commands are written out per the TCG
-    /// formats, so a replay only matches when the library sends the same bytes.
-    /// </summary>
-    [Collection("DetectionEngine")]
     public class TpmTests
     {
         private const string OK = "00000000"; // TDDL_E_SUCCESS as the dump records it
+        private const string BAD_INDEX = "00000002"; // TPM_E_BADINDEX
+        private const string FAILED = "TestFailureException: ";
 
-        [Fact]
-        public void Tpm12VersionFlagsAndNvIndexComeFromRecordedPairs()
+        private static readonly string[] Paths =
         {
-            Replay(
-                Pair("TPM_CAP_VERSION_INFO", GetCap12(0x1A), Rsp12(true, 0x00, 0x30, 1, 2, 0, 0, 0x00, 0x02, 2, (byte)'I', (byte)'N', (byte)'T', (byte)'C', 0, 0)),
-                Pair("TPM_PERMANENT_FLAGS ", GetCap12(0x04, 0, 0, 1, 0x08), Rsp12(true, Flags(0x1F, 20, 1, 15))),
-                Pair("TPM_STCLEAR_FLAGS ", GetCap12(0x04, 0, 0, 1, 0x09), Rsp12(true, Flags(0x20, 5, 4))),
-                Pair("NV_PUBLIC_DATA_FOR_AUX_INDEX_50000002", GetCap12(0x11, 0x50, 0, 0, 2), Rsp12(true, NvDataPublic(0x50000002, 0xA000, 64))),
-                Pair("TPM_READ_DATA_AT_AUX_INDEX_50000002", NvRead12(0x50000002, 64), Rsp12(false, new byte[] { 0, 0, 0, 64 }.Concat(new byte[64]).ToArray())),
-                Pair("FAILED_TPM_READ_DATA_AT_AUX_INDEX_50000002", NvRead12(0x50000002, 65), Bytes(0x00, 0xC4, 0, 0, 0, 10, 0, 0, 0, 0x11), "00000001"));
-
-            TpmInfo.Flush();
-            ITpmInfo info = TpmInfo.Instance;
-            Assert.Equal(1, info.Version.VerMajor);
-            Assert.Equal(2, info.Version.VerMinor);
-            Assert.Equal(Tpm12Response.TpmRev103, info.Version.SpecRevision);
-            Assert.Equal("Intel(INTC)", info.Version.VendorFullName);
-            Assert.True(info.PermanentFlags.NvLocked);
-            Assert.True(info.PermanentFlags.Ownership);
-            Assert.False(info.PermanentFlags.DisableFlag);
-            Assert.True(info.StClearFlags.GlobalLock);
-            Assert.False(info.StClearFlags.Deactivated);
-
-            // The size the public data reports, and the size found by probing reads through submit.
-            var aux = info.GetAuxIndex(0x50000002);
-            Assert.Equal(64u, aux.IndexSizeRead);
-            Assert.Equal(64u, aux.IndexSizeCalc);
-            Assert.True(aux.PublicData.Permissions.TpmNvPerGloballock);
-            Assert.False(aux.PublicData.WriteDefine);
-            Assert.True(aux.IsIndexLocked(info.PermanentFlags.NvLocked, info.StClearFlags.GlobalLock));
-            Assert.False(aux.IsIndexLocked(true, false));
-        }
+            "/TPM/HWDetectedAndEnabledInBios", "/TPM/HwVendorID", "/TPM/DriverLoaded", "/TPM/BusType",
+            "/TPM/Vendor", "/TPM/TpmMajorVersion", "/TPM/TpmMinorVersion", "/TPM/SpecRevision",
+            // 1.2
+            "/TPM/Enabled", "/TPM/Activated", "/TPM/NvmLockedEx", "/TPM/AUX_Index/Size",
+            "/TPM/AUX5000003_IndexValid", "/TPM/AUX2or3_Index/Size", "/TPM/LCP_Index/Size",
+            // 2.0
+            "/TPM/TPM_2/SpecDayMonth", "/TPM/TPM_2/FirmwareVersion", "/TPM/TPM2_PS_Index/Size1C10103",
+            "/TPM/TPM2_PS_Index/WriteLock1C10103", "/TPM/TPM2_AUX_Index/Exists", "/TPM/TPM2_SGX_Index/Exists",
+            "/TPM/TPM2_PPI_Index/Exists",
+        };
 
         [Fact]
-        public void Tpm12FailuresReachTheCheckAsTheExceptionsItCatches()
-        {
-            Replay(
-                Pair("TPM_CAP_VERSION_INFO", GetCap12(0x1A), Rsp12(true, 0x00, 0x31, 1, 2, 0, 0, 0x00, 0x02, 2, 0, 0, 0, 0, 0, 0)),
-                Pair("NV_PUBLIC_DATA_FOR_AUX_INDEX_50000003", GetCap12(0x11, 0x50, 0, 0, 3), Bytes(0x00, 0xC4, 0, 0, 0, 10, 0, 0, 0, 2), TPM_RESULT.TPM_E_BADINDEX.ToString("X")));
-
-            TpmInfo.Flush();
-            Assert.Throws<DetectionException>(() => TpmInfo.Instance.Version); // wrong structure tag
-            var badIndex = Assert.Throws<TpmLibException>(() => TpmInfo.Instance.GetAuxIndex(0x50000003));
-            Assert.Equal((uint)TPM_RESULT.TPM_E_BADINDEX, badIndex.ErrorCode);
-            Assert.Throws<TpmLibException>(() => TpmInfo.Instance.StClearFlags); // not recorded
-
-            // On the hardware path the TDDL stand-in has no TPM to send to.
-            TPMFactory.Reset();
-            DetectionEngine.TpmCmdRsp = TPMFactory.GetTpmCmdRsp();
-            TpmInfo.Flush();
-            Assert.Throws<TpmLibException>(() => TpmInfo.Instance.Version);
-            TPMFactory.Reset();
-        }
-
-        [Fact]
-        public void Tpm20VersionAndNvReadPublicComeFromRecordedPairs()
+        public void Tpm20PlatformAnswersFromItsRecordedResponses()
         {
             var properties = new uint[]
             {
@@ -84,51 +46,168 @@ namespace Intel.PVT.Tests
             };
             var capReply = Bytes(0x01, 0, 0, 0, 6).Concat(Be((uint)properties.Length))
                 .Concat(properties.SelectMany((v, i) => Be(0x100u + (uint)i).Concat(Be(v)))).ToArray();
-            Replay(
+            var read = AskPaths(Platform("TPM2", 0x00050000,
                 Pair("TPM20_GET_CAP_ALL", Bytes(0x80, 0x01, 0, 0, 0, 0x16, 0, 0, 0x01, 0x7A, 0, 0, 0, 6, 0, 0, 0x01, 0, 0, 0, 0, 0x3F), Rsp20(capReply)),
-                Pair("TPM20_NV_READ_PUBLIC_PS_1C10103", NvReadPublic20(0x01C10103), Rsp20(NvPublic20(0x01C10103, 0x00040802, 70))));
+                Pair("TPM20_NV_READ_PUBLIC_PS_1C10103", NvReadPublic20(0x01C10103), Rsp20(NvPublic20(0x01C10103, 0x00040802, 70))),
+                Pair("TPM20_NV_READ_PUBLIC_AUX", NvReadPublic20(0x01800003), Bytes(0x80, 0x01, 0, 0, 0, 10, 0, 0, 0x01, 0x8B), "18B"),
+                Pair("TPM20_NV_READ_PUBLIC_SGX", NvReadPublic20(0x01800004), Bytes(0x80, 0x01, 0, 0, 0, 10, 0, 0))));
 
-            Tpm20Info.Flush();
-            var version = Tpm20Info.Instance.Version;
-            Assert.Equal(2, version.VerMajor);
-            Assert.Equal(0, version.VerMinor);
-            Assert.Equal(138, version.SpecRevision);
-            Assert.Equal("14 February", version.SpecDayMonth);
-            Assert.Equal("Intel(INTC)", version.VendorFullName);
-            Assert.Equal(0x000B000000000001UL, version.FirmwareVersion);
-
-            var ps = Tpm20Info.Instance.TPM20NVReadResponsePS1C10103;
-            Assert.True(ps.PSIndexExists);
-            Assert.Equal(0x000Bu, ps.PSIndexHashAlgorithm); // TPM_ALG_SHA256
-            Assert.Equal(70u, ps.PSIndexSize);
-            Assert.Equal(0x00040802UL, ps.PSIndexAttributes);
-            Assert.True(ps.PSIndexWriteLock);
+            Assert.Equal("True", read["/TPM/HWDetectedAndEnabledInBios"]);
+            Assert.Equal("32902", read["/TPM/HwVendorID"]); // 0x8086, the low half of FED40F00
+            Assert.Equal("True", read["/TPM/DriverLoaded"]);
+            Assert.Equal("TPM2 is enabled on SPI", read["/TPM/BusType"]);
+            Assert.Equal("Intel(INTC)", read["/TPM/Vendor"]);
+            Assert.Equal("2", read["/TPM/TpmMajorVersion"]);
+            Assert.Equal("0", read["/TPM/TpmMinorVersion"]);
+            Assert.Equal("138", read["/TPM/SpecRevision"]);
+            Assert.Equal("14 February", read["/TPM/TPM_2/SpecDayMonth"]); // day 45
+            Assert.Equal(0x000B000000000001UL.ToString(), read["/TPM/TPM_2/FirmwareVersion"]);
+            Assert.Equal("70", read["/TPM/TPM2_PS_Index/Size1C10103"]);
+            Assert.Equal("True", read["/TPM/TPM2_PS_Index/WriteLock1C10103"]);
+            // A TPM_RC_HANDLE reply and a missing reply both mean the index is absent; a reply
+            // cut short is TPM.cs's own failure.
+            Assert.Equal("False", read["/TPM/TPM2_AUX_Index/Exists"]);
+            Assert.Equal("False", read["/TPM/TPM2_PPI_Index/Exists"]);
+            Assert.Equal(FAILED + "Failed to determine SGX Index exists.", read["/TPM/TPM2_SGX_Index/Exists"]);
+            // A 1.2 query on a 2.0 platform
+            Assert.StartsWith(FAILED, read["/TPM/Enabled"]);
         }
 
         [Fact]
-        public void Tpm20ErrorReplyMeansAbsentAndAMalformedOneFails()
+        public void Tpm12PlatformAnswersFromItsRecordedResponses()
         {
-            Replay(
-                Pair("TPM20_NV_READ_PUBLIC_AUX", NvReadPublic20(0x01800003), Bytes(0x80, 0x01, 0, 0, 0, 10, 0, 0, 0x01, 0x8B), "18B"),
-                Pair("TPM20_NV_READ_PUBLIC_SGX", NvReadPublic20(0x01800004), Bytes(0x80, 0x01, 0, 0, 0, 10, 0, 0)));
+            var read = AskPaths(Platform("TCPA", 0x00010000,
+                Pair("TPM_CAP_VERSION_INFO", GetCap12(0x1A), Rsp12(true, 0x00, 0x30, 1, 2, 0, 0, 0x00, 0x02, 2, (byte)'I', (byte)'N', (byte)'T', (byte)'C', 0, 0)),
+                Pair("TPM_PERMANENT_FLAGS ", GetCap12(0x04, 0, 0, 1, 0x08), Rsp12(true, Flags(0x1F, 20, 1, 15))),
+                Pair("TPM_STCLEAR_FLAGS ", GetCap12(0x04, 0, 0, 1, 0x09), Rsp12(true, Flags(0x1F, 5))), // the tag of the permanent flags
+                Pair("NV_PUBLIC_DATA_FOR_AUX_INDEX_50000002", GetCap12(0x11, 0x50, 0, 0, 2), Rsp12(true, NvDataPublic(0x50000002, 0xA000, 64))),
+                Pair("TPM_READ_DATA_AT_AUX_INDEX_50000002", NvRead12(0x50000002, 64), Rsp12(false, new byte[] { 0, 0, 0, 64 }.Concat(new byte[64]).ToArray())),
+                Pair("FAILED_TPM_READ_DATA_AT_AUX_INDEX_50000002", NvRead12(0x50000002, 65), Bytes(0x00, 0xC4, 0, 0, 0, 10, 0, 0, 0, 0x11), "00000001"),
+                Pair("NV_PUBLIC_DATA_FOR_AUX_INDEX_50000003", GetCap12(0x11, 0x50, 0, 0, 3), Bytes(0x00, 0xC4, 0, 0, 0, 10, 0, 0, 0, 2), BAD_INDEX),
+                Pair("NV_PUBLIC_DATA_FOR_LCP_INDEX_50000001", GetCap12(0x11, 0x50, 0, 0, 1), Bytes(0x00, 0xC4, 0, 0, 0, 10, 0, 0, 0, 2), BAD_INDEX)));
 
-            Tpm20Info.Flush();
-            Assert.False(Tpm20Info.Instance.TPM20NVReadResponseAUX.AuxIndexExists); // TPM_RC_HANDLE
-            Assert.Throws<TestFailureException>(() => Tpm20Info.Instance.TPM20NVReadResponseSGX);
-            // No recorded reply: the null response is what TPM.cs reads as "index absent".
-            Assert.Throws<ArgumentNullException>(() => Tpm20Info.Instance.TPM20NVReadResponsePPI);
+            Assert.Equal("True", read["/TPM/HWDetectedAndEnabledInBios"]);
+            Assert.Equal("True", read["/TPM/DriverLoaded"]);
+            Assert.Equal("TPM1 is enabled on LPC", read["/TPM/BusType"]);
+            Assert.Equal("Intel(INTC)", read["/TPM/Vendor"]);
+            Assert.Equal("1", read["/TPM/TpmMajorVersion"]);
+            Assert.Equal("2", read["/TPM/TpmMinorVersion"]);
+            Assert.Equal("103", read["/TPM/SpecRevision"]); // spec level 2, errata 2
+            Assert.Equal("True", read["/TPM/Enabled"]);
+            Assert.Equal("True", read["/TPM/NvmLockedEx"]);
+            // The size the public data reports equals the size found by probing reads.
+            Assert.Equal("64", read["/TPM/AUX_Index/Size"]);
+            // AUX3 answers TPM_E_BADINDEX: not valid, so AUX2or3 falls back to AUX2; the same
+            // answer for the LCP index fails the size query.
+            Assert.Equal("False", read["/TPM/AUX5000003_IndexValid"]);
+            Assert.Equal("64", read["/TPM/AUX2or3_Index/Size"]);
+            Assert.Equal(FAILED + "Unable to extract LCP Index information from TPM.", read["/TPM/LCP_Index/Size"]);
+            // Flags under a wrong structure tag: TPM.cs rewraps only library errors, so the
+            // validator's DetectionException comes through as it is.
+            Assert.StartsWith("DetectionException: ", read["/TPM/Activated"]);
+            // A 2.0 query on a 1.2 platform
+            Assert.StartsWith(FAILED, read["/TPM/TPM_2/SpecDayMonth"]);
         }
 
-        private static void Replay(params TPMData[] pairs)
+        #region the job run in the fresh domain
+
+        private static Dictionary<string, string> AskPaths(string simFile)
         {
-            TPMFactory.Reset();
-            DetectionEngine.TpmCmdRsp = TPMFactory.GetTpmCmdRsp(pairs.ToList());
+            Dictionary<string, string> read = DetectionCoreTests.RunInFreshDomain(AskPathsInDomain, simFile);
+            string error;
+            Assert.False(read.TryGetValue("initialize", out error), error);
+            return read;
         }
 
-        private static TPMData Pair(string cmdType, byte[] cmd, byte[] rsp, string success = OK)
+        private static void AskPathsInDomain()
         {
-            return new TPMData(cmdType, new TableData(cmd), new TableData(rsp), success);
+            try
+            {
+                DetectionEngine.InitializeInterfaces((string)AppDomain.CurrentDomain.GetData("file"));
+            }
+            catch (Exception e)
+            {
+                // The project's exceptions are not serializable and cannot cross back; report it.
+                DetectionCoreTests.Report("initialize", e.ToString());
+                return;
+            }
+            var dispatcher = new DetectionEngineDispatcher.DetectionEngineDispatcher();
+            dispatcher.AddDetector(new SystemInstrumentationDetector());
+            foreach (string path in Paths)
+            {
+                try
+                {
+                    DetectionCoreTests.Report(path, dispatcher.DetectIngredient<string>(path));
+                }
+                catch (Exception e)
+                {
+                    Exception thrown = e is TargetInvocationException ? e.InnerException : e;
+                    DetectionCoreTests.Report(path, thrown.GetType().Name + ": " + thrown.Message);
+                }
+            }
         }
+
+        #endregion
+
+        #region simulation file
+
+        /// <summary>
+        /// A platform with one TPM ACPI table (TCPA or TPM2), the vendor ID 8086 at FED40F00, the
+        /// TXT status register at FED30000 and the given TPMData elements; the MCFG table and one
+        /// PCI device keep PCI config space off the hardware path.
+        /// </summary>
+        private static string Platform(string acpiTable, uint txtStatus, params string[] pairs)
+        {
+            var table = Encoding.ASCII.GetBytes(acpiTable).Concat(Bytes(36, 0, 0, 0)).Concat(new byte[28]).ToArray();
+            return @"<?xml version=""1.0"" encoding=""utf-8""?>
+<PlatformDumpContainer>
+	<AcpiTables>
+		<AcpiTable TableName=""" + acpiTable + @""">
+			<Data numBytes=""36"">" + Hex(table) + @"</Data>
+		</AcpiTable>
+		<AcpiTable TableName=""MCFG"">
+			<Data numBytes=""60"">
+				4D 43 46 47 3C 00 00 00 01 76 49 4E 54 45 4C 20
+				4B 42 4C 2D 55 4C 54 20 01 00 00 00 49 4E 54 4C
+				27 05 16 20 00 00 00 00 00 00 00 00 00 00 00 E0
+				00 00 00 00 00 00 00 FF 00 00 00 00
+			</Data>
+		</AcpiTable>
+	</AcpiTables>
+	<PciConfig>
+		<PCIDevice Seg=""0"" Bus=""0"" Dev=""31"" Function=""0"">
+			<Description DeviceId=""9D58"" VendorId=""8086"" />
+			<Data numBytes=""16"">86 80 58 9D 07 00 10 02 21 00 01 06 00 00 00 00</Data>
+		</PCIDevice>
+	</PciConfig>
+	<ChipsetMMIORegisters>
+		<Mmio_32 Address=""FED40F00"" Value=""15D18086"" Name=""TPM hardware Vendor ID"" />
+		<Mmio_32 Address=""FED30000"" Value=""" + txtStatus.ToString("X") + @""" Name=""TXT_STS_FTIF"" />
+	</ChipsetMMIORegisters>
+	<TPMCommandResponsePairs>
+" + string.Concat(pairs) + @"	</TPMCommandResponsePairs>
+</PlatformDumpContainer>";
+        }
+
+        /// <summary>
+        /// One recorded command and response, as TPMData writes it
+        /// </summary>
+        private static string Pair(string cmdType, byte[] cmd, byte[] rsp, string success = OK)
+        {
+            return "\t\t<TPMData CmdType=\"" + cmdType + "\" Success=\"" + success + "\">\n" +
+                   "\t\t\t<CmdBuff>" + Hex(cmd) + "</CmdBuff>\n" +
+                   "\t\t\t<RspBuff>" + Hex(rsp) + "</RspBuff>\n" +
+                   "\t\t</TPMData>\n";
+        }
+
+        private static string Hex(byte[] bytes)
+        {
+            return string.Join(" ", bytes.Select(b => b.ToString("X2")));
+        }
+
+        #endregion
+
+        #region TPM commands and responses
 
         private static byte[] Bytes(params int[] values)
         {
@@ -211,5 +290,7 @@ namespace Intel.PVT.Tests
                 .Concat(Bytes(dataSize >> 8, dataSize & 0xFF)).ToArray();
             return Bytes(0, nvPublic.Length).Concat(nvPublic).Concat(Bytes(0, 34, 0x00, 0x0B)).Concat(new byte[32]).ToArray();
         }
+
+        #endregion
     }
 }

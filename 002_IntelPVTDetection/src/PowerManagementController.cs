@@ -3,9 +3,9 @@
  * whether that function is hidden (its vendor ID reads all ones) and the addresses of the PMC
  * registers that the Security, SPI and memory-range checks and the platform dump read under
  * PWRMBASE: GEN_PMCON_B at +1024h and Set_Strap Msg Lock (SSML) at +104Ch. PWRMBASE is read from
- * the function's configuration space with the offset and mask of the PCH family, as
- * MemRangeCreatorPwrmBase reads it. Nothing is cached: each property reads again through
- * DetectionEngine, so the one shared instance follows the simulation or hardware source in use.
+ * the function's configuration space at the offset of the PCH family. Nothing is cached: each
+ * property reads again through DetectionEngine, so the one shared instance follows the simulation
+ * or hardware source in use.
  */
 using Intel.PVT.Common;
 using Intel.PVT.Detection.Platform.PlatformLib.PciExpress;
@@ -26,14 +26,12 @@ namespace Intel.PVT.Detection
         private const ushort INVALID_VENDOR_ID = 0xFFFF;
 
         /// <summary>
-        /// PWRMBASE offset and mask in D31:F2: 0x48 with bits 31:12, or 0x10 on Cannon Point and
-        /// Comet Point, with bits 31:13 on their H parts and bits 30:12 on their LP parts.
+        /// PWRMBASE offset in D31:F2, 0x48, or 0x10 on Cannon Point and Comet Point (the offsets
+        /// Security.GetPwrmConfigRegister reads); the mask clears the BAR's low attribute bits.
         /// </summary>
         private const uint REGOFFSET_PWRMBASE = 0x48;
         private const uint REGOFFSET_PWRMBASE_CANNON_POINT = 0x10;
         private const uint PWRMBASE_MASK = 0xFFFFF000;
-        private const uint PWRMBASE_MASK_H = 0xFFFFE000;
-        private const uint PWRMBASE_MASK_LP = 0x7FFFF000;
 
         private const ulong PWRM_OFFSET_GEN_PMCON_B = 0x1024;
         private const ulong PWRM_OFFSET_SSML = 0x104C;
@@ -102,19 +100,8 @@ namespace Intel.PVT.Detection
             get
             {
                 GenericPch pch = PchFactory.GetPch();
-                uint offset = REGOFFSET_PWRMBASE;
-                uint mask = PWRMBASE_MASK;
-                if (pch.IsCannonPointHPch || pch.IsCometPointHPch)
-                {
-                    offset = REGOFFSET_PWRMBASE_CANNON_POINT;
-                    mask = PWRMBASE_MASK_H;
-                }
-                else if (pch.IsCannonPointLpPch || pch.IsCometPointLpPch)
-                {
-                    offset = REGOFFSET_PWRMBASE_CANNON_POINT;
-                    mask = PWRMBASE_MASK_LP;
-                }
-                return DetectionEngine.PciExpressCfg.GetPciRegVal32(PowerManagementControllerBdf, offset) & mask;
+                uint offset = pch.IsCannonPointPch || pch.IsCometPointPch ? REGOFFSET_PWRMBASE_CANNON_POINT : REGOFFSET_PWRMBASE;
+                return DetectionEngine.PciExpressCfg.GetPciRegVal32(PowerManagementControllerBdf, offset) & PWRMBASE_MASK;
             }
         }
 

@@ -12,7 +12,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using Intel.PVT.Detection;
 using Intel.PVT.Detection.Platform.PlatformLib.ME;
-using Intel.PVT.Detection.Platform.PlatformLib.ME.AmtCmdRspStructures;
+using static Intel.PVT.Detection.Platform.PlatformLib.ME.AmtCmdRspStructures;
 
 namespace PlatformDump
 {

@@ -357,7 +357,7 @@ namespace PlatformDump
                     // That value is used for the address label below and is overwritten for each
                     // device.
                     var hccParamsValue = CPU.Instance.getHccParams(hcidevice, USBBASE_BAR_OFFSET, HCCPARAMS_OFFSET,
-                        ref hciBase);
+                        out hciBase);
                     hciRegisterList.Add(new Mmio32(hciBase + HCCPARAMS_OFFSET, hccParamsValue,
                         "EHCI Host Controller Capability Parameters for device with " + BdfStringWithoutCommaorParenthesis(hcidevice.Bdf.AsString())));
                 }
@@ -388,7 +388,7 @@ namespace PlatformDump
                     if (hciDevice.IsEnabled)
                     {
                         var hccParamsValue = CPU.Instance.getHccParams(hciDevice, USBBASE_BAR_OFFSET, X_HCIHCCPARAMS_OFFSET,
-                            ref hciBase);
+                            out hciBase);
                         hciRegisterList.Add(new Mmio32(hciBase + X_HCIHCCPARAMS_OFFSET, hccParamsValue,
                             "xHCI Host Controller Capability Parameters for device with " + BdfStringWithoutCommaorParenthesis(hciDevice.Bdf.AsString())));
                         // The extended capability offset is given in dwords, so it is shifted left

@@ -31,7 +31,7 @@ using Intel.PVT.Detection.Driver.DriverLib.PciBus;
 using Intel.PVT.Detection.Platform.PlatformLib.PciExpress;
 using Intel.PVT.Detection.Platform.PlatformLib;
 using Intel.PVT.Detection.Platform.PlatformLib.Usb;
-using Intel.PVT.Detection.Platform.PlatformLib.AcpiNamespaceParser;
+using static Intel.PVT.Detection.Platform.PlatformLib.AcpiNamespaceParser;
 using Intel.PVT.Detection.Platform.PlatformLib.USB;
 using Intel.PVT.Detection.Platform.PlatformLib.Acpi;
 using Intel.PVT.Detection.Platform.PlatformLib.Authenticate;
@@ -46,7 +46,6 @@ using Intel.PVT.Detection.Platform.PlatformLib.NIC;
 using Intel.PVT.Detection.Platform.PlatformLib.OsData;
 using Intel.PVT.Detection.Platform.PlatformLib.ThunderboltData;
 using Intel.PVT.Detection.PCH;
-using Intel.PVT.Detection.Device;
 
 namespace PlatformDump
 {

@@ -16,6 +16,7 @@ using Microsoft.Practices.EnterpriseLibrary.Logging;
 using TpmLib;
 using TpmLib.TddlAccess;
 using TpmLib.TpmObjModel;
+using TpmModel = Intel.PVT.Detection.TpmModel;
 
 namespace PlatformDump
 {
@@ -78,15 +79,15 @@ namespace PlatformDump
             {
                 // Tpm1 uses the older command buffers, while Tpm2 and PTT share the newer command
                 // set and its reply parsing.
-                if (TPM.Instance.TpmType == TPM.TpmPresentAndType.Tpm1)
+                if (TPM.Instance.TpmType == TPM.TpmPresentAndType.TPM1)
                 {
                     p_tpmData = BuildTpm1CmdRspList();
                 }
-                else if (TPM.Instance.TpmType == TPM.TpmPresentAndType.Tpm2 || TPM.Instance.TpmType == TPM.TpmPresentAndType.PTT)
+                else if (TPM.Instance.TpmType == TPM.TpmPresentAndType.TPM2 || TPM.Instance.TpmType == TPM.TpmPresentAndType.PTT)
                 {
                     p_tpmData = BuildTpm2CmdRspList();
                 }
-                else if (TPM.Instance.TpmType == TPM.TpmPresentAndType.None)
+                else if (TPM.Instance.TpmType == TPM.TpmPresentAndType.NoTPM)
                 {
                     Logger.Write("No Tpm present on the system");
                     // Null here, unlike an empty list, marks that no chip was found.

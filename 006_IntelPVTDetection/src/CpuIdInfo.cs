@@ -563,7 +563,8 @@ namespace Intel.PVT.Detection
                 /// Lays the four registers end to end in the order A, B, C, D, each as four bytes
                 /// in BitConverter's machine byte order. It then decodes the 16 bytes as ASCII and
                 /// trims trailing NUL characters, so a string shorter than 16 bytes loses its zero
-                /// padding.
+                /// padding. Other control characters (leaf 0's EAX) are left out: XML has no place
+                /// for them.
                 /// </summary>
                 private string AxBxCxDxToAscii()
                 {
@@ -573,7 +574,7 @@ namespace Intel.PVT.Detection
                     Array.Copy(BitConverter.GetBytes(B), 0, values, 4, 4);
                     Array.Copy(BitConverter.GetBytes(C), 0, values, 8, 4);
                     Array.Copy(BitConverter.GetBytes(D), 0, values, 12, 4);
-                    return enc.GetString(values).TrimEnd("\0".ToCharArray());
+                    return new string(Array.FindAll(enc.GetString(values).TrimEnd("\0".ToCharArray()).ToCharArray(), c => c >= ' '));
                 }
 
                 /// <summary>

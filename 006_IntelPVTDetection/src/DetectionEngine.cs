@@ -449,9 +449,9 @@ namespace Intel.PVT.Detection
 
         private static void InitPciConfig()
         {
-            // Takes the last ACPI table named MCFG when the input holds several; the explicit cast
-            // throws InvalidCastException if that entry is not an McfgTable.
-            McfgTable pcieTable = (McfgTable)SimulationInput.AcpiTables.Where(acpiTable => acpiTable.TableName == "MCFG").LastOrDefault();
+            // Takes the first ACPI table named MCFG when the input holds several, as AcpiApiSim and
+            // the dump do; the explicit cast throws InvalidCastException if it is not an McfgTable.
+            McfgTable pcieTable = (McfgTable)SimulationInput.AcpiTables.Where(acpiTable => acpiTable.TableName == "MCFG").FirstOrDefault();
 
             if (pcieTable != null)
             {

@@ -46,6 +46,14 @@ namespace Intel.PVT.Detection
             CpuHyperThreadId = threadId;
         }
 
+        /// <summary>
+        /// A package-level record: core and thread are uint.MaxValue, so WriteXml leaves them out.
+        /// </summary>
+        public MSR(uint address, string name, ulong value, uint packageId)
+            : this(address, name, value, packageId, uint.MaxValue, uint.MaxValue)
+        {
+        }
+
         public MSR()
         {
 
