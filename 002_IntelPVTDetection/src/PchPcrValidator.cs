@@ -32,7 +32,6 @@ namespace Intel.PVT.Detection
         private const uint REGOFFSET_SBREG_BAR_LOW = 0x10;
         private const uint REGOFFSET_SBREG_BAR_HIGH = 0x14;
         private const uint SBREG_BAR_MASK = 0xFF000000;
-        private const ushort INVALID_VENDOR_ID = 0xFFFF;
 
         private const byte PID_DMI = 0xEF;
         private const byte PID_DMI_CANNON_POINT = 0x88;
@@ -72,7 +71,7 @@ namespace Intel.PVT.Detection
         {
             ushort vendorId = DetectionEngine.PciExpressCfg.GetPciRegVal16(_p2sbBdf, 0x00);
             Logger.Write(string.Format("P2SB vendor ID = 0x{0:X}", vendorId), THIS_MODULE, (int)LogLevel.DBG);
-            return vendorId == INVALID_VENDOR_ID;
+            return vendorId == PciExDevice.INVALID_PCI_VENDOR_ID;
         }
 
         /// <summary>
@@ -90,20 +89,7 @@ namespace Intel.PVT.Detection
         /// <exception cref="DetectionException">the PCH has no PCR space, or P2SB stays hidden</exception>
         public uint GetPchPcrValue(PCRDeviceType deviceType)
         {
-            using (new Tracer(THIS_MODULE))
-            {
-                byte portId;
-                uint register;
-                int bit;
-                bool passWhenSet;
-                GetTarget(deviceType, out portId, out register, out bit, out passWhenSet);
-
-                TargetRegister = register;
-                P2SbRegAddress = GetSbregBar() | ((ulong)portId << 16) | register;
-                uint value = DetectionEngine.Mmio.MMIoRead_32(P2SbRegAddress);
-                Logger.Write(string.Format("PCR[{0}] + 0x{1:X} at 0x{2:X} = 0x{3:X}", deviceType, register, P2SbRegAddress, value), THIS_MODULE, (int)LogLevel.DBG);
-                return value;
-            }
+            return ReadPcr(GetTarget(deviceType));
         }
 
         /// <summary>
@@ -112,20 +98,27 @@ namespace Intel.PVT.Detection
         /// </summary>
         public bool CheckPchPrivateConfigRegisterBit(PCRDeviceType deviceType)
         {
-            byte portId;
-            uint register;
-            int bit;
-            bool passWhenSet;
-            GetTarget(deviceType, out portId, out register, out bit, out passWhenSet);
-
-            bool isSet = ((GetPchPcrValue(deviceType) >> bit) & 0x1) == 0x1;
-            return isSet == passWhenSet;
+            PcrTarget target = GetTarget(deviceType);
+            bool isSet = ((ReadPcr(target) >> target.Bit) & 0x1) == 0x1;
+            return isSet == target.PassWhenSet;
         }
 
         /// <summary>
-        /// Port, register, bit and passing state of a target on the current PCH
+        /// One PCR lock bit: where it is and which state passes
         /// </summary>
-        private void GetTarget(PCRDeviceType deviceType, out byte portId, out uint register, out int bit, out bool passWhenSet)
+        private sealed class PcrTarget
+        {
+            public PCRDeviceType Type;
+            public byte PortId;
+            public uint Register;
+            public int Bit;
+            public bool PassWhenSet;
+        }
+
+        /// <summary>
+        /// The target's register and lock bit on the current PCH
+        /// </summary>
+        private PcrTarget GetTarget(PCRDeviceType deviceType)
         {
             bool cannonOrLater = _pch.IsCannonPointPch || _pch.IsCometPointPch;
             if (!cannonOrLater && !_pch.IsSunrisePointPch && !_pch.IsKabyPointPch && !_pch.IsLewisburgPch)
@@ -136,23 +129,26 @@ namespace Intel.PVT.Detection
             switch (deviceType)
             {
                 case PCRDeviceType.DMI:
-                    portId = cannonOrLater ? PID_DMI_CANNON_POINT : PID_DMI;
-                    register = PCR_DMI_GCS;
-                    bit = PCR_DMI_GCS_BILD;
-                    passWhenSet = true;
-                    break;
+                    return new PcrTarget { Type = deviceType, PortId = cannonOrLater ? PID_DMI_CANNON_POINT : PID_DMI, Register = PCR_DMI_GCS, Bit = PCR_DMI_GCS_BILD, PassWhenSet = true };
                 case PCRDeviceType.RTC:
-                    portId = PID_RTC;
-                    register = PCR_RTC_RC;
-                    bit = PCR_RTC_RC_BILD;
-                    passWhenSet = true;
-                    break;
+                    return new PcrTarget { Type = deviceType, PortId = PID_RTC, Register = PCR_RTC_RC, Bit = PCR_RTC_RC_BILD, PassWhenSet = true };
                 default:
-                    portId = PID_ESPISPI;
-                    register = PCR_SPI_SSEQ;
-                    bit = PCR_SPI_SSEQ_ENABLE;
-                    passWhenSet = false;
-                    break;
+                    return new PcrTarget { Type = deviceType, PortId = PID_ESPISPI, Register = PCR_SPI_SSEQ, Bit = PCR_SPI_SSEQ_ENABLE, PassWhenSet = false };
+            }
+        }
+
+        /// <summary>
+        /// Reads the target's register and records its address and offset.
+        /// </summary>
+        private uint ReadPcr(PcrTarget target)
+        {
+            using (new Tracer(THIS_MODULE))
+            {
+                TargetRegister = target.Register;
+                P2SbRegAddress = GetSbregBar() | ((ulong)target.PortId << 16) | target.Register;
+                uint value = DetectionEngine.Mmio.MMIoRead_32(P2SbRegAddress);
+                Logger.Write(string.Format("PCR[{0}] + 0x{1:X} at 0x{2:X} = 0x{3:X}", target.Type, target.Register, P2SbRegAddress, value), THIS_MODULE, (int)LogLevel.DBG);
+                return value;
             }
         }
 

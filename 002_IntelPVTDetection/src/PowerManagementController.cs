@@ -23,7 +23,6 @@ namespace Intel.PVT.Detection
 
         private const byte PMC_DEVICE = 0x1F;
         private const byte PMC_FUNCTION = 0x02;
-        private const ushort INVALID_VENDOR_ID = 0xFFFF;
 
         /// <summary>
         /// PWRMBASE offset in D31:F2, 0x48, or 0x10 on Cannon Point and Comet Point (the offsets
@@ -87,7 +86,7 @@ namespace Intel.PVT.Detection
                 {
                     ushort vendorId = DetectionEngine.PciExpressCfg.GetPciRegVal16(PowerManagementControllerBdf, 0x00);
                     Logger.Write(string.Format("PMC vendor ID = 0x{0:X}", vendorId), THIS_MODULE, (int)LogLevel.DBG);
-                    return vendorId == INVALID_VENDOR_ID;
+                    return vendorId == PciExDevice.INVALID_PCI_VENDOR_ID;
                 }
             }
         }
