@@ -1,0 +1,202 @@
+/*
+ * The platform dump's jobs: on a DetectionEngine set up from a simulation file, the dump writes
+ * PlatformDump.xml, each section saying whether its API was simulated, and that file loads back
+ * as a simulation file whose Sim objects answer what the first ones answered. The file has two
+ * MCFG tables (the dump keeps the one PCI uses), no SPI flash (the dump writes an empty SFDP
+ * blob) and no I/O ports the dump can find (it writes an empty IORegisters section).
+ * DetectionEngine's state is static, so each side runs in a fresh AppDomain (DetectionCoreTests).
+ */
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using Intel.PVT.Detection;
+using Intel.PVT.Detection.Chuck;
+using Intel.PVT.Detection.Platform.PlatformLib.PciExpress;
+using PlatformDump;
+using Xunit;
+
+namespace Intel.PVT.Tests
+{
+    public class PlatformDumpTests
+    {
+        // Kaby Lake U, one package of two cores with two threads, Sunrise Point-LP LPC bridge.
+        // MCFG 1: base E0000000, buses 0-FF; MCFG 2: base F8000000, buses 0-3F. TXT: the heap ends
+        // at DPR (7F000000 - 100000 = 7EF00000), so the dump also takes the BiosOSData range.
+        private const string SimFile = @"<?xml version=""1.0"" encoding=""utf-8""?>
+<PlatformDumpContainer>
+	<AcpiTables>
+		<AcpiTable TableName=""MCFG"">
+			<Data numBytes=""60"">
+				4D 43 46 47 3C 00 00 00 01 76 49 4E 54 45 4C 20
+				4B 42 4C 2D 55 4C 54 20 01 00 00 00 49 4E 54 4C
+				27 05 16 20 00 00 00 00 00 00 00 00 00 00 00 E0
+				00 00 00 00 00 00 00 FF 00 00 00 00
+			</Data>
+		</AcpiTable>
+		<AcpiTable TableName=""MCFG"">
+			<Data numBytes=""60"">
+				4D 43 46 47 3C 00 00 00 01 1E 49 4E 54 45 4C 20
+				4B 42 4C 2D 55 4C 54 20 01 00 00 00 49 4E 54 4C
+				27 05 16 20 00 00 00 00 00 00 00 00 00 00 00 F8
+				00 00 00 00 00 00 00 3F 00 00 00 00
+			</Data>
+		</AcpiTable>
+		<AcpiTable TableName=""HPET"">
+			<Data numBytes=""56"">
+				48 50 45 54 38 00 00 00 01 0E 49 4E 54 45 4C 20
+				4B 42 4C 2D 55 4C 54 20 01 00 00 00 49 4E 54 4C
+				27 05 16 20 01 A2 86 80 00 40 00 00 00 00 D0 FE
+				00 00 00 00 00 80 00 00
+			</Data>
+		</AcpiTable>
+	</AcpiTables>
+	<SMBIOSTables MajorVersion=""3"" MinorVersion=""0"">
+		<SMBIOSTable TableType=""0"">
+			<Data numBytes=""25"">
+				00 12 00 00 01 00 00 F0 00 00 00 00 00 00 00 00
+				00 00 49 6E 74 65 6C 00 00
+			</Data>
+		</SMBIOSTable>
+		<SMBIOSTable TableType=""1"">
+			<Data numBytes=""19"">
+				01 08 01 00 01 02 00 00 49 6E 74 65 6C 00 50 56 54 00 00
+			</Data>
+		</SMBIOSTable>
+	</SMBIOSTables>
+	<PciConfig>
+		<PCIDevice Seg=""0"" Bus=""0"" Dev=""0"" Function=""0"">
+			<Description DeviceId=""5904"" VendorId=""8086"" />
+			<Data numBytes=""16"">
+				86 80 04 59 06 00 90 20 02 00 00 06 00 00 00 00
+			</Data>
+		</PCIDevice>
+		<PCIDevice Seg=""0"" Bus=""0"" Dev=""31"" Function=""0"">
+			<Description DeviceId=""9D58"" VendorId=""8086"" />
+			<Data numBytes=""16"">
+				86 80 58 9D 07 00 10 02 21 00 01 06 00 00 80 00
+			</Data>
+		</PCIDevice>
+	</PciConfig>
+	<TXTStructureData>
+		<Mmio_64 Address=""FED30270"" Value=""7EE00000"" Name=""SINIT.BASE"" />
+		<Mmio_32 Address=""FED30278"" Value=""30000"" Name=""SINIT.Size"" />
+		<Mmio_64 Address=""FED30300"" Value=""7EF00000"" Name=""HEAP.BASE"" />
+		<Mmio_64 Address=""FED30308"" Value=""100000"" Name=""HEAP.SIZE"" />
+		<Mmio_32 Address=""FED30330"" Value=""7F000005"" Name=""DPR"" />
+		<Mmio_Range Address=""7EF00000"" Name=""BiosOSData"">
+			<Data numBytes=""16"">
+				10 00 00 00 00 00 00 00 01 02 03 04 05 06 07 08
+			</Data>
+		</Mmio_Range>
+	</TXTStructureData>
+	<ChipsetMMIORegisters>
+		<Mmio_32 Address=""FED40F00"" Value=""15D18086"" Name=""TPM hardware Vendor ID"" />
+	</ChipsetMMIORegisters>
+	<CpuIdInfo>
+		<CpuPackage Package=""0"">
+			<CpuId Function=""0"" Ecx_Input=""0"" EAX=""16"" EBX=""756E6547"" ECX=""6C65746E"" EDX=""49656E69"" />
+			<CpuId Function=""1"" Ecx_Input=""0"" EAX=""806E9"" EBX=""2100800"" ECX=""7FFAFBBF"" EDX=""BFEBFBFF"" />
+		</CpuPackage>
+	</CpuIdInfo>
+	<MSRs>
+		<MSR CpuPackage=""0"" Address=""CE"" Value=""80838F11900"" MSR_Name=""PLATFORM_INFO"" />
+		<MSR CpuPackage=""0"" Core=""0"" Thread=""0"" Address=""3A"" Value=""5"" MSR_Name=""IA32_FEATURE_CONTROL"" />
+		<MSR CpuPackage=""0"" Core=""0"" Thread=""1"" Address=""3A"" Value=""5"" MSR_Name=""IA32_FEATURE_CONTROL"" />
+		<MSR CpuPackage=""0"" Core=""1"" Thread=""0"" Address=""3A"" Value=""5"" MSR_Name=""IA32_FEATURE_CONTROL"" />
+		<MSR CpuPackage=""0"" Core=""1"" Thread=""1"" Address=""3A"" Value=""1"" MSR_Name=""IA32_FEATURE_CONTROL"" />
+	</MSRs>
+</PlatformDumpContainer>";
+
+        [Fact]
+        public void DumpLoadsBackAndAnswersTheSameValues()
+        {
+            Dictionary<string, string> first = DetectionCoreTests.RunInFreshDomain(ReadAndDump, SimFile);
+            string dump = File.ReadAllText(first["dump"]);
+            File.Delete(first["dump"]);
+            first.Remove("dump");
+            Dictionary<string, string> reloaded = DetectionCoreTests.RunInFreshDomain(Read, dump);
+
+            // The first side answers from the file (PCI from the first MCFG), not from fallbacks.
+            Assert.Equal("FF", first["PCI end bus"]);
+            Assert.Equal("1", first["MSR 3A of thread 3"]);
+            Assert.Equal("4030201", first["MMIO 7EF00008"]);
+            Assert.Equal("2", first["dump re-enumerated PCI devices"]);
+            foreach (var pair in first.Where(p => !p.Key.StartsWith("dump ")))
+            {
+                Assert.Equal(pair.Key + "=" + pair.Value, pair.Key + "=" + reloaded[pair.Key]);
+            }
+
+            string[] simulated = first["dump simulated sections"].Split(' ');
+            foreach (string section in new[] { "AcpiTables", "SMBIOSTables", "PciConfig", "TXTStructureData", "ChipsetMMIORegisters", "MSRs" })
+            {
+                Assert.Contains(section, simulated);
+            }
+            Assert.DoesNotContain("IORegisters", simulated);
+        }
+
+        #region jobs run in the fresh domain
+
+        private static void ReadAndDump()
+        {
+            Read();
+            // As the engine does for /notb: no Thunderbolt force-power and its five-second wait.
+            DetectionEngine.TbApi.IsThunderboltForcePowerSetToSkip = true;
+
+            var partial = new PlatformDumpContainer(false);
+            partial.ReEnumeratePciConfigSpace();
+            DetectionCoreTests.Report("dump re-enumerated PCI devices", partial.PciDevices.Count.ToString());
+
+            new PlatformDumpContainer().DumpAllPlatformData();
+            string dump = (string)AppDomain.CurrentDomain.GetData("file") + ".dump.xml";
+            File.Copy("PlatformDump.xml", dump, true);
+            File.Delete("PlatformDump.xml");
+            DetectionCoreTests.Report("dump", dump);
+            DetectionCoreTests.Report("dump simulated sections", string.Join(" ",
+                XDocument.Load(dump).Root.Elements().Where(e => (string)e.Attribute("Simulated") == "true").Select(e => e.Name.LocalName)));
+        }
+
+        private static void Read()
+        {
+            DetectionEngine.InitializeInterfaces((string)AppDomain.CurrentDomain.GetData("file"));
+
+            var lpc = new BdfEx(0, 31, 0);
+            Report("PCI 0:31:0 dword 0", DetectionEngine.PciExpressCfg.GetPciRegVal32(lpc, 0));
+            Report("PCI 0:0:0 dword 8", DetectionEngine.PciExpressCfg.GetPciRegVal32(new BdfEx(0, 0, 0), 8));
+            Report("PCI end bus", DetectionEngine.PciExpressCfg.GetEndBus(0));
+
+            var threads = DetectionEngine.ProcessorModel.GetThreads();
+            Report("threads", (ulong)threads.Count);
+            Report("MSR CE", DetectionEngine.Msr.ReadMSR(0xCE));
+            Report("MSR 3A of thread 3", DetectionEngine.Msr.ReadMsrWithLogicalProcessorAffinity(0x3A, threads[3]));
+            Report("CPUID 0 EBX", DetectionEngine.CpuIdApi.GetCpuId(CpuQueryType.ZeroCall).B);
+            Report("CPUID 1 EAX", DetectionEngine.CpuIdApi.GetCpuId(CpuQueryType.Type).A);
+
+            foreach (ulong address in new ulong[] { 0xFED30270, 0xFED30300, 0xFED30308 })
+            {
+                Report("MMIO " + address.ToString("X"), DetectionEngine.Mmio.MMIoRead_64(address));
+            }
+            foreach (ulong address in new ulong[] { 0xFED30278, 0xFED30330, 0x7EF00000, 0x7EF00008, 0x7EF0000C })
+            {
+                Report("MMIO " + address.ToString("X"), DetectionEngine.Mmio.MMIoRead_32(address));
+            }
+            // The dump records the TPM vendor ID only (bits 15-0).
+            Report("MMIO FED40F00 word", DetectionEngine.Mmio.MMIoRead_16(0xFED40F00));
+
+            Report("SMBIOS version", (ulong)(DetectionEngine.SmbiosApi.GetSMBIOSMajorVersion() * 100 + DetectionEngine.SmbiosApi.GetSMBIOSMinorVersion()));
+            DetectionCoreTests.Report("SMBIOS tables", string.Join(" ", DetectionEngine.SmbiosApi.GetBiosTables().Select(t => t[0])));
+            DetectionCoreTests.Report("SMBIOS type 1 string 2", DetectionEngine.SmbiosApi.GetTableString(1, 0, 8, 2));
+
+            DetectionCoreTests.Report("ACPI MCFG", BitConverter.ToString(DetectionEngine.AcpiRegistryApi.GetTable("MCFG")[0].RawBytes));
+            DetectionCoreTests.Report("ACPI HPET", BitConverter.ToString(DetectionEngine.AcpiRegistryApi.GetTable("HPET")[0].RawBytes));
+        }
+
+        private static void Report(string name, ulong value)
+        {
+            DetectionCoreTests.Report(name, value.ToString("X"));
+        }
+
+        #endregion
+    }
+}
