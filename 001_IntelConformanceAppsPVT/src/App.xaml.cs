@@ -395,8 +395,9 @@ namespace Intel.ConformanceApps.PVT
         {
             System.Threading.Thread.Sleep(3000);
 
-            bool isGenuineIntel = IsGenuineIntel();
-            bool isUserAdmin = IsUserAdmin();
+            // The checks show their message boxes, so they run on the UI thread.
+            bool isGenuineIntel = (bool)this.Dispatcher.Invoke(new Func<bool>(IsGenuineIntel));
+            bool isUserAdmin = (bool)this.Dispatcher.Invoke(new Func<bool>(IsUserAdmin));
 
             Action<string> doWork = b =>
             {

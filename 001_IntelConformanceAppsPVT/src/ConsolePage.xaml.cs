@@ -823,14 +823,18 @@ namespace Intel.ConformanceApps.PVT
             {
                 case TestStatus.Passed:
                 case TestStatus.Completed:
+                case TestStatus.FormFilled:
+                case TestStatus.ResultImported:
                     // Passed and Completed share green and differ only in text, for example
-                    // Completed gives "Completed" with GreenAlert.png.
-                    UBVTTestInfoMgr.GetTestInfo(index).Status = status == TestStatus.Completed ? "Completed" : "Passed";
+                    // Completed gives "Completed" with GreenAlert.png; a filled-out form and
+                    // imported results read as Completed.
+                    UBVTTestInfoMgr.GetTestInfo(index).Status = status == TestStatus.Passed ? "Passed" : "Completed";
                     UBVTTestInfoMgr.GetTestInfo(index).TestLocation = location;
                     UBVTTestInfoMgr.GetTestInfo(index).AlertColor = AlertColors.Green.ToString();
                     UBVTTestInfoMgr.GetTestInfo(index).StatusIcon = "GreenAlert.png";
                     break;
                 case TestStatus.Fail:
+                case TestStatus.Failed:
                     UBVTTestInfoMgr.GetTestInfo(index).Status = "Failed";
                     UBVTTestInfoMgr.GetTestInfo(index).TestLocation = location;
                     UBVTTestInfoMgr.GetTestInfo(index).AlertColor = AlertColors.Red.ToString();
@@ -838,9 +842,11 @@ namespace Intel.ConformanceApps.PVT
                     break;
                 case TestStatus.NotRun:
                 case TestStatus.NotComplete:
-                    // NotRun and NotComplete share yellow; NotComplete shows "Not Completed",
-                    // NotRun shows "Not Run".
-                    UBVTTestInfoMgr.GetTestInfo(index).Status = status == TestStatus.NotComplete ? "Not Completed" : "Not Run";
+                case TestStatus.FormAttached:
+                case TestStatus.Untested:
+                    // NotRun and NotComplete share yellow; NotComplete and a partly filled form
+                    // show "Not Completed", NotRun and Untested show "Not Run".
+                    UBVTTestInfoMgr.GetTestInfo(index).Status = status == TestStatus.NotRun || status == TestStatus.Untested ? "Not Run" : "Not Completed";
                     UBVTTestInfoMgr.GetTestInfo(index).TestLocation = location;
                     UBVTTestInfoMgr.GetTestInfo(index).AlertColor = AlertColors.Yellow.ToString();
                     UBVTTestInfoMgr.GetTestInfo(index).StatusIcon = "YellowAlert.png";

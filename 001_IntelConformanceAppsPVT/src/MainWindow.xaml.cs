@@ -789,6 +789,8 @@ namespace Intel.ConformanceApps.PVT
 
             buttonRunLocally.Visibility = Visibility.Visible;
             buttonViewResults.Visibility = Visibility.Visible;
+            buttonExportTest.Visibility = Visibility.Visible;
+            buttonImportResults.Visibility = Visibility.Visible;
 
             ActionsMenu.Visibility = Visibility.Visible;
 
@@ -1125,12 +1127,16 @@ namespace Intel.ConformanceApps.PVT
                                 break;
                             case UIcallbackOptions.DisableExport:
                                 buttonSaveResults.Visibility = Visibility.Collapsed;
+                                buttonExportTest.IsEnabled = false;
                                 break;
                             case UIcallbackOptions.DisableImportExport:
                                 buttonSaveResults.Visibility = Visibility.Collapsed;
+                                buttonExportTest.IsEnabled = false;
+                                buttonImportResults.IsEnabled = false;
                                 break;
                             case UIcallbackOptions.EnableExport:
                                 buttonSaveResults.Visibility = Visibility.Collapsed;
+                                buttonExportTest.IsEnabled = true;
                                 break;
                             case UIcallbackOptions.EnableImport:
                                 buttonImportResults.IsEnabled = true;
