@@ -17,6 +17,7 @@ using Intel.PVT.ApplicationModel.UvtVersionUpgrade;
 using Intel.PVT.Common;
 using Intel.PVT.Forms;
 using Xunit;
+using static Intel.PVT.Tests.SimulationTestHelpers;
 
 namespace Intel.PVT.Tests
 {
@@ -221,32 +222,11 @@ namespace Intel.PVT.Tests
         // An MCFG table (a simulation file has ACPI tables), SMBIOS type 1 with the strings "Intel"
         // and "PVT" (no type 0 or 2), CPUID leaves 0 and 1 of a GenuineIntel processor with the
         // MSRs that make CPUID simulated, and the OS data.
-        private const string SimFile = @"<?xml version=""1.0"" encoding=""utf-8""?>
+        private static readonly string SimFile = @"<?xml version=""1.0"" encoding=""utf-8""?>
 <PlatformDumpContainer>
-	<AcpiTables>
-		<AcpiTable TableName=""MCFG"">
-			<Data numBytes=""60"">
-				4D 43 46 47 3C 00 00 00 01 76 49 4E 54 45 4C 20
-				4B 42 4C 2D 55 4C 54 20 01 00 00 00 49 4E 54 4C
-				27 05 16 20 00 00 00 00 00 00 00 00 00 00 00 E0
-				00 00 00 00 00 00 00 FF 00 00 00 00
-			</Data>
-		</AcpiTable>
-	</AcpiTables>
-	<SMBIOSTables MajorVersion=""3"" MinorVersion=""1"">
-		<SMBIOSTable TableType=""1"">
-			<Data numBytes=""19"">
-				01 08 01 00 01 02 00 00 49 6E 74 65 6C 00 50 56 54 00 00
-			</Data>
-		</SMBIOSTable>
-	</SMBIOSTables>
-	<PciConfig>
-		<PCIDevice Seg=""0"" Bus=""0"" Dev=""31"" Function=""0"">
-			<Description DeviceId=""9D58"" VendorId=""8086"" />
-			<Data numBytes=""16"">
-				86 80 58 9D 07 00 10 02 21 00 01 06 00 00 00 00
-			</Data>
-		</PCIDevice>
+	<AcpiTables>" + McfgTable + @"
+	</AcpiTables>" + SmbiosType1 + @"
+	<PciConfig>" + LpcBridge + @"
 	</PciConfig>
 	<CpuIdInfo>
 		<CpuPackage Package=""0"">
@@ -255,11 +235,7 @@ namespace Intel.PVT.Tests
 		</CpuPackage>
 	</CpuIdInfo>
 	<MSRs>
-		<MSR CpuPackage=""0"" Address=""CE"" Value=""80838F11900"" MSR_Name=""PLATFORM_INFO"" />
-		<MSR CpuPackage=""0"" Core=""0"" Thread=""0"" Address=""3A"" Value=""5"" MSR_Name=""IA32_FEATURE_CONTROL"" />
-		<MSR CpuPackage=""0"" Core=""0"" Thread=""1"" Address=""3A"" Value=""5"" MSR_Name=""IA32_FEATURE_CONTROL"" />
-		<MSR CpuPackage=""0"" Core=""1"" Thread=""0"" Address=""3A"" Value=""5"" MSR_Name=""IA32_FEATURE_CONTROL"" />
-		<MSR CpuPackage=""0"" Core=""1"" Thread=""1"" Address=""3A"" Value=""5"" MSR_Name=""IA32_FEATURE_CONTROL"" />
+		<MSR CpuPackage=""0"" Address=""CE"" Value=""80838F11900"" MSR_Name=""PLATFORM_INFO"" />" + FeatureControlMsrs("5") + @"
 	</MSRs>
 	<OsInfo OsName=""Windows 10 Pro"" OSLanguage=""en-US"" OSBitSize=""64"" />
 </PlatformDumpContainer>";
@@ -267,26 +243,14 @@ namespace Intel.PVT.Tests
         [Fact]
         public void FingerprintOnASimulationFileNamesThePlatformsValues()
         {
-            var simFile = Path.Combine(_dir, "Sim.xml");
-            File.WriteAllText(simFile, SimFile);
-
             // DetectionEngine keeps its interfaces for the whole process, so the fingerprint is
             // taken in a fresh domain and comes back as XML.
-            AppDomain domain = AppDomain.CreateDomain("ApplicationModelTests", null, AppDomain.CurrentDomain.SetupInformation);
+            Dictionary<string, string> read = RunInFreshDomain(TakeFingerprint, SimFile);
             var fingerprint = new SystemFingerprintInfo();
-            try
-            {
-                domain.SetData("file", simFile);
-                domain.DoCallBack(TakeFingerprint);
-                fingerprint.Deserialize((string)domain.GetData("fingerprint"));
-            }
-            finally
-            {
-                AppDomain.Unload(domain);
-            }
+            fingerprint.Deserialize(read["fingerprint"]);
 
             var values = fingerprint.Items.ToDictionary(i => i.Category + "/" + i.Name, i => i.Value);
-            Assert.Equal(simFile, fingerprint.SimulationFile);
+            Assert.Equal(read["file"], fingerprint.SimulationFile);
             Assert.Equal("Intel", values["System/Manufacturer"]);
             Assert.Equal("PVT", values["System/Product Name"]);
             Assert.Equal("3.1", values["BIOS/SMBIOS Version"]);
@@ -298,9 +262,11 @@ namespace Intel.PVT.Tests
 
         private static void TakeFingerprint()
         {
-            SystemFingerprintFactory.SimulatorFilename = (string)AppDomain.CurrentDomain.GetData("file");
+            string file = (string)AppDomain.CurrentDomain.GetData("file");
+            SystemFingerprintFactory.SimulatorFilename = file;
             var fingerprint = new SystemFingerprintFactory().Create("Local Host Fp Info");
-            AppDomain.CurrentDomain.SetData("fingerprint", Serializeable.Serialize(fingerprint));
+            Report("file", file);
+            Report("fingerprint", Serializeable.Serialize(fingerprint));
         }
 
         /// <summary>

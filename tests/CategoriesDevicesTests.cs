@@ -6,12 +6,10 @@
  */
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Text;
-using Intel.PVT.Detection;
-using Intel.PVT.DetectionEngineDispatcher;
 using Xunit;
+using static Intel.PVT.Tests.SimulationTestHelpers;
 
 namespace Intel.PVT.Tests
 {
@@ -27,15 +25,7 @@ namespace Intel.PVT.Tests
 			<Data numBytes=""{0}"">
 				{1}
 			</Data>
-		</AcpiTable>
-		<AcpiTable TableName=""MCFG"">
-			<Data numBytes=""60"">
-				4D 43 46 47 3C 00 00 00 01 76 49 4E 54 45 4C 20
-				4B 42 4C 2D 55 4C 54 20 01 00 00 00 49 4E 54 4C
-				27 05 16 20 00 00 00 00 00 00 00 00 00 00 00 E0
-				00 00 00 00 00 00 00 FF 00 00 00 00
-			</Data>
-		</AcpiTable>
+		</AcpiTable>" + McfgTable + @"
 	</AcpiTables>
 	<PciConfig>
 		<PCIDevice Seg=""0"" Bus=""0"" Dev=""0"" Function=""0"">
@@ -81,15 +71,7 @@ namespace Intel.PVT.Tests
 		<BroadbandAdapter DeviceId=""356789012345678"" Manufacturer=""Example Modems"" Model=""EX-LTE-100"" ConnectionType=""GSM"" />
 		<BroadbandAdapter DeviceId=""356789012345679"" Manufacturer=""Example Modems"" Model=""EX-LTE-200"" ConnectionType=""GSM"" />
 	</BroadbandAdapters>
-	<AcpiTables>
-		<AcpiTable TableName=""MCFG"">
-			<Data numBytes=""60"">
-				4D 43 46 47 3C 00 00 00 01 76 49 4E 54 45 4C 20
-				4B 42 4C 2D 55 4C 54 20 01 00 00 00 49 4E 54 4C
-				27 05 16 20 00 00 00 00 00 00 00 00 00 00 00 E0
-				00 00 00 00 00 00 00 FF 00 00 00 00
-			</Data>
-		</AcpiTable>
+	<AcpiTables>" + McfgTable + @"
 	</AcpiTables>
 	<PciConfig>
 		<PCIDevice Seg=""0"" Bus=""0"" Dev=""25"" Function=""0"">
@@ -158,7 +140,7 @@ namespace Intel.PVT.Tests
             BitConverter.GetBytes(0x00200000u | 0x10u).CopyTo(fadt, 0x70);
             fadt[9] = (byte)(0x100 - fadt.Sum(b => b) % 0x100);
             length = fadt.Length;
-            return string.Join(" ", fadt.Select(b => b.ToString("X2")));
+            return Hex(fadt);
         }
 
         [Fact]
@@ -166,7 +148,7 @@ namespace Intel.PVT.Tests
         {
             int length;
             string hex = Fadt(out length);
-            Dictionary<string, string> read = RunInFreshDomain(string.Format(PowerSimFile, length, hex),
+            Dictionary<string, string> read = AskPaths(string.Format(PowerSimFile, length, hex),
                 "/ACPI/FADT/Revision", "/ACPI/FADT/ChecksumValid", "/ACPI/FADT/LowPowerS0IdleCapable",
                 "/Power/ConnectedStandbySupported", "/Power/ModernStandbySupported");
 
@@ -180,7 +162,7 @@ namespace Intel.PVT.Tests
         [Fact]
         public void DeviceCategoriesComputeFromTheirRecords()
         {
-            Dictionary<string, string> read = RunInFreshDomain(DevicesSimFile,
+            Dictionary<string, string> read = AskPaths(DevicesSimFile,
                 "/Camera/Cameras/IsPresent", "/Camera/Cameras/Count", "/Camera/Cameras[0]/Name",
                 "/Camera/Cameras[0]/Video/Is1080p", "/Camera/Cameras[1]/Video/MaxWidth", "/Camera/Cameras[1]/Video/Is720p",
                 "/NIC/NICs/Count", "/NIC/NICs[0]/Model", "/NIC/NICs[0]/Driver_Version", "/NIC/NICs[1]/Model",
@@ -230,68 +212,5 @@ namespace Intel.PVT.Tests
             Assert.Equal("True", read["/Authenticate/DALEnabled"]);
             Assert.Equal("False", read["/Authenticate/PTDEnabled"]);
         }
-
-        #region fresh domain
-
-        /// <summary>
-        /// Loads the file in the fresh domain and asks the dispatcher for each path; a path whose
-        /// detection fails reads as the exception's type and message.
-        /// </summary>
-        private static void AskPaths()
-        {
-            AppDomain domain = AppDomain.CurrentDomain;
-            var read = new List<string>();
-            domain.SetData("read", read);
-            try
-            {
-                DetectionEngine.InitializeInterfaces((string)domain.GetData("file"));
-            }
-            catch (Exception e)
-            {
-                // An exception crossing back to the test's domain can bring Mono down.
-                read.Add("initialize=" + e.GetBaseException().Message);
-                return;
-            }
-            var dispatcher = new DetectionEngineDispatcher.DetectionEngineDispatcher();
-            dispatcher.AddDetector(new SystemInstrumentationDetector());
-            foreach (string path in (string[])domain.GetData("paths"))
-            {
-                string value;
-                try
-                {
-                    value = dispatcher.DetectIngredient<string>(path);
-                }
-                catch (Exception e)
-                {
-                    value = e.GetBaseException().GetType().Name + ": " + e.GetBaseException().Message;
-                }
-                read.Add(path + "=" + value);
-            }
-        }
-
-        private static Dictionary<string, string> RunInFreshDomain(string content, params string[] paths)
-        {
-            string file = Path.GetTempFileName();
-            AppDomain domain = AppDomain.CreateDomain("CategoriesDevicesTests", null, AppDomain.CurrentDomain.SetupInformation);
-            try
-            {
-                File.WriteAllText(file, content);
-                domain.SetData("file", file);
-                domain.SetData("paths", paths);
-                domain.DoCallBack(AskPaths);
-                Dictionary<string, string> read = ((List<string>)domain.GetData("read")).ToDictionary(
-                    line => line.Substring(0, line.IndexOf('=')), line => line.Substring(line.IndexOf('=') + 1));
-                string error;
-                Assert.False(read.TryGetValue("initialize", out error), error);
-                return read;
-            }
-            finally
-            {
-                AppDomain.Unload(domain);
-                File.Delete(file);
-            }
-        }
-
-        #endregion
     }
 }

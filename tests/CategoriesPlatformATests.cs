@@ -7,11 +7,8 @@
  */
 using System;
 using System.Collections.Generic;
-using System.IO;
-using System.Reflection;
-using Intel.PVT.Detection;
-using Intel.PVT.DetectionEngineDispatcher;
 using Xunit;
+using static Intel.PVT.Tests.SimulationTestHelpers;
 
 namespace Intel.PVT.Tests
 {
@@ -36,7 +33,7 @@ namespace Intel.PVT.Tests
 		<Mmio_32 Address=""FED15000"" Value=""2"" Name=""MAD_DIMM_CH0"" />
 	</CPUMMIORegisters>");
 
-            Dictionary<string, string> answers = Ask(sim, "/CPU/MemoryType", "/CPU/MCHBAR/Enabled");
+            Dictionary<string, string> answers = AskPaths(sim, "/CPU/MemoryType", "/CPU/MCHBAR/Enabled");
 
             Assert.Equal(expected, answers["/CPU/MemoryType"]);
             Assert.Equal("True", answers["/CPU/MCHBAR/Enabled"]);
@@ -59,7 +56,7 @@ namespace Intel.PVT.Tests
                 + Pci(1, 0, 0x28, 0, 0x19018086, 4, 4, bridgeCommand, 2, 0x0E, 1, 1, 0x20, 0xFED0FED0, 4);
             string sim = SimFile(Skylake, Locked, "", pci, "");
 
-            Dictionary<string, string> answers = Ask(sim, "/MemRange/NonOverlap/MCHBAR", "/MemRange/NonOverlap/D1F0MBASE");
+            Dictionary<string, string> answers = AskPaths(sim, "/MemRange/NonOverlap/MCHBAR", "/MemRange/NonOverlap/D1F0MBASE");
 
             Assert.Equal(mchbar, answers["/MemRange/NonOverlap/MCHBAR"]);
             Assert.Equal(d1f0Mbase, answers["/MemRange/NonOverlap/D1F0MBASE"]);
@@ -83,7 +80,7 @@ namespace Intel.PVT.Tests
 		<Mmio_32 Address=""FED30330"" Value=""" + dpr + @""" Name=""DPR"" />
 	</TXTStructureData>");
 
-            Dictionary<string, string> answers = Ask(sim, "/TXT/DPRSize", "/TXT/DPRLocked", "/TXT/DPRBaseValid");
+            Dictionary<string, string> answers = AskPaths(sim, "/TXT/DPRSize", "/TXT/DPRLocked", "/TXT/DPRBaseValid");
 
             Assert.Equal(size, answers["/TXT/DPRSize"]);
             Assert.Equal(locked, answers["/TXT/DPRLocked"]);
@@ -101,7 +98,7 @@ namespace Intel.PVT.Tests
         {
             string sim = SimFile(Skylake, lastThread, "", "", "");
 
-            Dictionary<string, string> answers = Ask(sim, "/VTx/BiosVTxCapableMT", "/VTx/BiosVTxEnabledMT");
+            Dictionary<string, string> answers = AskPaths(sim, "/VTx/BiosVTxCapableMT", "/VTx/BiosVTxEnabledMT");
 
             Assert.Equal(capable, answers["/VTx/BiosVTxCapableMT"]);
             Assert.Equal("True", answers["/VTx/BiosVTxEnabledMT"]);
@@ -127,7 +124,7 @@ namespace Intel.PVT.Tests
 		</AcpiTable>";
             string sim = SimFile(Skylake, Locked, dmar, "", "");
 
-            Dictionary<string, string> answers = Ask(sim, "/VTD/DMART", "/VTD/DMAR/InterruptRemappingEnabled");
+            Dictionary<string, string> answers = AskPaths(sim, "/VTD/DMART", "/VTD/DMAR/InterruptRemappingEnabled");
 
             Assert.StartsWith(expected, answers["/VTD/DMART"]);
             Assert.StartsWith(expected, answers["/VTD/DMAR/InterruptRemappingEnabled"]);
@@ -146,26 +143,14 @@ namespace Intel.PVT.Tests
         {
             return @"<?xml version=""1.0"" encoding=""utf-8""?>
 <PlatformDumpContainer>
-	<AcpiTables>
-		<AcpiTable TableName=""MCFG"">
-			<Data numBytes=""60"">
-				4D 43 46 47 3C 00 00 00 01 76 49 4E 54 45 4C 20
-				4B 42 4C 2D 55 4C 54 20 01 00 00 00 49 4E 54 4C
-				27 05 16 20 00 00 00 00 00 00 00 00 00 00 00 E0
-				00 00 00 00 00 00 00 FF 00 00 00 00
-			</Data>
-		</AcpiTable>" + acpiTables + @"
+	<AcpiTables>" + McfgTable + acpiTables + @"
 	</AcpiTables>
 	<CpuIdInfo>
 		<CpuPackage Package=""0"">
 			<CpuId Function=""1"" Ecx_Input=""0"" EAX=""" + signature + @""" EBX=""0"" ECX=""0"" EDX=""0"" />
 		</CpuPackage>
 	</CpuIdInfo>
-	<MSRs>
-		<MSR CpuPackage=""0"" Core=""0"" Thread=""0"" Address=""3A"" Value=""5"" MSR_Name=""IA32_FEATURE_CONTROL"" />
-		<MSR CpuPackage=""0"" Core=""0"" Thread=""1"" Address=""3A"" Value=""5"" MSR_Name=""IA32_FEATURE_CONTROL"" />
-		<MSR CpuPackage=""0"" Core=""1"" Thread=""0"" Address=""3A"" Value=""5"" MSR_Name=""IA32_FEATURE_CONTROL"" />
-		<MSR CpuPackage=""0"" Core=""1"" Thread=""1"" Address=""3A"" Value=""" + lastThreadFeatureControl + @""" MSR_Name=""IA32_FEATURE_CONTROL"" />
+	<MSRs>" + FeatureControlMsrs(lastThreadFeatureControl) + @"
 		<MSR CpuPackage=""0"" Core=""0"" Thread=""0"" Address=""1B"" Value=""FEE00900"" MSR_Name=""IA32_APIC_BASE"" />
 		<MSR CpuPackage=""0"" Core=""0"" Thread=""1"" Address=""1B"" Value=""FEE00800"" MSR_Name=""IA32_APIC_BASE"" />
 		<MSR CpuPackage=""0"" Core=""1"" Thread=""0"" Address=""1B"" Value=""FEE00800"" MSR_Name=""IA32_APIC_BASE"" />
@@ -184,87 +169,6 @@ namespace Intel.PVT.Tests
             var all = new List<ulong> { 0, 0x19048086, 4, 0x48, 0xFED10001, 8 };
             all.AddRange(registers);
             return Pci(0, 0, size, all.ToArray());
-        }
-
-        /// <summary>
-        /// A PCIDevice on bus 0 with size bytes of configuration space, zero but for the
-        /// little-endian registers given as offset, value, width triples (the IDs at offset 0 too).
-        /// </summary>
-        private static string Pci(int device, int function, int size, params ulong[] registers)
-        {
-            var bytes = new byte[size];
-            for (int i = 0; i < registers.Length; i += 3)
-            {
-                for (int b = 0; b < (int)registers[i + 2]; b++)
-                {
-                    bytes[(int)registers[i] + b] = (byte)(registers[i + 1] >> (8 * b));
-                }
-            }
-            return string.Format(@"
-		<PCIDevice Seg=""0"" Bus=""0"" Dev=""{0}"" Function=""{1}"">
-			<Description DeviceId=""{2:X4}"" VendorId=""{3:X4}"" />
-			<Data numBytes=""{4}"">{5}</Data>
-		</PCIDevice>", device, function, bytes[2] | bytes[3] << 8, bytes[0] | bytes[1] << 8, size, BitConverter.ToString(bytes).Replace('-', ' '));
-        }
-
-        #endregion
-
-        #region fresh domain
-
-        /// <summary>
-        /// Loads the simulation file in a fresh AppDomain and asks the dispatcher for each path.
-        /// An answer is the value as a string, or "Type: message" of what the getter threw.
-        /// </summary>
-        private static Dictionary<string, string> Ask(string simFile, params string[] paths)
-        {
-            string file = Path.GetTempFileName();
-            AppDomain domain = AppDomain.CreateDomain("CategoriesPlatformATests", null, AppDomain.CurrentDomain.SetupInformation);
-            try
-            {
-                File.WriteAllText(file, simFile);
-                domain.SetData("file", file);
-                domain.SetData("paths", paths);
-                domain.DoCallBack(AskInDomain);
-                var answers = (string[])domain.GetData("answers");
-                var result = new Dictionary<string, string>();
-                for (int i = 0; i < paths.Length; i++)
-                {
-                    result[paths[i]] = answers[i];
-                }
-                return result;
-            }
-            finally
-            {
-                AppDomain.Unload(domain);
-                File.Delete(file);
-            }
-        }
-
-        private static void AskInDomain()
-        {
-            // Nothing but strings leaves the domain: an exception crossing it can bring Mono down.
-            AppDomain domain = AppDomain.CurrentDomain;
-            var paths = (string[])domain.GetData("paths");
-            var answers = new string[paths.Length];
-            var dispatcher = new DetectionEngineDispatcher.DetectionEngineDispatcher();
-            dispatcher.AddDetector(new SystemInstrumentationDetector());
-            for (int i = 0; i < paths.Length; i++)
-            {
-                try
-                {
-                    if (i == 0)
-                    {
-                        DetectionEngine.InitializeInterfaces((string)domain.GetData("file"));
-                    }
-                    answers[i] = dispatcher.DetectIngredient<string>(paths[i]);
-                }
-                catch (Exception e)
-                {
-                    Exception thrown = e is TargetInvocationException ? e.InnerException : e;
-                    answers[i] = thrown.GetType().Name + ": " + thrown.Message;
-                }
-            }
-            domain.SetData("answers", answers);
         }
 
         #endregion

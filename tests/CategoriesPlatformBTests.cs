@@ -7,12 +7,8 @@
  */
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Reflection;
-using System.Text;
 using Intel.PVT.Detection;
-using Intel.PVT.DetectionEngineDispatcher;
 using Xunit;
 
 namespace Intel.PVT.Tests
@@ -107,20 +103,12 @@ namespace Intel.PVT.Tests
 
         private static string Sim(int smbiosMajor, int smbiosMinor, string pci, string mmio)
         {
-            // MCFG (base E0000000, buses 0-FF) as DetectionCoreTests has it; SMBIOS type 1 of
+            // MCFG (base E0000000, buses 0-FF); SMBIOS type 1 of
             // length 1Bh. A register section without registers must be self-closing: the reader
             // does not get past an empty open/close pair.
             return @"<?xml version=""1.0"" encoding=""utf-8""?>
 <PlatformDumpContainer>
-	<AcpiTables>
-		<AcpiTable TableName=""MCFG"">
-			<Data numBytes=""60"">
-				4D 43 46 47 3C 00 00 00 01 76 49 4E 54 45 4C 20
-				4B 42 4C 2D 55 4C 54 20 01 00 00 00 49 4E 54 4C
-				27 05 16 20 00 00 00 00 00 00 00 00 00 00 00 E0
-				00 00 00 00 00 00 00 FF 00 00 00 00
-			</Data>
-		</AcpiTable>
+	<AcpiTables>" + SimulationTestHelpers.McfgTable + @"
 	</AcpiTables>
 	<SMBIOSTables MajorVersion=""" + smbiosMajor + @""" MinorVersion=""" + smbiosMinor + @""">
 		<SMBIOSTable TableType=""1"">
@@ -142,13 +130,9 @@ namespace Intel.PVT.Tests
         /// </summary>
         private static string Pci(int dev, int fn, ushort deviceId, params uint[] dwordsFrom4)
         {
-            var dwords = new[] { 0x8086u | ((uint)deviceId << 16) }.Concat(dwordsFrom4).ToArray();
-            string bytes = string.Join(" ", dwords.SelectMany(BitConverter.GetBytes).Select(b => b.ToString("X2")));
-            return string.Format(@"
-		<PCIDevice Seg=""0"" Bus=""0"" Dev=""{0}"" Function=""{1}"">
-			<Description DeviceId=""{2:X4}"" VendorId=""8086"" />
-			<Data numBytes=""{3}"">{4}</Data>
-		</PCIDevice>", dev, fn, deviceId, dwords.Length * 4, bytes);
+            var registers = new ulong[] { 0, 0x8086u | ((uint)deviceId << 16), 4 }
+                .Concat(dwordsFrom4.SelectMany((dword, i) => new ulong[] { 4 + 4 * (ulong)i, dword, 4 })).ToArray();
+            return SimulationTestHelpers.Pci(dev, fn, registers.Length / 3 * 4, registers);
         }
 
         private static string Mmio(ulong address, uint value)
@@ -177,48 +161,14 @@ namespace Intel.PVT.Tests
         #region fresh domain
 
         /// <summary>
-        /// Loads the simulation file in a new AppDomain and asks the dispatcher for each path;
-        /// returns per path the value as text or the name of the exception the getter threw.
+        /// Asks the dispatcher for each path on the simulation file (SimulationTestHelpers.AskPaths);
+        /// returns per path the value as text or the name of the exception the getter threw (no
+        /// value asked here holds a colon).
         /// </summary>
         private static string[] Detect(string sim, params string[] paths)
         {
-            string file = Path.GetTempFileName();
-            AppDomain domain = AppDomain.CreateDomain("CategoriesPlatformBTests", null, AppDomain.CurrentDomain.SetupInformation);
-            try
-            {
-                File.WriteAllText(file, sim, Encoding.UTF8);
-                domain.SetData("file", file);
-                domain.SetData("paths", paths);
-                domain.DoCallBack(DetectInDomain);
-                return (string[])domain.GetData("results");
-            }
-            finally
-            {
-                AppDomain.Unload(domain);
-                File.Delete(file);
-            }
-        }
-
-        private static void DetectInDomain()
-        {
-            DetectionEngine.InitializeInterfaces((string)AppDomain.CurrentDomain.GetData("file"));
-            var dispatcher = new DetectionEngineDispatcher.DetectionEngineDispatcher();
-            dispatcher.AddDetector(new SystemInstrumentationDetector());
-
-            var results = new List<string>();
-            foreach (string path in (string[])AppDomain.CurrentDomain.GetData("paths"))
-            {
-                try
-                {
-                    results.Add(dispatcher.DetectIngredient<string>(path));
-                }
-                catch (Exception e)
-                {
-                    Exception thrown = e is TargetInvocationException && e.InnerException != null ? e.InnerException : e;
-                    results.Add(thrown.GetType().Name);
-                }
-            }
-            AppDomain.CurrentDomain.SetData("results", results.ToArray());
+            Dictionary<string, string> answers = SimulationTestHelpers.AskPaths(sim, paths);
+            return paths.Select(path => answers[path].Split(':')[0]).ToArray();
         }
 
         #endregion

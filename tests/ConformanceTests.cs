@@ -13,6 +13,7 @@ using Intel.PVT.Common.Exceptions;
 using Intel.PVT.Conformance;
 using Intel.PVT.DetectionEngineDispatcher;
 using Xunit;
+using static Intel.PVT.Tests.SimulationTestHelpers;
 
 namespace Intel.PVT.Tests
 {
@@ -42,23 +43,9 @@ namespace Intel.PVT.Tests
         /// </summary>
         private const string Sim = @"<?xml version=""1.0"" encoding=""utf-8""?>
 <PlatformDumpContainer>
-	<AcpiTables>
-		<AcpiTable TableName=""MCFG"">
-			<Data numBytes=""60"">
-				4D 43 46 47 3C 00 00 00 01 76 49 4E 54 45 4C 20
-				4B 42 4C 2D 55 4C 54 20 01 00 00 00 49 4E 54 4C
-				27 05 16 20 00 00 00 00 00 00 00 00 00 00 00 E0
-				00 00 00 00 00 00 00 FF 00 00 00 00
-			</Data>
-		</AcpiTable>
+	<AcpiTables>" + McfgTable + @"
 	</AcpiTables>
-	<PciConfig>
-		<PCIDevice Seg=""0"" Bus=""0"" Dev=""31"" Function=""0"">
-			<Description DeviceId=""9D58"" VendorId=""8086"" />
-			<Data numBytes=""16"">
-				86 80 58 9D 07 00 10 02 21 00 01 06 00 00 00 00
-			</Data>
-		</PCIDevice>
+	<PciConfig>" + LpcBridge + @"
 	</PciConfig>
 </PlatformDumpContainer>";
 

@@ -8,13 +8,13 @@
  */
 using System;
 using System.Collections.Generic;
-using System.IO;
 using Intel.PVT.Common.Exceptions;
 using Intel.PVT.Detection;
 using Intel.PVT.Detection.Chuck;
 using Intel.PVT.Detection.Driver.DriverLib;
 using Intel.PVT.Detection.Platform.PlatformLib.PciExpress;
 using Xunit;
+using static Intel.PVT.Tests.SimulationTestHelpers;
 
 namespace Intel.PVT.Tests
 {
@@ -23,32 +23,11 @@ namespace Intel.PVT.Tests
         // Indented, as the section readers need. MCFG: base E0000000, segment 0, buses 0-FF, valid
         // checksum. SMBIOS type 1 with the strings "Intel" and "PVT". Two cores of two threads,
         // told apart by their IA32_FEATURE_CONTROL values.
-        private const string SimFile = @"<?xml version=""1.0"" encoding=""utf-8""?>
+        private static readonly string SimFile = @"<?xml version=""1.0"" encoding=""utf-8""?>
 <PlatformDumpContainer>
-	<AcpiTables>
-		<AcpiTable TableName=""MCFG"">
-			<Data numBytes=""60"">
-				4D 43 46 47 3C 00 00 00 01 76 49 4E 54 45 4C 20
-				4B 42 4C 2D 55 4C 54 20 01 00 00 00 49 4E 54 4C
-				27 05 16 20 00 00 00 00 00 00 00 00 00 00 00 E0
-				00 00 00 00 00 00 00 FF 00 00 00 00
-			</Data>
-		</AcpiTable>
-	</AcpiTables>
-	<SMBIOSTables MajorVersion=""3"" MinorVersion=""1"">
-		<SMBIOSTable TableType=""1"">
-			<Data numBytes=""19"">
-				01 08 01 00 01 02 00 00 49 6E 74 65 6C 00 50 56 54 00 00
-			</Data>
-		</SMBIOSTable>
-	</SMBIOSTables>
-	<PciConfig>
-		<PCIDevice Seg=""0"" Bus=""0"" Dev=""31"" Function=""0"">
-			<Description DeviceId=""9D58"" VendorId=""8086"" />
-			<Data numBytes=""16"">
-				86 80 58 9D 07 00 10 02 21 00 01 06 00 00 00 00
-			</Data>
-		</PCIDevice>
+	<AcpiTables>" + McfgTable + @"
+	</AcpiTables>" + SmbiosType1 + @"
+	<PciConfig>" + LpcBridge + @"
 	</PciConfig>
 	<ChipsetMMIORegisters>
 		<Mmio_32 Address=""FED40F00"" Value=""15D18086"" Name=""TPM hardware Vendor ID"" />
@@ -62,11 +41,7 @@ namespace Intel.PVT.Tests
 		</CpuPackage>
 	</CpuIdInfo>
 	<MSRs>
-		<MSR CpuPackage=""0"" Address=""CE"" Value=""80838F11900"" MSR_Name=""PLATFORM_INFO"" />
-		<MSR CpuPackage=""0"" Core=""0"" Thread=""0"" Address=""3A"" Value=""5"" MSR_Name=""IA32_FEATURE_CONTROL"" />
-		<MSR CpuPackage=""0"" Core=""0"" Thread=""1"" Address=""3A"" Value=""5"" MSR_Name=""IA32_FEATURE_CONTROL"" />
-		<MSR CpuPackage=""0"" Core=""1"" Thread=""0"" Address=""3A"" Value=""5"" MSR_Name=""IA32_FEATURE_CONTROL"" />
-		<MSR CpuPackage=""0"" Core=""1"" Thread=""1"" Address=""3A"" Value=""1"" MSR_Name=""IA32_FEATURE_CONTROL"" />
+		<MSR CpuPackage=""0"" Address=""CE"" Value=""80838F11900"" MSR_Name=""PLATFORM_INFO"" />" + FeatureControlMsrs("1") + @"
 	</MSRs>
 </PlatformDumpContainer>";
 
@@ -161,44 +136,6 @@ namespace Intel.PVT.Tests
             catch (Exception e)
             {
                 Report("MSR CE", e.GetType().Name);
-            }
-        }
-
-        #endregion
-
-        #region fresh domain
-
-        internal static void Report(string name, string value)
-        {
-            var read = (List<string>)AppDomain.CurrentDomain.GetData("read") ?? new List<string>();
-            read.Add(name + "=" + value);
-            AppDomain.CurrentDomain.SetData("read", read);
-        }
-
-        /// <summary>
-        /// Runs job in a new AppDomain, with content (if any) written to a file whose path the job
-        /// reads as the "file" datum, and returns what the job reported.
-        /// </summary>
-        internal static Dictionary<string, string> RunInFreshDomain(CrossAppDomainDelegate job, string content)
-        {
-            string file = Path.GetTempFileName();
-            AppDomain domain = AppDomain.CreateDomain("DetectionCoreTests", null, AppDomain.CurrentDomain.SetupInformation);
-            try
-            {
-                File.WriteAllText(file, content ?? string.Empty);
-                domain.SetData("file", file);
-                domain.DoCallBack(job);
-                var read = new Dictionary<string, string>();
-                foreach (string line in (List<string>)domain.GetData("read") ?? new List<string>())
-                {
-                    read[line.Substring(0, line.IndexOf('='))] = line.Substring(line.IndexOf('=') + 1);
-                }
-                return read;
-            }
-            finally
-            {
-                AppDomain.Unload(domain);
-                File.Delete(file);
             }
         }
 

@@ -29,8 +29,7 @@ namespace Intel.PVT.Tests
 
         private static IDetectionDispatcher NewDispatcher()
         {
-            var dispatcher = new DetectionEngineDispatcher.DetectionEngineDispatcher();
-            dispatcher.AddDetector(new SystemInstrumentationDetector());
+            var dispatcher = SimulationTestHelpers.NewDispatcher();
             dispatcher.AddDetector(new TextDetector());
             return dispatcher;
         }

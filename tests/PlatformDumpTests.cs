@@ -4,7 +4,7 @@
  * as a simulation file whose Sim objects answer what the first ones answered. The file has two
  * MCFG tables (the dump keeps the one PCI uses), no SPI flash (the dump writes an empty SFDP
  * blob) and no I/O ports the dump can find (it writes an empty IORegisters section).
- * DetectionEngine's state is static, so each side runs in a fresh AppDomain (DetectionCoreTests).
+ * DetectionEngine's state is static, so each side runs in a fresh AppDomain (SimulationTestHelpers).
  */
 using System;
 using System.Collections.Generic;
@@ -24,17 +24,9 @@ namespace Intel.PVT.Tests
         // Kaby Lake U, one package of two cores with two threads, Sunrise Point-LP LPC bridge.
         // MCFG 1: base E0000000, buses 0-FF; MCFG 2: base F8000000, buses 0-3F. TXT: the heap ends
         // at DPR (7F000000 - 100000 = 7EF00000), so the dump also takes the BiosOSData range.
-        private const string SimFile = @"<?xml version=""1.0"" encoding=""utf-8""?>
+        private static readonly string SimFile = @"<?xml version=""1.0"" encoding=""utf-8""?>
 <PlatformDumpContainer>
-	<AcpiTables>
-		<AcpiTable TableName=""MCFG"">
-			<Data numBytes=""60"">
-				4D 43 46 47 3C 00 00 00 01 76 49 4E 54 45 4C 20
-				4B 42 4C 2D 55 4C 54 20 01 00 00 00 49 4E 54 4C
-				27 05 16 20 00 00 00 00 00 00 00 00 00 00 00 E0
-				00 00 00 00 00 00 00 FF 00 00 00 00
-			</Data>
-		</AcpiTable>
+	<AcpiTables>" + SimulationTestHelpers.McfgTable + @"
 		<AcpiTable TableName=""MCFG"">
 			<Data numBytes=""60"">
 				4D 43 46 47 3C 00 00 00 01 1E 49 4E 54 45 4C 20
@@ -101,22 +93,18 @@ namespace Intel.PVT.Tests
 		</CpuPackage>
 	</CpuIdInfo>
 	<MSRs>
-		<MSR CpuPackage=""0"" Address=""CE"" Value=""80838F11900"" MSR_Name=""PLATFORM_INFO"" />
-		<MSR CpuPackage=""0"" Core=""0"" Thread=""0"" Address=""3A"" Value=""5"" MSR_Name=""IA32_FEATURE_CONTROL"" />
-		<MSR CpuPackage=""0"" Core=""0"" Thread=""1"" Address=""3A"" Value=""5"" MSR_Name=""IA32_FEATURE_CONTROL"" />
-		<MSR CpuPackage=""0"" Core=""1"" Thread=""0"" Address=""3A"" Value=""5"" MSR_Name=""IA32_FEATURE_CONTROL"" />
-		<MSR CpuPackage=""0"" Core=""1"" Thread=""1"" Address=""3A"" Value=""1"" MSR_Name=""IA32_FEATURE_CONTROL"" />
+		<MSR CpuPackage=""0"" Address=""CE"" Value=""80838F11900"" MSR_Name=""PLATFORM_INFO"" />" + SimulationTestHelpers.FeatureControlMsrs("1") + @"
 	</MSRs>
 </PlatformDumpContainer>";
 
         [Fact]
         public void DumpLoadsBackAndAnswersTheSameValues()
         {
-            Dictionary<string, string> first = DetectionCoreTests.RunInFreshDomain(ReadAndDump, SimFile);
+            Dictionary<string, string> first = SimulationTestHelpers.RunInFreshDomain(ReadAndDump, SimFile);
             string dump = File.ReadAllText(first["dump"]);
             File.Delete(first["dump"]);
             first.Remove("dump");
-            Dictionary<string, string> reloaded = DetectionCoreTests.RunInFreshDomain(Read, dump);
+            Dictionary<string, string> reloaded = SimulationTestHelpers.RunInFreshDomain(Read, dump);
 
             // The first side answers from the file (PCI from the first MCFG), not from fallbacks.
             Assert.Equal("FF", first["PCI end bus"]);
@@ -146,14 +134,14 @@ namespace Intel.PVT.Tests
 
             var partial = new PlatformDumpContainer(false);
             partial.ReEnumeratePciConfigSpace();
-            DetectionCoreTests.Report("dump re-enumerated PCI devices", partial.PciDevices.Count.ToString());
+            SimulationTestHelpers.Report("dump re-enumerated PCI devices", partial.PciDevices.Count.ToString());
 
             new PlatformDumpContainer().DumpAllPlatformData();
             string dump = (string)AppDomain.CurrentDomain.GetData("file") + ".dump.xml";
             File.Copy("PlatformDump.xml", dump, true);
             File.Delete("PlatformDump.xml");
-            DetectionCoreTests.Report("dump", dump);
-            DetectionCoreTests.Report("dump simulated sections", string.Join(" ",
+            SimulationTestHelpers.Report("dump", dump);
+            SimulationTestHelpers.Report("dump simulated sections", string.Join(" ",
                 XDocument.Load(dump).Root.Elements().Where(e => (string)e.Attribute("Simulated") == "true").Select(e => e.Name.LocalName)));
         }
 
@@ -185,16 +173,16 @@ namespace Intel.PVT.Tests
             Report("MMIO FED40F00 word", DetectionEngine.Mmio.MMIoRead_16(0xFED40F00));
 
             Report("SMBIOS version", (ulong)(DetectionEngine.SmbiosApi.GetSMBIOSMajorVersion() * 100 + DetectionEngine.SmbiosApi.GetSMBIOSMinorVersion()));
-            DetectionCoreTests.Report("SMBIOS tables", string.Join(" ", DetectionEngine.SmbiosApi.GetBiosTables().Select(t => t[0])));
-            DetectionCoreTests.Report("SMBIOS type 1 string 2", DetectionEngine.SmbiosApi.GetTableString(1, 0, 8, 2));
+            SimulationTestHelpers.Report("SMBIOS tables", string.Join(" ", DetectionEngine.SmbiosApi.GetBiosTables().Select(t => t[0])));
+            SimulationTestHelpers.Report("SMBIOS type 1 string 2", DetectionEngine.SmbiosApi.GetTableString(1, 0, 8, 2));
 
-            DetectionCoreTests.Report("ACPI MCFG", BitConverter.ToString(DetectionEngine.AcpiRegistryApi.GetTable("MCFG")[0].RawBytes));
-            DetectionCoreTests.Report("ACPI HPET", BitConverter.ToString(DetectionEngine.AcpiRegistryApi.GetTable("HPET")[0].RawBytes));
+            SimulationTestHelpers.Report("ACPI MCFG", BitConverter.ToString(DetectionEngine.AcpiRegistryApi.GetTable("MCFG")[0].RawBytes));
+            SimulationTestHelpers.Report("ACPI HPET", BitConverter.ToString(DetectionEngine.AcpiRegistryApi.GetTable("HPET")[0].RawBytes));
         }
 
         private static void Report(string name, ulong value)
         {
-            DetectionCoreTests.Report(name, value.ToString("X"));
+            SimulationTestHelpers.Report(name, value.ToString("X"));
         }
 
         #endregion

@@ -4,17 +4,15 @@
  * and the recorded TPM command/response pairs. Commands are written out per the TCG formats, so a
  * replay only matches when the library sends the same bytes. TPM is a singleton that cannot be
  * reset and DetectionEngine's state is static, so each platform runs in a fresh AppDomain
- * (DetectionCoreTests.RunInFreshDomain) and hands back each path's value or the exception its
+ * (SimulationTestHelpers.AskPaths) and hands back each path's value or the exception its
  * getter threw.
  */
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using System.Text;
-using Intel.PVT.Detection;
-using Intel.PVT.DetectionEngineDispatcher;
 using Xunit;
+using static Intel.PVT.Tests.SimulationTestHelpers;
 
 namespace Intel.PVT.Tests
 {
@@ -50,7 +48,7 @@ namespace Intel.PVT.Tests
                 Pair("TPM20_GET_CAP_ALL", Bytes(0x80, 0x01, 0, 0, 0, 0x16, 0, 0, 0x01, 0x7A, 0, 0, 0, 6, 0, 0, 0x01, 0, 0, 0, 0, 0x3F), Rsp20(capReply)),
                 Pair("TPM20_NV_READ_PUBLIC_PS_1C10103", NvReadPublic20(0x01C10103), Rsp20(NvPublic20(0x01C10103, 0x00040802, 70))),
                 Pair("TPM20_NV_READ_PUBLIC_AUX", NvReadPublic20(0x01800003), Bytes(0x80, 0x01, 0, 0, 0, 10, 0, 0, 0x01, 0x8B), "18B"),
-                Pair("TPM20_NV_READ_PUBLIC_SGX", NvReadPublic20(0x01800004), Bytes(0x80, 0x01, 0, 0, 0, 10, 0, 0))));
+                Pair("TPM20_NV_READ_PUBLIC_SGX", NvReadPublic20(0x01800004), Bytes(0x80, 0x01, 0, 0, 0, 10, 0, 0))), Paths);
 
             Assert.Equal("True", read["/TPM/HWDetectedAndEnabledInBios"]);
             Assert.Equal("32902", read["/TPM/HwVendorID"]); // 0x8086, the low half of FED40F00
@@ -84,7 +82,7 @@ namespace Intel.PVT.Tests
                 Pair("TPM_READ_DATA_AT_AUX_INDEX_50000002", NvRead12(0x50000002, 64), Rsp12(false, new byte[] { 0, 0, 0, 64 }.Concat(new byte[64]).ToArray())),
                 Pair("FAILED_TPM_READ_DATA_AT_AUX_INDEX_50000002", NvRead12(0x50000002, 65), Bytes(0x00, 0xC4, 0, 0, 0, 10, 0, 0, 0, 0x11), "00000001"),
                 Pair("NV_PUBLIC_DATA_FOR_AUX_INDEX_50000003", GetCap12(0x11, 0x50, 0, 0, 3), Bytes(0x00, 0xC4, 0, 0, 0, 10, 0, 0, 0, 2), BAD_INDEX),
-                Pair("NV_PUBLIC_DATA_FOR_LCP_INDEX_50000001", GetCap12(0x11, 0x50, 0, 0, 1), Bytes(0x00, 0xC4, 0, 0, 0, 10, 0, 0, 0, 2), BAD_INDEX)));
+                Pair("NV_PUBLIC_DATA_FOR_LCP_INDEX_50000001", GetCap12(0x11, 0x50, 0, 0, 1), Bytes(0x00, 0xC4, 0, 0, 0, 10, 0, 0, 0, 2), BAD_INDEX)), Paths);
 
             Assert.Equal("True", read["/TPM/HWDetectedAndEnabledInBios"]);
             Assert.Equal("True", read["/TPM/DriverLoaded"]);
@@ -109,46 +107,6 @@ namespace Intel.PVT.Tests
             Assert.StartsWith(FAILED, read["/TPM/TPM_2/SpecDayMonth"]);
         }
 
-        #region the job run in the fresh domain
-
-        private static Dictionary<string, string> AskPaths(string simFile)
-        {
-            Dictionary<string, string> read = DetectionCoreTests.RunInFreshDomain(AskPathsInDomain, simFile);
-            string error;
-            Assert.False(read.TryGetValue("initialize", out error), error);
-            return read;
-        }
-
-        private static void AskPathsInDomain()
-        {
-            try
-            {
-                DetectionEngine.InitializeInterfaces((string)AppDomain.CurrentDomain.GetData("file"));
-            }
-            catch (Exception e)
-            {
-                // The project's exceptions are not serializable and cannot cross back; report it.
-                DetectionCoreTests.Report("initialize", e.ToString());
-                return;
-            }
-            var dispatcher = new DetectionEngineDispatcher.DetectionEngineDispatcher();
-            dispatcher.AddDetector(new SystemInstrumentationDetector());
-            foreach (string path in Paths)
-            {
-                try
-                {
-                    DetectionCoreTests.Report(path, dispatcher.DetectIngredient<string>(path));
-                }
-                catch (Exception e)
-                {
-                    Exception thrown = e is TargetInvocationException ? e.InnerException : e;
-                    DetectionCoreTests.Report(path, thrown.GetType().Name + ": " + thrown.Message);
-                }
-            }
-        }
-
-        #endregion
-
         #region simulation file
 
         /// <summary>
@@ -164,21 +122,9 @@ namespace Intel.PVT.Tests
 	<AcpiTables>
 		<AcpiTable TableName=""" + acpiTable + @""">
 			<Data numBytes=""36"">" + Hex(table) + @"</Data>
-		</AcpiTable>
-		<AcpiTable TableName=""MCFG"">
-			<Data numBytes=""60"">
-				4D 43 46 47 3C 00 00 00 01 76 49 4E 54 45 4C 20
-				4B 42 4C 2D 55 4C 54 20 01 00 00 00 49 4E 54 4C
-				27 05 16 20 00 00 00 00 00 00 00 00 00 00 00 E0
-				00 00 00 00 00 00 00 FF 00 00 00 00
-			</Data>
-		</AcpiTable>
+		</AcpiTable>" + McfgTable + @"
 	</AcpiTables>
-	<PciConfig>
-		<PCIDevice Seg=""0"" Bus=""0"" Dev=""31"" Function=""0"">
-			<Description DeviceId=""9D58"" VendorId=""8086"" />
-			<Data numBytes=""16"">86 80 58 9D 07 00 10 02 21 00 01 06 00 00 00 00</Data>
-		</PCIDevice>
+	<PciConfig>" + LpcBridge + @"
 	</PciConfig>
 	<ChipsetMMIORegisters>
 		<Mmio_32 Address=""FED40F00"" Value=""15D18086"" Name=""TPM hardware Vendor ID"" />
@@ -198,11 +144,6 @@ namespace Intel.PVT.Tests
                    "\t\t\t<CmdBuff>" + Hex(cmd) + "</CmdBuff>\n" +
                    "\t\t\t<RspBuff>" + Hex(rsp) + "</RspBuff>\n" +
                    "\t\t</TPMData>\n";
-        }
-
-        private static string Hex(byte[] bytes)
-        {
-            return string.Join(" ", bytes.Select(b => b.ToString("X2")));
         }
 
         #endregion
