@@ -308,6 +308,8 @@ namespace Intel.PVT.Tests
             var manager = new UvtVersionUpdateManager(request);
             manager.Initialize();
             Assert.Equal("0.1.0.0", manager.ProgramDataUVTVersion.VersionString);
+            Assert.True(manager.IsProgramDataFromOlderVersionOfUvt());
+            Assert.False(manager.IsProgramDataFromNewerVersionOfUvt());
 
             manager.Upgrade();
 
