@@ -17,6 +17,10 @@ using Intel.PVT.Detection;
 using Intel.PVT.DetectionEngineDispatcher;
 using Xunit;
 
+// Test collections run one after another: Mono's test host can crash when several collections
+// create and unload AppDomains at the same time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Intel.PVT.Tests
 {
     internal static class SimulationTestHelpers
