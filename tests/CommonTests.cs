@@ -109,7 +109,7 @@ namespace Intel.PVT.Tests
         }
 
         [Fact]
-        public void SignedXmlPassesOnlyWhileUnaltered()
+        public void SignedXmlRefusesAnyKeyButTheTrustedOne()
         {
             string signed;
             using (RSA key = RSA.Create())
@@ -117,7 +117,8 @@ namespace Intel.PVT.Tests
                 signed = Sign("<TestPolicy Brand=\"B\"><TestSpec El=\"1\"/></TestPolicy>", key);
             }
 
-            Assert.True(new DOPDSignedXml(Read(signed)).Verify());
+            // signed with a fresh key that carries itself in KeyInfo; the trusted key is a placeholder
+            Assert.False(new DOPDSignedXml(Read(signed)).Verify());
             Assert.False(new DOPDSignedXml(Read(signed.Replace("El=\"1\"", "El=\"2\""))).Verify());
             Assert.False(new DOPDSignedXml(Read("<TestPolicy Brand=\"B\"><TestSpec El=\"1\"/></TestPolicy>")).Verify());
 

@@ -78,6 +78,7 @@ namespace Intel.PVT.Tests
                 Assert.Contains("<PlatformDumpContainer>", text);
                 Assert.Contains("<RspBuff numBytes=\"0\"></RspBuff>", text);
                 Assert.Equal(dump.Records, loaded.Records);
+                Assert.Null(loaded.Records[1].RspBuff.Bytes);     // no reply stays no reply
             }
             finally
             {

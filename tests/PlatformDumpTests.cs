@@ -1,9 +1,10 @@
 /*
  * The platform dump's jobs: on a DetectionEngine set up from a simulation file, the dump writes
  * PlatformDump.xml, each section saying whether its API was simulated, and that file loads back
- * as a simulation file whose Sim objects answer what the first ones answered. The file has two
- * MCFG tables (the dump keeps the one PCI uses), no SPI flash (the dump writes an empty SFDP
- * blob) and no I/O ports the dump can find (it writes an empty IORegisters section).
+ * as a simulation file whose Sim objects answer what the first ones answered, every /TPM path
+ * included. The file has two MCFG tables (the dump keeps the one PCI uses), no SPI flash (the
+ * dump writes an empty SFDP blob), no I/O ports the dump can find (it writes an empty IORegisters
+ * section), and a TPM 1.2 with four NV indices or a TPM 2.0 (TpmTests.Tpm20Pairs).
  * DetectionEngine's state is static, so each side runs in a fresh AppDomain (SimulationTestHelpers).
  */
 using System;
@@ -16,6 +17,7 @@ using Intel.PVT.Detection.Chuck;
 using Intel.PVT.Detection.Platform.PlatformLib.PciExpress;
 using PlatformDump;
 using Xunit;
+using static Intel.PVT.Tests.TpmTests;
 
 namespace Intel.PVT.Tests
 {
@@ -24,9 +26,19 @@ namespace Intel.PVT.Tests
         // Kaby Lake U, one package of two cores with two threads, Sunrise Point-LP LPC bridge.
         // MCFG 1: base E0000000, buses 0-FF; MCFG 2: base F8000000, buses 0-3F. TXT: the heap ends
         // at DPR (7F000000 - 100000 = 7EF00000), so the dump also takes the BiosOSData range.
-        private static readonly string SimFile = @"<?xml version=""1.0"" encoding=""utf-8""?>
+        // The TPM: its ACPI table (TCPA or TPM2), TXT STS.FTIF (LPC or SPI) and its recorded pairs.
+        private static string SimFile(string tpmTable)
+        {
+            var tpm = tpmTable == "TCPA"
+                ? new { Ftif = "10000", Pairs = Tpm12Pairs() }
+                : new { Ftif = "50000", Pairs = (IEnumerable<string>)Tpm20Pairs() };
+            var table = System.Text.Encoding.ASCII.GetBytes(tpmTable).Concat(Bytes(36, 0, 0, 0)).Concat(new byte[28]).ToArray();
+            return @"<?xml version=""1.0"" encoding=""utf-8""?>
 <PlatformDumpContainer>
 	<AcpiTables>" + SimulationTestHelpers.McfgTable + @"
+		<AcpiTable TableName=""" + tpmTable + @""">
+			<Data numBytes=""36"">" + SimulationTestHelpers.Hex(table) + @"</Data>
+		</AcpiTable>
 		<AcpiTable TableName=""MCFG"">
 			<Data numBytes=""60"">
 				4D 43 46 47 3C 00 00 00 01 1E 49 4E 54 45 4C 20
@@ -85,7 +97,10 @@ namespace Intel.PVT.Tests
 	</TXTStructureData>
 	<ChipsetMMIORegisters>
 		<Mmio_32 Address=""FED40F00"" Value=""15D18086"" Name=""TPM hardware Vendor ID"" />
+		<Mmio_32 Address=""FED30800"" Value=""" + tpm.Ftif + @""" Name=""TXT STS FTIF"" />
 	</ChipsetMMIORegisters>
+	<TPMCommandResponsePairs>
+" + string.Concat(tpm.Pairs) + @"	</TPMCommandResponsePairs>
 	<CpuIdInfo>
 		<CpuPackage Package=""0"">
 			<CpuId Function=""0"" Ecx_Input=""0"" EAX=""16"" EBX=""756E6547"" ECX=""6C65746E"" EDX=""49656E69"" />
@@ -96,11 +111,32 @@ namespace Intel.PVT.Tests
 		<MSR CpuPackage=""0"" Address=""CE"" Value=""80838F11900"" MSR_Name=""PLATFORM_INFO"" />" + SimulationTestHelpers.FeatureControlMsrs("1") + @"
 	</MSRs>
 </PlatformDumpContainer>";
+        }
 
-        [Fact]
-        public void DumpLoadsBackAndAnswersTheSameValues()
+        /// <summary>
+        /// A TPM 1.2 whose AUX2, AUX3, LCP and SGX indices each hold another size, recorded as
+        /// the dump records them: public data, a read of the whole index and a read one byte over.
+        /// </summary>
+        private static IEnumerable<string> Tpm12Pairs()
         {
-            Dictionary<string, string> first = SimulationTestHelpers.RunInFreshDomain(ReadAndDump, SimFile);
+            yield return Pair("TPM_CAP_VERSION_INFO", GetCap12(0x1A), Rsp12(true, 0x00, 0x30, 1, 2, 0, 0, 0x00, 0x02, 2, (byte)'I', (byte)'N', (byte)'T', (byte)'C', 0, 0));
+            yield return Pair("TPM_PERMANENT_FLAGS ", GetCap12(0x04, 0, 0, 1, 0x08), Rsp12(true, Flags(0x1F, 20, 1, 15)));
+            yield return Pair("TPM_STCLEAR_FLAGS ", GetCap12(0x04, 0, 0, 1, 0x09), Rsp12(true, Flags(0x20, 5, 0)));
+            foreach (var nv in new[] { Tuple.Create("AUX", 2u, 64u), Tuple.Create("AUX", 3u, 48u), Tuple.Create("LCP", 1u, 54u), Tuple.Create("SGX", 4u, 32u) })
+            {
+                uint index = 0x50000000 + nv.Item2, size = nv.Item3;
+                yield return Pair("NV_PUBLIC_DATA_FOR_" + nv.Item1 + "_INDEX_" + index.ToString("X"), GetCap12(0x11, Be(index)), Rsp12(true, NvDataPublic(index, 0xA000, size)));
+                yield return Pair("TPM_READ_DATA_AT_" + nv.Item1 + "_INDEX_" + index.ToString("X"), NvRead12(index, size), Rsp12(false, Be(size).Concat(Enumerable.Repeat((byte)nv.Item2, (int)size)).ToArray()));
+                yield return Pair("FAILED_TPM_READ_DATA_AT_" + nv.Item1 + "_INDEX_" + index.ToString("X"), NvRead12(index, size + 1), Bytes(0x00, 0xC4, 0, 0, 0, 10, 0, 0, 0, 0x11), "00000001");
+            }
+        }
+
+        [Theory]
+        [InlineData("TCPA", "/TPM/LCP_Index/Size", "54")]
+        [InlineData("TPM2", "/TPM/TPM2_PPI_Index/Exists", "False")]     // no reply: the index is absent
+        public void DumpLoadsBackAndAnswersTheSameValues(string tpmTable, string tpmPath, string tpmAnswer)
+        {
+            Dictionary<string, string> first = SimulationTestHelpers.RunInFreshDomain(ReadAndDump, SimFile(tpmTable));
             string dump = File.ReadAllText(first["dump"]);
             File.Delete(first["dump"]);
             first.Remove("dump");
@@ -111,6 +147,7 @@ namespace Intel.PVT.Tests
             Assert.Equal("1", first["MSR 3A of thread 3"]);
             Assert.Equal("4030201", first["MMIO 7EF00008"]);
             Assert.Equal("2", first["dump re-enumerated PCI devices"]);
+            Assert.Equal(tpmAnswer, first[tpmPath]);
             foreach (var pair in first.Where(p => !p.Key.StartsWith("dump ")))
             {
                 Assert.Equal(pair.Key + "=" + pair.Value, pair.Key + "=" + reloaded[pair.Key]);
@@ -178,6 +215,10 @@ namespace Intel.PVT.Tests
 
             SimulationTestHelpers.Report("ACPI MCFG", BitConverter.ToString(DetectionEngine.AcpiRegistryApi.GetTable("MCFG")[0].RawBytes));
             SimulationTestHelpers.Report("ACPI HPET", BitConverter.ToString(DetectionEngine.AcpiRegistryApi.GetTable("HPET")[0].RawBytes));
+
+            SimulationTestHelpers.ReportPaths(typeof(TPM).GetProperties()
+                .SelectMany(p => p.GetCustomAttributes(typeof(PvtAttribute), false).Cast<PvtAttribute>())
+                .Select(a => a.Path).Where(path => path.StartsWith("/TPM/")));
         }
 
         private static void Report(string name, ulong value)

@@ -189,8 +189,17 @@ namespace Intel.PVT.Tests
                 Report("initialize", e.ToString());
                 return;
             }
+            ReportPaths((string[])AppDomain.CurrentDomain.GetData("paths"));
+        }
+
+        /// <summary>
+        /// Called in the fresh domain: asks the dispatcher for each path and records the value,
+        /// or "Type: message" of what the getter threw.
+        /// </summary>
+        internal static void ReportPaths(IEnumerable<string> paths)
+        {
             var dispatcher = NewDispatcher();
-            foreach (string path in (string[])AppDomain.CurrentDomain.GetData("paths"))
+            foreach (string path in paths)
             {
                 try
                 {

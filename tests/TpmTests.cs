@@ -38,17 +38,7 @@ namespace Intel.PVT.Tests
         [Fact]
         public void Tpm20PlatformAnswersFromItsRecordedResponses()
         {
-            var properties = new uint[]
-            {
-                0x322E3000, 0, 138, 45, 2016, 0x494E5443, 0, 0, 0, 0, 0, 0x000B0000, 0x00000001,
-            };
-            var capReply = Bytes(0x01, 0, 0, 0, 6).Concat(Be((uint)properties.Length))
-                .Concat(properties.SelectMany((v, i) => Be(0x100u + (uint)i).Concat(Be(v)))).ToArray();
-            var read = AskPaths(Platform("TPM2", 0x00050000,
-                Pair("TPM20_GET_CAP_ALL", Bytes(0x80, 0x01, 0, 0, 0, 0x16, 0, 0, 0x01, 0x7A, 0, 0, 0, 6, 0, 0, 0x01, 0, 0, 0, 0, 0x3F), Rsp20(capReply)),
-                Pair("TPM20_NV_READ_PUBLIC_PS_1C10103", NvReadPublic20(0x01C10103), Rsp20(NvPublic20(0x01C10103, 0x00040802, 70))),
-                Pair("TPM20_NV_READ_PUBLIC_AUX", NvReadPublic20(0x01800003), Bytes(0x80, 0x01, 0, 0, 0, 10, 0, 0, 0x01, 0x8B), "18B"),
-                Pair("TPM20_NV_READ_PUBLIC_SGX", NvReadPublic20(0x01800004), Bytes(0x80, 0x01, 0, 0, 0, 10, 0, 0))), Paths);
+            var read = AskPaths(Platform("TPM2", 0x00050000, Tpm20Pairs()), Paths);
 
             Assert.Equal("True", read["/TPM/HWDetectedAndEnabledInBios"]);
             Assert.Equal("32902", read["/TPM/HwVendorID"]); // 0x8086, the low half of FED40F00
@@ -110,8 +100,29 @@ namespace Intel.PVT.Tests
         #region simulation file
 
         /// <summary>
+        /// A TPM 2.0 with its capabilities, the PS index 1C10103, an AUX index that answers
+        /// TPM_RC_HANDLE, an SGX index whose reply is cut short and no reply for the PPI index
+        /// </summary>
+        internal static string[] Tpm20Pairs()
+        {
+            var properties = new uint[]
+            {
+                0x322E3000, 0, 138, 45, 2016, 0x494E5443, 0, 0, 0, 0, 0, 0x000B0000, 0x00000001,
+            };
+            var capReply = Bytes(0x01, 0, 0, 0, 6).Concat(Be((uint)properties.Length))
+                .Concat(properties.SelectMany((v, i) => Be(0x100u + (uint)i).Concat(Be(v)))).ToArray();
+            return new[]
+            {
+                Pair("TPM20_GET_CAP_ALL", Bytes(0x80, 0x01, 0, 0, 0, 0x16, 0, 0, 0x01, 0x7A, 0, 0, 0, 6, 0, 0, 0x01, 0, 0, 0, 0, 0x3F), Rsp20(capReply)),
+                Pair("TPM20_NV_READ_PUBLIC_PS_1C10103", NvReadPublic20(0x01C10103), Rsp20(NvPublic20(0x01C10103, 0x00040802, 70))),
+                Pair("TPM20_NV_READ_PUBLIC_AUX", NvReadPublic20(0x01800003), Bytes(0x80, 0x01, 0, 0, 0, 10, 0, 0, 0x01, 0x8B), "18B"),
+                Pair("TPM20_NV_READ_PUBLIC_SGX", NvReadPublic20(0x01800004), Bytes(0x80, 0x01, 0, 0, 0, 10, 0, 0)),
+            };
+        }
+
+        /// <summary>
         /// A platform with one TPM ACPI table (TCPA or TPM2), the vendor ID 8086 at FED40F00, the
-        /// TXT status register at FED30000 and the given TPMData elements; the MCFG table and one
+        /// TXT status register at FED30800 and the given TPMData elements; the MCFG table and one
         /// PCI device keep PCI config space off the hardware path.
         /// </summary>
         private static string Platform(string acpiTable, uint txtStatus, params string[] pairs)
@@ -128,7 +139,7 @@ namespace Intel.PVT.Tests
 	</PciConfig>
 	<ChipsetMMIORegisters>
 		<Mmio_32 Address=""FED40F00"" Value=""15D18086"" Name=""TPM hardware Vendor ID"" />
-		<Mmio_32 Address=""FED30000"" Value=""" + txtStatus.ToString("X") + @""" Name=""TXT_STS_FTIF"" />
+		<Mmio_32 Address=""FED30800"" Value=""" + txtStatus.ToString("X") + @""" Name=""TXT_STS_FTIF"" />
 	</ChipsetMMIORegisters>
 	<TPMCommandResponsePairs>
 " + string.Concat(pairs) + @"	</TPMCommandResponsePairs>
@@ -138,7 +149,7 @@ namespace Intel.PVT.Tests
         /// <summary>
         /// One recorded command and response, as TPMData writes it
         /// </summary>
-        private static string Pair(string cmdType, byte[] cmd, byte[] rsp, string success = OK)
+        internal static string Pair(string cmdType, byte[] cmd, byte[] rsp, string success = OK)
         {
             return "\t\t<TPMData CmdType=\"" + cmdType + "\" Success=\"" + success + "\">\n" +
                    "\t\t\t<CmdBuff>" + Hex(cmd) + "</CmdBuff>\n" +
@@ -150,12 +161,12 @@ namespace Intel.PVT.Tests
 
         #region TPM commands and responses
 
-        private static byte[] Bytes(params int[] values)
+        internal static byte[] Bytes(params int[] values)
         {
             return values.Select(v => (byte)v).ToArray();
         }
 
-        private static byte[] Be(uint value)
+        internal static byte[] Be(uint value)
         {
             return new[] { (byte)(value >> 24), (byte)(value >> 16), (byte)(value >> 8), (byte)value };
         }
@@ -163,7 +174,7 @@ namespace Intel.PVT.Tests
         /// <summary>
         /// TPM_GetCapability: TPM_TAG_RQU_COMMAND, paramSize, TPM_ORD_GetCapability, capArea, subCap
         /// </summary>
-        private static byte[] GetCap12(byte capArea, params byte[] subCap)
+        internal static byte[] GetCap12(byte capArea, params byte[] subCap)
         {
             var body = Be(0x65).Concat(Be(capArea)).Concat(Be((uint)subCap.Length)).Concat(subCap).ToArray();
             return Bytes(0x00, 0xC1).Concat(Be((uint)body.Length + 6)).Concat(body).ToArray();
@@ -172,7 +183,7 @@ namespace Intel.PVT.Tests
         /// <summary>
         /// TPM_NV_ReadValue of size bytes from offset 0
         /// </summary>
-        private static byte[] NvRead12(uint index, uint size)
+        internal static byte[] NvRead12(uint index, uint size)
         {
             return Bytes(0x00, 0xC1, 0, 0, 0, 22, 0, 0, 0, 0xCF).Concat(Be(index)).Concat(Be(0)).Concat(Be(size)).ToArray();
         }
@@ -181,7 +192,7 @@ namespace Intel.PVT.Tests
         /// A successful TPM 1.2 reply: TPM_TAG_RSP_COMMAND, paramSize, TPM_SUCCESS, then (for
         /// TPM_GetCapability) respSize and the payload
         /// </summary>
-        private static byte[] Rsp12(bool withRespSize, params byte[] payload)
+        internal static byte[] Rsp12(bool withRespSize, params byte[] payload)
         {
             var body = withRespSize ? Be((uint)payload.Length).Concat(payload).ToArray() : payload;
             return Bytes(0x00, 0xC4).Concat(Be((uint)body.Length + 10)).Concat(Be(0)).Concat(body).ToArray();
@@ -190,7 +201,7 @@ namespace Intel.PVT.Tests
         /// <summary>
         /// A flags structure: its tag, then count one-byte booleans with the given ones set
         /// </summary>
-        private static byte[] Flags(ushort tag, int count, params int[] set)
+        internal static byte[] Flags(ushort tag, int count, params int[] set)
         {
             return new[] { (byte)(tag >> 8), (byte)tag }.Concat(Enumerable.Range(0, count).Select(i => (byte)(set.Contains(i) ? 1 : 0))).ToArray();
         }
@@ -199,7 +210,7 @@ namespace Intel.PVT.Tests
         /// TPM_NV_DATA_PUBLIC with 3-byte PCR selections, the attributes and dataSize given, and
         /// bReadSTClear, bWriteSTClear and bWriteDefine clear
         /// </summary>
-        private static byte[] NvDataPublic(uint index, uint attributes, uint dataSize)
+        internal static byte[] NvDataPublic(uint index, uint attributes, uint dataSize)
         {
             var pcrInfoShort = Bytes(0, 3, 0, 0, 0, 0x1F).Concat(new byte[20]).ToArray();
             return Bytes(0x00, 0x18).Concat(Be(index)).Concat(pcrInfoShort).Concat(pcrInfoShort)

@@ -98,7 +98,7 @@ namespace Intel.PVT.Detection
         /// when all three are set at once.
         /// </summary>
         private const int BITS_18_TO_16_ALL_SET_MASK = 0x7 << 16;
-        private const ulong REGOFFSET_TXT_STS_FTIF = 0xFED30000;
+        private const ulong REGOFFSET_TXT_STS_FTIF = 0xFED30800;
         /// <summary>
         /// Masks applied after shifting the status register right by 16. A field of 1 (BIT_0_SET)
         /// is reported as LPC, and a field of 5, binary 101 (BIT_TWO_AND_ZERO_SET), is reported as
@@ -255,7 +255,7 @@ namespace Intel.PVT.Detection
                 // and gives false.
                 try
                 {
-                    // Read FED30000 3 LSBs for TpmType
+                    // Read FED30800 3 LSBs for TpmType
                     uint txtStsFtif = DetectionEngine.Mmio.MMIoRead_32(REGOFFSET_TXT_STS_FTIF);
                     // if (bits 18-16 are Set)
                     return ((txtStsFtif & BITS_18_TO_16_ALL_SET_MASK) == BITS_18_TO_16_ALL_SET_MASK);
@@ -2330,7 +2330,7 @@ namespace Intel.PVT.Detection
                             // present returns "Unable to detect TPM".
                             if (_tpmPresentandType == TpmPresentAndType.TPM1 || _tpmPresentandType == TpmPresentAndType.TPM2)
                             {
-                                // Read FED30000 3 LSBs for TpmType
+                                // Read FED30800 3 LSBs for TpmType
                                 string tpmBusType = String.Empty;
                                 // The bus field is bits 16 through 18, shifted down. Example:
                                 // 0x00010000 >> 16 gives 1, reported as LPC, and 0x00050000 >> 16

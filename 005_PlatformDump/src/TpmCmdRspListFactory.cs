@@ -397,10 +397,10 @@ namespace PlatformDump
         private static IEnumerable<TPMData> GetNvPublicData(uint nvindex, string cmdType)
         {
             List<TPMData> ret = new List<TPMData>();
-            byte[] cmd = TddlAccessTpmCmdBuffs.TPMCapGetNvindex;
+            byte[] cmd = TpmLibUtils.DuplicateArray(TddlAccessTpmCmdBuffs.TPMCapGetNvindex);
             try
             {
-                // The index is written into the command at byte 18, so the recorded command holds
+                // The index is written into a copy of the command at byte 18, so the recorded command holds
                 // the index that was actually sent. For example, NVINDEX_SGX is recorded as
                 // NV_PUBLIC_DATA_FOR_SGX_INDEX_50000004.
                 TpmLibUtils.SetBufValueUint(nvindex, ref cmd, NVGETCAPS_INDEX_OFFSET);

@@ -2,8 +2,9 @@
  * Holds a block of raw bytes (a table, a config space, a command or response buffer) and moves it
  * to and from the body of one XML element: a numBytes attribute and the bytes as two-digit hex
  * pairs, sixteen to a line. The caller writes and reads the element itself; ReadXml leaves the
- * reader on the element's end tag so that the caller's ReadEndElement closes it. Two instances
- * are equal when they hold the same bytes.
+ * reader on the element's end tag so that the caller's ReadEndElement closes it. A missing
+ * buffer (null, e.g. a command that got no reply) is written without numBytes and reads back as
+ * null, apart from an empty one. Two instances are equal when they hold the same bytes.
  */
 using System;
 using System.Linq;
@@ -24,17 +25,18 @@ namespace Intel.PVT.Detection
         /// <summary>
         /// Empty data, to be filled by ReadXml
         /// </summary>
-        public TableData() : this(null)
+        public TableData() : this(new byte[0])
         {
         }
 
         /// <summary>
-        /// A null array is kept as an empty one, so a missing buffer is written as numBytes="0".
+        /// A null array is kept as null, so a missing buffer is written as an element without
+        /// numBytes and reads back as null.
         /// </summary>
         /// <param name="bytes">the bytes, kept as given</param>
         public TableData(byte[] bytes)
         {
-            Bytes = bytes ?? new byte[0];
+            Bytes = bytes;
             // Fits a Data element three levels below the root, e.g. AcpiTables/AcpiTable/Data.
             Tabs = "\t\t\t\t";
         }
@@ -54,9 +56,10 @@ namespace Intel.PVT.Detection
         /// <param name="reader">reader positioned on the element holding the bytes</param>
         public void ReadXml(XmlReader reader)
         {
+            var missing = reader["numBytes"] == null;
             if (reader.IsEmptyElement)
             {
-                Bytes = new byte[0];
+                Bytes = missing ? null : new byte[0];
                 return;
             }
 
@@ -76,16 +79,26 @@ namespace Intel.PVT.Detection
                 .Split(HexSeparators, StringSplitOptions.RemoveEmptyEntries)
                 .Select(pair => Convert.ToByte(pair, 16))
                 .ToArray();
+            if (missing && Bytes.Length == 0)
+            {
+                Bytes = null;
+            }
         }
 
         /// <summary>
         /// Writes the numBytes attribute and the hex lines into the element the caller has
         /// opened. Text is always written, so the caller's WriteEndElement gives a full end tag
-        /// (&lt;Data numBytes="0"&gt;&lt;/Data&gt;) and never a self-closing element.
+        /// (&lt;Data numBytes="0"&gt;&lt;/Data&gt;) and never a self-closing element; a null
+        /// buffer writes no numBytes (&lt;Data&gt;&lt;/Data&gt;).
         /// </summary>
         /// <param name="writer">writer positioned inside the start tag of the element</param>
         public void WriteXml(XmlWriter writer)
         {
+            if (Bytes == null)
+            {
+                writer.WriteString(string.Empty);
+                return;
+            }
             writer.WriteAttributeString("numBytes", Bytes.Length.ToString());
 
             var text = new StringBuilder();
@@ -112,7 +125,7 @@ namespace Intel.PVT.Detection
 
         public bool Equals(TableData other)
         {
-            return other != null && Bytes.SequenceEqual(other.Bytes);
+            return other != null && (Bytes == null ? other.Bytes == null : other.Bytes != null && Bytes.SequenceEqual(other.Bytes));
         }
 
         public override bool Equals(object obj)
@@ -122,6 +135,10 @@ namespace Intel.PVT.Detection
 
         public override int GetHashCode()
         {
+            if (Bytes == null)
+            {
+                return 0;
+            }
             var hash = Bytes.Length;
             foreach (var b in Bytes)
             {

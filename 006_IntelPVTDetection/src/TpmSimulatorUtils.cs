@@ -137,16 +137,24 @@ namespace Intel.PVT.Detection
 
         /// <summary>
         /// True on the first running process whose name contains "simulator" (a case-sensitive
-        /// match), which routes TPM 2.0 commands to the emulator.
+        /// match), which routes TPM 2.0 commands to the emulator. A process that exits during the
+        /// scan is skipped.
         /// </summary>
         public static bool IsTpmSimRunning()
         {
             Process[] processes = Process.GetProcesses();
             foreach (Process process in processes)
             {
-                if (process.ProcessName.Contains("simulator"))
+                try
                 {
-                    return true;
+                    if (process.ProcessName.Contains("simulator"))
+                    {
+                        return true;
+                    }
+                }
+                catch (InvalidOperationException)
+                {
+                    // The process exited during the scan, so it is not the emulator.
                 }
             }
             return false;

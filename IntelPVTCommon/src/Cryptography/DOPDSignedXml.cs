@@ -2,11 +2,13 @@
  * An XML document that carries an enveloped XML signature (an XML-DSig <Signature> element), such
  * as a signed test policy or simulation input file. The constructor reads the whole document,
  * whitespace included, and closes the reader. Verify checks the first signature of the document
- * with SignedXml against the public key in the signature's own KeyInfo: a document whose signed
- * content and signature agree passes; a document with no signature, with a malformed signature,
- * with no key, or whose content was altered after signing fails. No signing key is part of this
- * source, so Verify does not tell who signed.
+ * with SignedXml against the trusted public key Constants.SigningPublicKey, never against a key
+ * the signature carries: a document signed with that key whose content is unchanged passes; a
+ * document with no signature, with a malformed signature, signed with another key, or whose
+ * content was altered after signing fails. The trusted key is a placeholder in this source, and
+ * while it is, no signature verifies.
  */
+using System.Security;
 using System.Security.Cryptography;
 using System.Security.Cryptography.Xml;
 using System.Xml;
@@ -30,7 +32,7 @@ namespace Intel.Cryptography
         public XmlDocument Xml { get; private set; }
 
         /// <summary>
-        /// True if the document has a signature that is valid for its content.
+        /// True if the document has a signature made with the trusted key that is valid for its content.
         /// </summary>
         public bool Verify()
         {
@@ -41,11 +43,19 @@ namespace Intel.Cryptography
             }
             try
             {
-                var signedXml = new SignedXml(Xml);
-                signedXml.LoadXml((XmlElement)signatures[0]);
-                return signedXml.CheckSignature();
+                using (var trustedKey = new RSACryptoServiceProvider())
+                {
+                    trustedKey.FromXmlString(Constants.SigningPublicKey);
+                    var signedXml = new SignedXml(Xml);
+                    signedXml.LoadXml((XmlElement)signatures[0]);
+                    return signedXml.CheckSignature(trustedKey);
+                }
             }
             catch (CryptographicException)
+            {
+                return false;
+            }
+            catch (XmlSyntaxException)
             {
                 return false;
             }
