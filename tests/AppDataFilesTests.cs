@@ -2,7 +2,8 @@
  * The data files that ship with the wizard (001 src/Resources, src/XmlConfigs, src/Schemas, copied
  * into AppData\ and beside the test assembly): the platform catalogue names files that are there,
  * the policies and AutoDetect.xml load (validated against the shipped schemas) and run on a small
- * simulation file, and the stylesheets turn results, a fingerprint and form answers into tables.
+ * simulation file, the stylesheets turn results, a fingerprint and form answers into tables, and
+ * a submission made under the wizard's configuration (app.config) carries its attachments.
  */
 using System;
 using System.Collections.Generic;
@@ -107,7 +108,8 @@ namespace Intel.PVT.Tests
         public void EveryPlatformNamesShippedFilesAndATestListWithTheBvtTest()
         {
             XDocument brands = XDocument.Load(Path.Combine(Resources, "PVTBrands.xml"));
-            List<XElement> platforms = brands.Descendants("Platform").ToList();
+            // the question-mark slide (Type "None") names no files
+            List<XElement> platforms = brands.Descendants("Brand").Where(b => (string)b.Attribute("Type") != "None").Elements("Platform").ToList();
             Assert.Equal(2, platforms.Count);
             foreach (XElement platform in platforms)
             {
@@ -167,6 +169,49 @@ namespace Intel.PVT.Tests
                     }
                 }
                 Assert.Equal("Example2025", detected);
+            }
+        }
+
+        [Fact]
+        public void SubmissionUnderTheWizardsConfigurationCarriesThePlatformDump()
+        {
+            Write("PlatformDump.xml", "<PlatformDumpContainer />");
+            AppDomainSetup setup = AppDomain.CurrentDomain.SetupInformation;
+            setup.ConfigurationFile = Path.Combine(AppData, "BVTWizard.exe.config");
+            AppDomain domain = AppDomain.CreateDomain("BVTWizard", null, setup);
+            try
+            {
+                domain.SetData("dir", _dir);
+                domain.DoCallBack(GenerateSubmission);
+                XDocument sctu = XDocument.Parse((string)domain.GetData("sctu"));
+                Assert.Equal(new[] { "PlatformDump.xml" }, sctu.Descendants().Attributes("FileName").Select(a => a.Value));
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
+        }
+
+        /// <summary>
+        /// In the domain of the wizard's configuration: the submission results of a run, with the
+        /// program data directory and an attachments directory in it, as ExportWindow makes them.
+        /// </summary>
+        private static void GenerateSubmission()
+        {
+            string dir = (string)AppDomain.CurrentDomain.GetData("dir");
+            var tests = new AppDataFilesTests();
+            try
+            {
+                using (ConformanceEngine engine = tests.Start("Example2024.xml"))
+                {
+                    int failed, passed;
+                    engine.RunAllTests(out failed, out passed);
+                    AppDomain.CurrentDomain.SetData("sctu", PortalResultsFormatter.GenerateSctuResults(engine, dir, Path.Combine(dir, "Attachments")));
+                }
+            }
+            finally
+            {
+                tests.Dispose();
             }
         }
 

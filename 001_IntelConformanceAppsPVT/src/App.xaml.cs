@@ -17,6 +17,7 @@ using System.Threading;
 using System.Windows.Threading;
 using Intel.PVT.Detection.Platform;
 using Intel.PVT.Conformance;
+using Intel.PVT.Forms;
 
 namespace Intel.ConformanceApps.PVT
 {
@@ -219,6 +220,7 @@ namespace Intel.ConformanceApps.PVT
         private void ApplicationStartup(object sender, StartupEventArgs e)
         {
             RemovePermissionRestrictions(ProgramDataPath);
+            UVTFormsDBFactory.ProgramDataDirectory = ProgramDataPath;
             Logger.Write("-------------------------------------------------------------------------------", THIS_MODULE, 3);
             Logger.Write("Application entry point reached", THIS_MODULE, 3);
 

@@ -18,6 +18,7 @@ using System.Windows.Media.Imaging;
 using Microsoft.Practices.EnterpriseLibrary.Logging;
 using Intel.PVT.Common;
 using Intel.PVT.Conformance;
+using Intel.PVT.Forms;
 
 namespace Intel.ConformanceApps.PVT
 {
@@ -337,7 +338,8 @@ namespace Intel.ConformanceApps.PVT
 
         /// <summary>
         /// Unlike SelectedBrandIndex, this reports whether the EL was found and leaves the stored
-        /// index untouched when it was not.
+        /// index untouched when it was not. The found platform's forms spec becomes the forms
+        /// library's.
         /// </summary>
         public static bool SetSelectedBrand(string el)
         {
@@ -346,6 +348,7 @@ namespace Intel.ConformanceApps.PVT
                 if (String.CompareOrdinal(_brandList[i].Platforms[0].EL, el) == 0)
                 {
                     _selectedBrandIndex = i;
+                    UVTFormsDBFactory.FormSpecFileName = _brandList[i].Platforms[0].TestFormsSpec;
                     return true;                  
                 }
             }

@@ -102,8 +102,8 @@ namespace Intel.ConformanceApps.PVT
                 if(!string.IsNullOrEmpty(info.FormName))
                 {
                     // Status is compared as a string with the enum name, so it must read exactly
-                    // Complete.
-                    if(!info.Status.Equals(TestStatus.Complete.ToString()))
+                    // Completed, as UpdateTestStatus writes it.
+                    if(!info.Status.Equals(TestStatus.Completed.ToString()))
                         return false;
                 }
             }

@@ -422,9 +422,9 @@ namespace Intel.ConformanceApps.PVT
         {
             foreach (TestInfo testInfo in _tl._testInfoList) 
             {
-                // Spaces are removed before comparing, so a status of "Not Started" matches
-                // TestStatus.NotStarted; any other status means a test has run.
-                if (!testInfo.Status.Replace(" ", "").Equals(TestStatus.NotStarted.ToString()))
+                // Spaces are removed before comparing, so a status of "Not Run" matches
+                // TestStatus.NotRun; any other status means a test has run.
+                if (!testInfo.Status.Replace(" ", "").Equals(TestStatus.NotRun.ToString()))
                 {
                     return true;
                 }

@@ -30,7 +30,8 @@ namespace Intel.PVT.Forms
         public static string ResourceDirectory { get; set; }
 
         /// <summary>
-        /// Folder of the forms database: the application's program data folder.
+        /// Folder of the forms database: the application's program data folder, which the
+        /// application sets at start.
         /// </summary>
         public static string ProgramDataDirectory { get; set; }
 
@@ -38,8 +39,6 @@ namespace Intel.PVT.Forms
         {
             var resources = Path.Combine(Environment.CurrentDirectory, "Resources");
             ResourceDirectory = Directory.Exists(resources) ? resources : Environment.CurrentDirectory;
-            ProgramDataDirectory = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
-                "Intel", "Intel(R) Brand Verification Tool");
         }
 
         /// <summary>

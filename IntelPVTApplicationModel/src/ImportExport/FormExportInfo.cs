@@ -20,6 +20,11 @@ namespace Intel.PVT.ApplicationModel.ImportExport
         public string Label { get; set; }
 
         /// <summary>
+        /// Label, under the name the export and import window binds.
+        /// </summary>
+        public string TestName { get { return Label; } }
+
+        /// <summary>
         /// The platform's EL, the key an import is matched on.
         /// </summary>
         public string EvaluationLevel { get; set; }
@@ -40,5 +45,10 @@ namespace Intel.PVT.ApplicationModel.ImportExport
         public string FormDbVersion { get; set; }
 
         public UVTVersion AppVersion { get; set; }
+
+        /// <summary>
+        /// AppVersion, under the name the export and import window binds.
+        /// </summary>
+        public UVTVersion Version { get { return AppVersion; } }
     }
 }

@@ -14,6 +14,11 @@ namespace Intel.PVT.ApplicationModel.ImportExport
         /// </summary>
         public string Label { get; set; }
 
+        /// <summary>
+        /// Label, under the name the export and import window binds.
+        /// </summary>
+        public string TestName { get { return Label; } }
+
         public string EvaluationLevel { get; set; }
     }
 }
