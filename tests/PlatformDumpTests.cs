@@ -32,13 +32,9 @@ namespace Intel.PVT.Tests
             var tpm = tpmTable == "TCPA"
                 ? new { Ftif = "10000", Pairs = Tpm12Pairs() }
                 : new { Ftif = "50000", Pairs = (IEnumerable<string>)Tpm20Pairs() };
-            var table = System.Text.Encoding.ASCII.GetBytes(tpmTable).Concat(Bytes(36, 0, 0, 0)).Concat(new byte[28]).ToArray();
             return @"<?xml version=""1.0"" encoding=""utf-8""?>
 <PlatformDumpContainer>
-	<AcpiTables>" + SimulationTestHelpers.McfgTable + @"
-		<AcpiTable TableName=""" + tpmTable + @""">
-			<Data numBytes=""36"">" + SimulationTestHelpers.Hex(table) + @"</Data>
-		</AcpiTable>
+	<AcpiTables>" + SimulationTestHelpers.McfgTable + TpmAcpiTable(tpmTable) + @"
 		<AcpiTable TableName=""MCFG"">
 			<Data numBytes=""60"">
 				4D 43 46 47 3C 00 00 00 01 1E 49 4E 54 45 4C 20

@@ -127,13 +127,9 @@ namespace Intel.PVT.Tests
         /// </summary>
         private static string Platform(string acpiTable, uint txtStatus, params string[] pairs)
         {
-            var table = Encoding.ASCII.GetBytes(acpiTable).Concat(Bytes(36, 0, 0, 0)).Concat(new byte[28]).ToArray();
             return @"<?xml version=""1.0"" encoding=""utf-8""?>
 <PlatformDumpContainer>
-	<AcpiTables>
-		<AcpiTable TableName=""" + acpiTable + @""">
-			<Data numBytes=""36"">" + Hex(table) + @"</Data>
-		</AcpiTable>" + McfgTable + @"
+	<AcpiTables>" + TpmAcpiTable(acpiTable) + McfgTable + @"
 	</AcpiTables>
 	<PciConfig>" + LpcBridge + @"
 	</PciConfig>
@@ -144,6 +140,18 @@ namespace Intel.PVT.Tests
 	<TPMCommandResponsePairs>
 " + string.Concat(pairs) + @"	</TPMCommandResponsePairs>
 </PlatformDumpContainer>";
+        }
+
+        /// <summary>
+        /// A TPM ACPI table (TCPA or TPM2), a 36-byte header only, inside AcpiTables
+        /// </summary>
+        internal static string TpmAcpiTable(string acpiTable)
+        {
+            var table = Encoding.ASCII.GetBytes(acpiTable).Concat(Bytes(36, 0, 0, 0)).Concat(new byte[28]).ToArray();
+            return @"
+		<AcpiTable TableName=""" + acpiTable + @""">
+			<Data numBytes=""36"">" + Hex(table) + @"</Data>
+		</AcpiTable>";
         }
 
         /// <summary>
