@@ -18,7 +18,7 @@ namespace Intel.PVT.Tests
         // FADT (see Fadt()), no S3 and no connected standby, and an OS name naming Windows 10:
         // the four conditions of modern standby. (Without an MCFG table and a PCI device the
         // engine reads PCI from the hardware, which is missing here.)
-        private const string PowerSimFile = @"<?xml version=""1.0"" encoding=""utf-8""?>
+        private static readonly string PowerSimFile = @"<?xml version=""1.0"" encoding=""utf-8""?>
 <PlatformDumpContainer>
 	<AcpiTables>
 		<AcpiTable TableName=""FADT"">
@@ -27,13 +27,7 @@ namespace Intel.PVT.Tests
 			</Data>
 		</AcpiTable>" + McfgTable + @"
 	</AcpiTables>
-	<PciConfig>
-		<PCIDevice Seg=""0"" Bus=""0"" Dev=""0"" Function=""0"">
-			<Description DeviceId=""5904"" VendorId=""8086"" />
-			<Data numBytes=""16"">
-				86 80 04 59 06 00 90 20 02 00 00 06 00 00 00 00
-			</Data>
-		</PCIDevice>
+	<PciConfig>" + KabyLakeHostBridge + @"
 	</PciConfig>
 	<AlwaysOnAlwaysConnected HasConnectedStandbySupport=""False"" HasS3State=""False"" />
 	<OsInfo OsName=""Microsoft Windows 10 Enterprise"" OSLanguage=""en-US"" OSBitSize=""64-bit"" />
@@ -43,7 +37,7 @@ namespace Intel.PVT.Tests
         // listed last. Microphones: one processing array and one plain microphone. NICs: one
         // adapter from the NIC API (15D8) and two network-class PCI devices, one of them the same
         // 15D8, which the adapter already covers. Battery 2 alone reports a battery.
-        private const string DevicesSimFile = @"<?xml version=""1.0"" encoding=""utf-8""?>
+        private static readonly string DevicesSimFile = @"<?xml version=""1.0"" encoding=""utf-8""?>
 <PlatformDumpContainer>
 	<CameraDevices>
 		<CameraDevice Description=""Software Camera"" FriendlyName=""Virtual"" DevicePath=""\\?\root#image#0000#{65e8773d-8f56-11d0-a3b9-00a0c9223196}"">
@@ -73,19 +67,7 @@ namespace Intel.PVT.Tests
 	</BroadbandAdapters>
 	<AcpiTables>" + McfgTable + @"
 	</AcpiTables>
-	<PciConfig>
-		<PCIDevice Seg=""0"" Bus=""0"" Dev=""25"" Function=""0"">
-			<Description DeviceId=""1502"" VendorId=""8086"" />
-			<Data numBytes=""16"">
-				86 80 02 15 06 00 10 00 04 00 00 02 00 00 00 00
-			</Data>
-		</PCIDevice>
-		<PCIDevice Seg=""0"" Bus=""0"" Dev=""31"" Function=""6"">
-			<Description DeviceId=""15D8"" VendorId=""8086"" />
-			<Data numBytes=""16"">
-				86 80 D8 15 06 00 10 00 21 00 00 02 00 00 00 00
-			</Data>
-		</PCIDevice>
+	<PciConfig>" + Pci(25, 0, 16, 0, 0x15028086, 4, 4, 0x00100006, 4, 8, 0x02000004, 4) + Pci(31, 6, 16, 0, 0x15D88086, 4, 4, 0x00100006, 4, 8, 0x02000021, 4) + @"
 	</PciConfig>
 	<NicAdapters>
 		<NICAdapter Device=""15D8"" SubFunction=""2246"" Description=""Intel(R) Ethernet Connection (4) I219-V"" DriverEnabled=""True"" DriverVersion=""12.15.25.6"" MACAddress=""00:11:22:33:44:66"" />

@@ -11,7 +11,6 @@ using System.Xml.Linq;
 using Intel.Cryptography;
 using Intel.PVT.Common.Exceptions;
 using Intel.PVT.Conformance;
-using Intel.PVT.DetectionEngineDispatcher;
 using Xunit;
 using static Intel.PVT.Tests.SimulationTestHelpers;
 
@@ -36,18 +35,6 @@ namespace Intel.PVT.Tests
     public class ConformanceTests : IDisposable
     {
         private const string TestUlong = "/Test/TestUlong";
-
-        /// <summary>
-        /// The MCFG table and one PCI device: what the detection engine needs to set up its
-        /// simulated interfaces without hardware. Indented, as the section readers need.
-        /// </summary>
-        private const string Sim = @"<?xml version=""1.0"" encoding=""utf-8""?>
-<PlatformDumpContainer>
-	<AcpiTables>" + McfgTable + @"
-	</AcpiTables>
-	<PciConfig>" + LpcBridge + @"
-	</PciConfig>
-</PlatformDumpContainer>";
 
         private readonly string _dir = Path.Combine(Path.GetTempPath(), "ConformanceTests" + Guid.NewGuid().ToString("N"));
 
@@ -98,7 +85,7 @@ namespace Intel.PVT.Tests
             try
             {
                 engine.UseSimulator = true;
-                engine.SimulatorDataFile = Write("sim.xml", Sim);
+                engine.SimulatorDataFile = Write("sim.xml", LpcSimFile);
                 engine.UvtDataDir = _dir;
                 engine.FormsDatabaseFilePath = Path.Combine(_dir, "FormsDB.xml");
                 using (XmlReader reader = XmlReader.Create(policy))
@@ -387,35 +374,43 @@ namespace Intel.PVT.Tests
         [Fact]
         public void DetectorsAnswerTheirOwnPaths()
         {
-            string data = Write("data.xml", "<results xmlns='http://www.bapco.com' xmlns:x='urn:x'><item Property='Windows 10' /><x:n>5</x:n></results>");
-            Write("FormsDB.xml", "<BvtFormDb><Form Name='Battery'><Field Name='Capacity' Value='45.5' /></Form></BvtFormDb>");
-            var sets = new Dictionary<string, DataSetOpsData> { { "/Set", new DataSetOpsData { Data = { 1m, 2m, 6m } } } };
-            var dispatcher = new DetectionEngineDispatcher.DetectionEngineDispatcher();
-            dispatcher.AddDetector(new FormsEngineDetector("FormsDB.xml", _dir));
-            dispatcher.AddDetector(new XpathDetector(_dir));
-            dispatcher.AddDetector(new FileDetector(_dir));
-            dispatcher.AddDetector(new DataSetOpsDetector(sets));
-
-            Assert.Equal("Windows 10", dispatcher.DetectIngredient<string>("/Xpath/data.xml#/data:results/data:item/@Property"));
-            Assert.Equal(5UL, dispatcher.DetectIngredient<ulong>("/Xpath/data.xml#/data:results/x:n"));
-            Assert.Equal(2UL, dispatcher.DetectIngredient<ulong>("/Xpath/data.xml#count(/data:results/*)"));
-            Assert.True(dispatcher.DetectIngredient<bool>("/File/data.xml/Exists"));
-            Assert.False(dispatcher.DetectIngredient<bool>("/File/none.xml/Exists"));
-            Assert.Equal((ulong)new FileInfo(data).Length, dispatcher.DetectIngredient<ulong>("/File/data.xml/Size"));
-            Assert.Equal(45.5m, dispatcher.DetectIngredient<decimal>("/Forms/Battery/Capacity"));
-            Assert.Equal(3m, dispatcher.DetectIngredient<decimal>("/Set/Average"));
-            Assert.Equal(6m, dispatcher.DetectIngredient<decimal>("/Set/Max"));
-            sets.Add("/Later", new DataSetOpsData());       // a set gathered during the run is seen at once
-            Assert.Equal(0UL, dispatcher.DetectIngredient<ulong>("/Later/Count"));
-
-            foreach (string path in new[]
+            const string xpath = "/Xpath/data.xml#/data:results/";
+            string data = Write("data.xml", "<results xmlns='http://www.bapco.com' xmlns:x='urn:x'><item Property='Windows 10' />" +
+                "<x:hex>0x2A</x:hex><x:version>11.2.3</x:version><x:off>false</x:off><x:negative>-1</x:negative></results>");
+            Write("FormsDB.xml", "<BvtFormDb><Form Name='Battery'><Field Name='Capacity' Value='45' /></Form></BvtFormDb>");
+            Func<string, string, string, string> term = (type, path, reqVal) =>
+                "<TestTerm xsi:type='" + type + "' Name='" + path + "' Path='" + path + "' Op='EQ' ReqVal='" + reqVal + "' />";
+            Func<string, string, string> gather = (name, children) =>
+                "<TestTerm xsi:type='DataSetForOps' Name='" + name + "' Path='/" + name + "'>" + children + "</TestTerm>";
+            string[] errors =
             {
-                "/Xpath/data.xml#/data:results/data:none", "/Xpath/none.xml#/a", "/Xpath/data.xml#/bad:x",
+                xpath + "data:none", "/Xpath/none.xml#/a", "/Xpath/data.xml#/bad:x", xpath + "x:negative",
                 "/File/none.xml/Size", "/File/data.xml/Colour", "/Forms/Battery/None", "/Forms/Battery",
                 "/Set/Median", "/Later/Average", "/Unset/Average",
-            })
+            };
+            using (ConformanceEngine engine = StartAndRun(
+                Group("Xpath", "",
+                    term("BinaryTestOfString", xpath + "data:item/@Property", "Windows 10"),
+                    term("BinaryTestOfUInt64", xpath + "x:hex", "42"),
+                    term("BinaryTestOfUInt64", "/Xpath/data.xml#count(/data:results/*)", "5"),
+                    term("BinaryTestOfBoolean", xpath + "x:off", "false"),
+                    term("TernaryTestOfVersion", xpath + "x:version", "11.0.0.0").Replace("'EQ'", "'RANGE' ReqVal2='11.x.x.x'")) +
+                Group("File", "",
+                    term("BinaryTestOfBoolean", "/File/data.xml/Exists", "true"),
+                    term("BinaryTestOfBoolean", "/File/none.xml/Exists", "false"),
+                    term("BinaryTestOfUInt64", "/File/data.xml/Size", new FileInfo(data).Length.ToString())) +
+                Group("Sets", "",
+                    gather("Set", "<TestTerm xsi:type='InfoTest' Name='a' Path='/Test/TestUlong' DataType='DECIMAL' />" +
+                                  "<TestTerm xsi:type='InfoTest' Name='b' Path='/Test/InstanceArray[0]/testUlong' DataType='DECIMAL' />"),
+                    term("BinaryTestOfDecimal", "/Set/Average", "42.5"),
+                    term("BinaryTestOfDecimal", "/Set/Max", "43"),
+                    gather("Later", ""),        // a set gathered during the run is seen at once
+                    term("BinaryTestOfUInt64", "/Later/Count", "0")) +
+                Group("Errors", "", errors.Select(path => term("BinaryTestOfUInt64", path, "0")).ToArray())))
             {
-                Assert.Throws<DetectionException>(() => dispatcher.DetectIngredient<string>(path));
+                XDocument results = XDocument.Parse(engine.Results);
+                Assert.Equal(new[] { true, true, true }, new[] { "Xpath", "File", "Sets" }.Select(n => Passed(results, n)));
+                Assert.All(errors, path => Assert.Equal("true", (string)Named(results, path).Attribute("TestError")));
             }
         }
     }

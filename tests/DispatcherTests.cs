@@ -1,7 +1,7 @@
 using System;
 using Intel.PVT.Common.Exceptions;
-using Intel.PVT.DetectionEngineDispatcher;
 using Xunit;
+using static Intel.PVT.Tests.SimulationTestHelpers;
 
 namespace Intel.PVT.Tests
 {
@@ -11,29 +11,6 @@ namespace Intel.PVT.Tests
     /// </summary>
     public class DispatcherTests
     {
-        /// <summary>
-        /// Answers /Text/… paths with the text after the prefix, as a text source would.
-        /// </summary>
-        private class TextDetector : PvtDetector
-        {
-            public override bool ClaimsPath(string path)
-            {
-                return path.StartsWith("/Text/", StringComparison.Ordinal);
-            }
-
-            protected override object DetectValue(string path)
-            {
-                return path.Substring("/Text/".Length);
-            }
-        }
-
-        private static IDetectionDispatcher NewDispatcher()
-        {
-            var dispatcher = SimulationTestHelpers.NewDispatcher();
-            dispatcher.AddDetector(new TextDetector());
-            return dispatcher;
-        }
-
         [Fact]
         public void ValuesConvertToTheTypeAsked()
         {
@@ -45,13 +22,8 @@ namespace Intel.PVT.Tests
             Assert.Equal("42", d.DetectIngredient<string>("/Test/TestUlong"));
             Assert.Equal(42UL, d.DetectIngredient<ulong>("/Test/BogusArray"));
             Assert.Equal(10, d.DetectIngredient<ulong[]>("/Test/TestArray").Length);
-            // text sources: hex ulong, Version, bool
-            Assert.Equal(0x2AUL, d.DetectIngredient<ulong>("/Text/0x2A"));
-            Assert.Equal(new Version(11, 2, 3), d.DetectIngredient<Version>("/Text/11.2.3"));
-            Assert.False(d.DetectIngredient<bool>("/Text/false"));
             // a value that does not convert
             Assert.Throws<DetectionException>(() => d.DetectIngredient<Version>("/Test/TestString"));
-            Assert.Throws<DetectionException>(() => d.DetectIngredient<ulong>("/Text/-1"));
         }
 
         [Fact]

@@ -51,33 +51,8 @@ namespace Intel.PVT.Tests
 				00 00 00 00 00 80 00 00
 			</Data>
 		</AcpiTable>
-	</AcpiTables>
-	<SMBIOSTables MajorVersion=""3"" MinorVersion=""0"">
-		<SMBIOSTable TableType=""0"">
-			<Data numBytes=""25"">
-				00 12 00 00 01 00 00 F0 00 00 00 00 00 00 00 00
-				00 00 49 6E 74 65 6C 00 00
-			</Data>
-		</SMBIOSTable>
-		<SMBIOSTable TableType=""1"">
-			<Data numBytes=""19"">
-				01 08 01 00 01 02 00 00 49 6E 74 65 6C 00 50 56 54 00 00
-			</Data>
-		</SMBIOSTable>
-	</SMBIOSTables>
-	<PciConfig>
-		<PCIDevice Seg=""0"" Bus=""0"" Dev=""0"" Function=""0"">
-			<Description DeviceId=""5904"" VendorId=""8086"" />
-			<Data numBytes=""16"">
-				86 80 04 59 06 00 90 20 02 00 00 06 00 00 00 00
-			</Data>
-		</PCIDevice>
-		<PCIDevice Seg=""0"" Bus=""0"" Dev=""31"" Function=""0"">
-			<Description DeviceId=""9D58"" VendorId=""8086"" />
-			<Data numBytes=""16"">
-				86 80 58 9D 07 00 10 02 21 00 01 06 00 00 80 00
-			</Data>
-		</PCIDevice>
+	</AcpiTables>" + SimulationTestHelpers.SmbiosType1 + @"
+	<PciConfig>" + SimulationTestHelpers.KabyLakeHostBridge + SimulationTestHelpers.LpcBridge + @"
 	</PciConfig>
 	<TXTStructureData>
 		<Mmio_64 Address=""FED30270"" Value=""7EE00000"" Name=""SINIT.BASE"" />

@@ -1,7 +1,7 @@
 /*
  * What the tests that run detection code on a simulation file share: pieces of a simulation file
- * (the MCFG table, the LPC bridge, SMBIOS type 1, IA32_FEATURE_CONTROL of four threads, a PCI
- * device from its registers), a fresh AppDomain per job, and the dispatcher as the conformance
+ * (the MCFG table, the LPC and host bridges, SMBIOS type 1, IA32_FEATURE_CONTROL of four threads,
+ * a PCI device from its registers), the smallest whole file, a fresh AppDomain per job, and the dispatcher as the conformance
  * engine joins it. DetectionEngine, its factories (the MSR, CPUID and processor model factories
  * have no Reset) and the category singletons keep their state in static fields for the whole
  * process, so each job runs in a fresh AppDomain and hands back what it read as name/value text.
@@ -52,6 +52,23 @@ namespace Intel.PVT.Tests
 				86 80 58 9D 07 00 10 02 21 00 01 06 00 00 00 00
 			</Data>
 		</PCIDevice>";
+
+        /// <summary>
+        /// The Kaby Lake host bridge 0:0:0 (8086:5904), inside PciConfig.
+        /// </summary>
+        internal static readonly string KabyLakeHostBridge = Pci(0, 0, 16, 0, 0x59048086, 4, 4, 0x20900006, 4, 8, 0x06000002, 4);
+
+        /// <summary>
+        /// The MCFG table and the LPC bridge: what the detection engine needs to set up its
+        /// simulated interfaces without hardware.
+        /// </summary>
+        internal const string LpcSimFile = @"<?xml version=""1.0"" encoding=""utf-8""?>
+<PlatformDumpContainer>
+	<AcpiTables>" + McfgTable + @"
+	</AcpiTables>
+	<PciConfig>" + LpcBridge + @"
+	</PciConfig>
+</PlatformDumpContainer>";
 
         /// <summary>
         /// SMBIOS 3.1 with one type 1 table whose strings are "Intel" and "PVT".
