@@ -90,8 +90,8 @@ namespace Intel.PVT.Tests
                 Assert.Equal(new[] { "System Preparation Test", "Battery Form" },
                     results.Descendants("TestGroups.Results").Where(g => (bool)g.Attribute("TestPass")).Select(g => (string)g.Attribute("Name")));
                 Assert.Equal(new[] { "SPT_KBL_U_PREMIUM", "false", "45.00" },
-                    new[] { "PCH model", "VT-d capable", "Design capacity" }.Select(n => (string)results.Descendants().Single(e => (string)e.Attribute("Name") == n).Attribute("DetectedValue")));
-                Assert.Equal("true", (string)results.Descendants().Single(e => (string)e.Attribute("Name") == "TPM 2.0 ACPI table").Attribute("TestError"));
+                    new[] { "PCH model", "VT-d capable", "Design capacity" }.Select(n => (string)ConformanceTests.Named(results, n).Attribute("DetectedValue")));
+                Assert.Equal("true", (string)ConformanceTests.Named(results, "TPM 2.0 ACPI table").Attribute("TestError"));
             }
         }
 

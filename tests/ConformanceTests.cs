@@ -112,7 +112,7 @@ namespace Intel.PVT.Tests
         /// <summary>
         /// The result element (group or term) of the given name.
         /// </summary>
-        private static XElement Named(XDocument results, string name)
+        internal static XElement Named(XDocument results, string name)
         {
             return results.Descendants().First(e => e.Name.LocalName.StartsWith("Test") && (string)e.Attribute("Name") == name);
         }
@@ -394,7 +394,7 @@ namespace Intel.PVT.Tests
                     term("BinaryTestOfUInt64", xpath + "x:hex", "42"),
                     term("BinaryTestOfUInt64", "/Xpath/data.xml#count(/data:results/*)", "5"),
                     term("BinaryTestOfBoolean", xpath + "x:off", "false"),
-                    term("TernaryTestOfVersion", xpath + "x:version", "11.0.0.0").Replace("'EQ'", "'RANGE' ReqVal2='11.x.x.x'")) +
+                    "<TestTerm xsi:type='TernaryTestOfVersion' Name='Version' Path='" + xpath + "x:version' Op='RANGE' ReqVal='11.0.0.0' ReqVal2='11.x.x.x' />") +
                 Group("File", "",
                     term("BinaryTestOfBoolean", "/File/data.xml/Exists", "true"),
                     term("BinaryTestOfBoolean", "/File/none.xml/Exists", "false"),

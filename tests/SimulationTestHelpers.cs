@@ -1,8 +1,8 @@
 /*
  * What the tests that run detection code on a simulation file share: pieces of a simulation file
  * (the MCFG table, the LPC and host bridges, SMBIOS type 1, IA32_FEATURE_CONTROL of four threads,
- * a PCI device from its registers), the smallest whole file, a fresh AppDomain per job, and the dispatcher as the conformance
- * engine joins it. DetectionEngine, its factories (the MSR, CPUID and processor model factories
+ * a PCI device from its registers), the smallest whole file, a fresh AppDomain per job, and the
+ * dispatcher as the conformance engine joins it. DetectionEngine, its factories (the MSR, CPUID and processor model factories
  * have no Reset) and the category singletons keep their state in static fields for the whole
  * process, so each job runs in a fresh AppDomain and hands back what it read as name/value text.
  * Only strings cross back: the project's exceptions are not serializable, and one crossing the
