@@ -140,7 +140,7 @@ namespace Intel.ConformanceApps.PVT
         {
             DirectoryInfo directoryInfo = new DirectoryInfo(directoryPath);
             var dirAcl = directoryInfo.GetAccessControl();
-            var fileSystemAccessRule = new System.Security.AccessControl.FileSystemAccessRule(new SecurityIdentifier(WellKnownSidType.WorldSid, null), System.Security.AccessControl.FileSystemRights.FullControl, System.Security.AccessControl.InheritanceFlags.ContainerInherit | System.Security.AccessControl.InheritanceFlags.ObjectInherit, System.Security.AccessControl.PropagationFlags.NoPropagateInherit, System.Security.AccessControl.AccessControlType.Allow);
+            var fileSystemAccessRule = new System.Security.AccessControl.FileSystemAccessRule(new SecurityIdentifier(WellKnownSidType.BuiltinAdministratorsSid, null), System.Security.AccessControl.FileSystemRights.FullControl, System.Security.AccessControl.InheritanceFlags.ContainerInherit | System.Security.AccessControl.InheritanceFlags.ObjectInherit, System.Security.AccessControl.PropagationFlags.NoPropagateInherit, System.Security.AccessControl.AccessControlType.Allow);
             dirAcl.AddAccessRule(fileSystemAccessRule);
             directoryInfo.SetAccessControl(dirAcl);
         }
@@ -244,6 +244,7 @@ namespace Intel.ConformanceApps.PVT
             {
                 Logger.Write(string.Format("After reboot flag [{0}] is not set, normal startup", AFTER_REBOOT_KEY), THIS_MODULE, 3);
                 reg.DeleteSubKey(AFTER_REBOOT_KEY, false);
+                reg.Close();
                 IsAfterReboot = false;
             }
             else
@@ -251,6 +252,7 @@ namespace Intel.ConformanceApps.PVT
                 Logger.Write("Must be after a reboot, remove AfterReboot registry entry", THIS_MODULE, 3);
                 IsAfterReboot = true;
                 reg.DeleteValue(AFTER_REBOOT_KEY);
+                reg.Close();
             }
 
             Cleanup();
@@ -468,6 +470,7 @@ namespace Intel.ConformanceApps.PVT
                 {
                     reg.DeleteValue("RemoteWizardMode");
                 }
+                reg.Close();
             }
             
             if (File.Exists(ProgramDataPath + TEST_INFO_FILE))
