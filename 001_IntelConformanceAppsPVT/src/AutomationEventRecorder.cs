@@ -229,8 +229,8 @@ namespace Intel.ConformanceApps.PVT
             // Only the steps are cleared; the header data from InitData stays, so a later
             // StartRecording does not register the handlers a second time.
             _automationData.TestSteps.Clear();
-            if (File.Exists(_recordFilename))
-                File.Delete(_recordFilename);
+            if (File.Exists(_recordFilepath))
+                File.Delete(_recordFilepath);
 
             //remove the copy of the recorded automation file in temp folder of OS
             if (File.Exists(_winTempFolder))
