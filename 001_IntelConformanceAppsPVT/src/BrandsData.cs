@@ -217,8 +217,8 @@ namespace Intel.ConformanceApps.PVT
 
                     foreach (Brand b in bd.GetBrandList())
                     {
-                        if (b.Name != null && b.Image != null &&  b.Technology != null
-                             && b.Type != null || String.CompareOrdinal(b.Type, "None") == 0)
+                        if (b.Image != null && (b.Name != null &&  b.Technology != null
+                             && b.Type != null || String.CompareOrdinal(b.Type, "None") == 0))
                         {
                             // brandObj refers to the same deserialized object, so the changes
                             // below are made to b itself.
