@@ -134,7 +134,7 @@ namespace Intel.ConformanceApps.PVT
         /// </summary>
         public void SaveChecklist()
         {
-            // Any exception, for example from the copy, is caught and ignored with no message; an
+            // Any exception, for example from the copy, is caught, logged and shown to the user; an
             // existing file with the chosen name is overwritten.
             try
             {
@@ -159,8 +159,11 @@ namespace Intel.ConformanceApps.PVT
                     File.Copy(m_checklistFile, saveFileDlg.FileName, true);
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Logger.Write("Exception occurred while saving Checklist HTML: " + ex, "CheckListPage", 1);
+                MsgBox msgBox = new MsgBox(Window.GetWindow(this), MsgBoxButton.OK, "Unable to save the checklist: " + ex.Message, Properties.Resources.OK);
+                msgBox.ShowDialog();
             }
         }
 
