@@ -197,7 +197,7 @@ namespace Intel.ConformanceApps.PVT
 
             // The icon follows the guide's extension: a name containing ".pdf" gets the PDF icon,
             // any other name gets the HTML icon.
-            if (tl.TestGuidePDF.Contains(".pdf"))
+            if (!string.IsNullOrEmpty(tl.TestGuidePDF) && tl.TestGuidePDF.Contains(".pdf"))
             {
                 _infoPanelControl.InfoDocIcon.Source = new BitmapImage(new Uri(App.FullImagePath + "pdf_icon.ico"));
             }
@@ -264,6 +264,7 @@ namespace Intel.ConformanceApps.PVT
                 DeleteResultFile(pl.XMLResultFile);
                 DeleteResultFile(pl.FingerprintFile);
                 pl.HTMLResultFile = "";
+                pl.XMLResultFile = "";
                 pl.FingerprintFile = "";
 
                 // Delete any possible form remains
@@ -569,6 +570,10 @@ namespace Intel.ConformanceApps.PVT
                     if (CheckHyperVSetting())
                     {
                         proceed = true;
+                    }
+                    else
+                    {
+                        return;
                     }
                     // The Thunderbolt dialog is skipped when the ACPI WMI registry key is already
                     // present or when the app was relaunched after the reboot below.
@@ -884,7 +889,7 @@ namespace Intel.ConformanceApps.PVT
                 var process = new System.Diagnostics.Process();
                 process.StartInfo.FileName = appFileInfo.FullName;
 
-                using (System.Diagnostics.Process app = process)
+                System.Diagnostics.Process app = process;
                 {
                     // OnPause is sent before launching and paired with Release in LocalAppExited.
                     MainWindowEventCallback(WizardStepPage.Console, MainWindow.UIcallbackOptions.OnPause);
@@ -914,7 +919,7 @@ namespace Intel.ConformanceApps.PVT
 
                     Logger.Write(String.Format("Starting new process: {0} with args: {1}", app.StartInfo.FileName, app.StartInfo.Arguments), THIS_MODULE, 1);
                     app.Start();
-                } //End using (System.Diagnostics.Process app = process)
+                } //End process start block
             } //End try
             catch (ApplicationException ae)
             {
@@ -1037,6 +1042,7 @@ namespace Intel.ConformanceApps.PVT
                     rkBvt.Close();
 
                  }
+            rkBvt.Close();
 
         }
 
@@ -1052,6 +1058,7 @@ namespace Intel.ConformanceApps.PVT
             {
                 if (rkBvt.GetValue("RemoteWizardMode") != null) rkBvt.DeleteValue("RemoteWizardMode");
                 if (rkBvt.GetValue("AfterReboot") != null) rkBvt.DeleteValue("AfterReboot");
+                rkBvt.Close();
 
             }
         }
