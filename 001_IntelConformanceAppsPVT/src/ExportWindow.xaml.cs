@@ -356,10 +356,12 @@ namespace Intel.ConformanceApps.PVT
 
                             // FileMode.Create truncates any existing file the user chose to
                             // overwrite.
-                            FileStream fileStream = File.Open(encryFileName, FileMode.Create);
-                            fileStream.Write(results, 0, results.Length);
-                            fileStream.Flush();
-                            fileStream.Close();
+                            using (FileStream fileStream = File.Open(encryFileName, FileMode.Create))
+                            {
+                                fileStream.Write(results, 0, results.Length);
+                                fileStream.Flush();
+                                fileStream.Close();
+                            }
 
                             // The printed copy shares the encrypted file's base name, for example
                             // results-BVT.html.
@@ -367,6 +369,7 @@ namespace Intel.ConformanceApps.PVT
 
                             // Regenerates BVTPrintedResult.html in the current directory from the
                             // engine's present results before it is copied.
+                            File.Delete("BVTPrintedResult.html");
                             SavePrintedHtmlResultsFile();
 
                             File.Copy("BVTPrintedResult.html", htmlFileName, true);
@@ -391,7 +394,15 @@ namespace Intel.ConformanceApps.PVT
 
                     if (result == true)
                     {
+                        File.Delete("BVTPrintedResult.html");
                         SavePrintedHtmlResultsFile();
+                        if (!File.Exists("BVTPrintedResult.html"))
+                        {
+                            var errorMsgBox = new MsgBox(Window.GetWindow(this), MsgIcon.Exclamation,
+                                Properties.Resources.ErrorExportResult + "BVTPrintedResult.html", Properties.Resources.OK, null);
+                            errorMsgBox.ShowDialog();
+                            return;
+                        }
                         File.Copy("BVTPrintedResult.html", dialog.FileName, true);
                         // A successful HTML save enables the generate button.
                         generateFileBtn.IsEnabled = true;
