@@ -102,6 +102,7 @@ namespace Intel.ConformanceApps.PVT
                     string.Concat(
                     "Exception occurred while initializing form : ", formName, "--", e),
                                 "ExportPage", 1);
+                return false;
             }
             return true;
         }
@@ -397,9 +398,9 @@ namespace Intel.ConformanceApps.PVT
             // by up to Precision decimals. With Precision "2", "-123.45" passes, while "123.456"
             // and "1234567" fail.
             var regexDecimalWithXprecision = "^\\-?\\d{0,6}(\\.\\d{0," + sbox.Precision + "})?$";
-            // Tests the text as it would read after inserting the keystroke at the caret. For
+            // Tests the text as it would read after the keystroke replaces any selected text. For
             // example, typing "3" at the end of "1.2" gives "1.23", which passes with precision 2.
-            var resultString = Regex.Match(sbox.Text.Insert(sbox.SelectionStart, e.Text), regexDecimalWithXprecision);
+            var resultString = Regex.Match(sbox.Text.Remove(sbox.SelectionStart, sbox.SelectionLength).Insert(sbox.SelectionStart, e.Text), regexDecimalWithXprecision);
 
             e.Handled = !resultString.Success;
         }
@@ -945,9 +946,15 @@ namespace Intel.ConformanceApps.PVT
         public string Precision { get; set; }
         public IFormField Field { get; set; }
         public TextBlock QuestionBlock { get; set; }
+        private string _previousInput;
         public string PreviousInput
         {
-            get { return Text; }
+            get { return _previousInput ?? Text; }
+        }
+        protected override void OnGotFocus(RoutedEventArgs e)
+        {
+            _previousInput = Text;
+            base.OnGotFocus(e);
         }
         public string InputText
         {
