@@ -59,6 +59,7 @@ namespace Intel.ConformanceApps.PVT
             // GetTempFileName yields a unique name such as tmpA1.tmp; the extension is switched to
             // give tmpA1.html, and any file already at that path is deleted so the transform
             // writes a new one.
+            File.Delete(strHtmlPath);
             strHtmlPath = Path.ChangeExtension(strHtmlPath, ".html");
             File.Delete(strHtmlPath);
             var xslParams = new List<XslParam> { new XslParam("CurPath", App.BasePath), new XslParam("FormName", formName) };
