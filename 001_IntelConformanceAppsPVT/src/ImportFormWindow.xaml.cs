@@ -151,6 +151,12 @@ namespace Intel.ConformanceApps.PVT
                         // committed to the database at this step.
                         _formToImport = _ieMgr.BeginImportForm(_formsMgr, _formRequestData, new FileInfo(filePathTextBox.Text), false, false);
                     }
+                    else
+                    {
+                        filePathTextBox.Text = "To begin, please select a file to import...";
+                        importButton.IsEnabled = false;
+                        return;
+                    }
 
 
                     //pass the ExportInfo to display it
