@@ -116,6 +116,11 @@ namespace Intel.ConformanceApps.PVT
                             fingerprintFrame.Source = new Uri(resultFile.FullName);
                         importButton.IsEnabled = true;
                     }
+                    else
+                    {
+                        fingerprintFrame.Source = null;
+                        importButton.IsEnabled = false;
+                    }
 
                     _ieData = _ieMgr.ImportTestResultInfo;
                     // Rebinding the grid shows the company, project, notes and dates stored in the
