@@ -83,7 +83,7 @@ namespace Intel.ConformanceApps.PVT
 
                 try
                 {
-                    Process.Start("IExplore.exe", fname);
+                    Process.Start("IExplore.exe", "\"" + fname + "\"");
                 }
                 catch (Exception)
                 {
@@ -335,7 +335,7 @@ namespace Intel.ConformanceApps.PVT
                             {
                                 
                                 p.StartInfo.FileName = "IExplore.exe";
-                                p.StartInfo.Arguments = fname;
+                                p.StartInfo.Arguments = "\"" + fname + "\"";
                                 p.StartInfo.WindowStyle = ProcessWindowStyle.Maximized;
                                 p.Start();
                             }
