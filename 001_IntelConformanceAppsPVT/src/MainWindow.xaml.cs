@@ -1123,6 +1123,7 @@ namespace Intel.ConformanceApps.PVT
                                 buttonSaveResults.IsEnabled = false;
                                 break;
                             case UIcallbackOptions.Enable:
+                                buttonRunLocally.IsEnabled = true;
                                 buttonSaveResults.Visibility = Visibility.Collapsed;
                                 break;
                             case UIcallbackOptions.DisableExport:
