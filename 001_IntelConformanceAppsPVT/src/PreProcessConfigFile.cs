@@ -170,12 +170,15 @@ namespace Intel.ConformanceApps.PVT
         /// </summary>
         private void CheckSignature(string filename)
         {
-            DOPDSignedXml signedXml = new DOPDSignedXml(XmlReader.Create(filename));
-            if (!signedXml.Verify())
+            using (XmlReader reader = XmlReader.Create(filename))
             {
-                _engine.ValidSignature = false;
-                Logger.Write("Include configuration file does not have a valid signature: "
-                    + Path.GetFileName(filename));
+                DOPDSignedXml signedXml = new DOPDSignedXml(reader);
+                if (!signedXml.Verify())
+                {
+                    _engine.ValidSignature = false;
+                    Logger.Write("Include configuration file does not have a valid signature: "
+                        + Path.GetFileName(filename));
+                }
             }
         }
     }
