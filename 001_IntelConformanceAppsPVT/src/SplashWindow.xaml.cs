@@ -35,7 +35,6 @@ namespace Intel.ConformanceApps.PVT
         {
 
             Logger.Write("Splash screen loaded", THIS_MODULE, 3);
-            IAsyncResult ar = null;
 
             Action<string> CloseDelegate = delegate(string s)
             {
@@ -47,7 +46,7 @@ namespace Intel.ConformanceApps.PVT
                 // Runs on the pool thread. EndInvoke rethrows any exception from initialization,
                 // and the close is then never queued. Close goes through the Dispatcher because
                 // the window belongs to the UI thread.
-                App.Current.AppInitialize.EndInvoke(ar);
+                App.Current.AppInitialize.EndInvoke(asyncResult);
                    //close splash window
                    this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, CloseDelegate, "calling delegate");
                    Logger.Write("Splash screen closed", THIS_MODULE, 3);
@@ -58,7 +57,7 @@ namespace Intel.ConformanceApps.PVT
             // Set before BeginInvoke so the value is in place for the whole initialization run.
             App.Current.WindowTitle = this.AppTitle.Text;
 
-            ar = App.Current.AppInitialize.BeginInvoke(this, callback, null);
+            App.Current.AppInitialize.BeginInvoke(this, callback, null);
         }
     }
 }
