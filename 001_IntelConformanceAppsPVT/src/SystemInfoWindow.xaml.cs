@@ -21,8 +21,8 @@ namespace Intel.ConformanceApps.PVT
     /// </summary>
     public partial class SystemInfoWindow : Window
     {
-        public static readonly string HtmlSystemInfoFilePath = Path.Combine(App.BasePath, SYSTEM_INFO_FILE_BASE_NAME, DEFAULT_HTML_EXTENSION);
-        public static readonly string XmlSystemInfoFilePath = Path.Combine(App.BasePath, SYSTEM_INFO_FILE_BASE_NAME, DEFAULT_XML_EXTENSION);
+        public static readonly string HtmlSystemInfoFilePath = Path.Combine(App.BasePath, SYSTEM_INFO_FILE_BASE_NAME + "." + DEFAULT_HTML_EXTENSION);
+        public static readonly string XmlSystemInfoFilePath = Path.Combine(App.BasePath, SYSTEM_INFO_FILE_BASE_NAME + "." + DEFAULT_XML_EXTENSION);
         /// <summary>
         /// Stylesheet that turns the captured system information into the HTML shown in the frame.
         /// </summary>
@@ -58,9 +58,9 @@ namespace Intel.ConformanceApps.PVT
             {
                 bw.DoWork += delegate(object o, DoWorkEventArgs args)
                 {
-                    pictureBoxLoading.Image = System.Drawing.Image.FromFile(App.BasePath + App.ImagePath + "wheel.gif");
                     Dispatcher.BeginInvoke(new Action(() =>
                     {
+                        pictureBoxLoading.Image = System.Drawing.Image.FromFile(App.BasePath + App.ImagePath + "wheel.gif");
                         this.WheelAnimation.Visibility = Visibility.Visible;
                     }));
 
@@ -95,6 +95,15 @@ namespace Intel.ConformanceApps.PVT
                         // report.
                         systemInformationFrame.Source = new Uri(htmlFile.FullName);
                     }));
+                };
+                bw.RunWorkerCompleted += delegate(object o, RunWorkerCompletedEventArgs args)
+                {
+                    if (args.Error != null)
+                    {
+                        this.WheelAnimation.Visibility = Visibility.Hidden;
+                        MsgBox acMsgBox = new MsgBox(null, "\nUnable to get system information.", "Error:", Intel.PVT.Conformance.UserAlertOptions.OK, Icons.warning, FontColor.Blue, FontWght.Normal);
+                        acMsgBox.ShowDialog();
+                    }
                 };
                 bw.RunWorkerAsync();
             }
