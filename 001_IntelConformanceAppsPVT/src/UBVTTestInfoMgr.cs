@@ -127,9 +127,10 @@ namespace Intel.ConformanceApps.PVT
 
                 if (File.Exists(App.ProgramDataPath + fname))
                 {
-                    TextReader reader = new StreamReader(App.ProgramDataPath + fname);
-                    _importedList = (TestInfoList)serializer.Deserialize(reader);
-                    reader.Close();
+                    using (TextReader reader = new StreamReader(App.ProgramDataPath + fname))
+                    {
+                        _importedList = (TestInfoList)serializer.Deserialize(reader);
+                    }
                 }
                 else
                 {
@@ -174,9 +175,10 @@ namespace Intel.ConformanceApps.PVT
             Brand brand = GetCurrentBrand();
             if (brand != null)
             {                
-                TextReader reader = new StreamReader(App.ProgramDataPath + brand.Platforms[0].TestListInfo);
-                legacyProgramData = IsLegacyData((TestInfoList)serializer.Deserialize(reader));
-                reader.Close();
+                using (TextReader reader = new StreamReader(App.ProgramDataPath + brand.Platforms[0].TestListInfo))
+                {
+                    legacyProgramData = IsLegacyData((TestInfoList)serializer.Deserialize(reader));
+                }
             }
 
             return legacyProgramData;
@@ -238,9 +240,10 @@ namespace Intel.ConformanceApps.PVT
                 if (IsBackUpTestInfoListPresent(backUpFileFullName))
                 {
                     RecoverTestInfoList(testInfoListFileName, backUpFileFullName);                    
-                    TextReader reader = new StreamReader(testListInfoPath);
-                    _tl = (TestInfoList)serializer.Deserialize(reader);
-                    reader.Close();
+                    using (TextReader reader = new StreamReader(testListInfoPath))
+                    {
+                        _tl = (TestInfoList)serializer.Deserialize(reader);
+                    }
                     Logger.Write("TestInfoList successfully recovered from backup", "TestInfoMgr", 1);
 
                     if (String.IsNullOrEmpty(_tl.EL))
