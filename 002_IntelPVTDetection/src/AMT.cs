@@ -416,7 +416,7 @@ namespace Intel.PVT.Detection
 					// branches above.
 					Logger.Write("FWU_GetPlatformType call was not successful. Error code =  " + responseObj.Status, THIS_MODULE, 3);
 				}
-				return "Unable to detect AMT " + AMT_FW_INFO.Brand.ToString();
+				return "Unable to detect AMT " + fwInfo.ToString();
 			}
 		}
 
@@ -1329,8 +1329,8 @@ namespace Intel.PVT.Detection
 		public static string WaitForServiceStarted(string svcName, int maxWait, int waitTime)
 		{
 			using (new Tracer("AMT"))
+			using (ServiceController service = PlatformService.FindService(svcName, PlatformService.ServiceType.Service))
 			{
-				ServiceController service = PlatformService.FindService(svcName, PlatformService.ServiceType.Service);
 				if (service == null)
 				{
 					Logger.Write("Service not found: " + svcName, THIS_MODULE, 3);
