@@ -989,8 +989,8 @@ namespace Intel.PVT.Detection
 
                         if (socketPopulated && numberlessOrUnconfiguredCentralProcessor)
                         {
-                            byte tmp = DetectionEngine.SmbiosApi.GetTableByte(TABLE4, 0, TYPE4_FAMILY_STRUCTURE);
-                            if (i == 0)
+                            byte tmp = DetectionEngine.SmbiosApi.GetTableByte(TABLE4, i, TYPE4_FAMILY_STRUCTURE);
+                            if (foundActiveTypeFourCount == 0)
                                 prevVal = tmp;
                             else if (tmp != prevVal)
                             {
@@ -3242,7 +3242,7 @@ namespace Intel.PVT.Detection
             {
                 using (new Tracer(THIS_MODULE))
                 {
-                    ulong smbiosNetBus = DetectionEngine.SmbiosApi.GetTableQWord((int)TABLE131, _vpro131Index, TYPE131_NETWORK_VPRO) & BUS_MASK;
+                    ulong smbiosNetBus = (DetectionEngine.SmbiosApi.GetTableQWord((int)TABLE131, _vpro131Index, TYPE131_NETWORK_VPRO) & BUS_MASK) >> 8;
                     BdfEx fact = Chipset.Instance.GetChipsetBdf();
                     return smbiosNetBus == (ulong)(fact.Bus);
                 }
@@ -3507,7 +3507,7 @@ namespace Intel.PVT.Detection
                     {
                         // Logs the whole PCH qword in hex before the comparison.
                         Logger.Write("Table131 PCH values: 0x" + DetectionEngine.SmbiosApi.GetTableQWord((int)TABLE131, _vpro131Index, (int)TYPE131_PCH_VPRO_CAP).ToString("X"), THIS_MODULE, 3);
-                        bResult = (DetectionEngine.SmbiosApi.GetTableQWord((int)TABLE131, _vpro131Index, (int)TYPE131_PCH_VPRO_CAP) & BUS_MASK) == Chipset.Instance.GetChipsetBdf().Bus;
+                        bResult = ((DetectionEngine.SmbiosApi.GetTableQWord((int)TABLE131, _vpro131Index, (int)TYPE131_PCH_VPRO_CAP) & BUS_MASK) >> 8) == Chipset.Instance.GetChipsetBdf().Bus;
                     }
                     catch (System.ArgumentException ex)
                     {
@@ -3895,14 +3895,20 @@ namespace Intel.PVT.Detection
             // Checks every property of every Win32_PnPEntity instance for the substring INT3398,
             // so a match in any field counts. The inner break leaves only the property loop, so
             // the remaining devices are still enumerated.
-            foreach (ManagementObject wmiObj in GetWMIMgmtObject(@"root\cimv2", query))
+            using (ManagementObjectCollection wmiObjects = GetWMIMgmtObject(@"root\cimv2", query))
             {
-                foreach (PropertyData obj in wmiObj.Properties)
+                foreach (ManagementObject wmiObj in wmiObjects)
                 {
-                    if (obj.Value != null && obj.Value.ToString().Contains("INT3398"))
+                    using (wmiObj)
                     {
-                        exist = true;
-                        break;
+                        foreach (PropertyData obj in wmiObj.Properties)
+                        {
+                            if (obj.Value != null && obj.Value.ToString().Contains("INT3398"))
+                            {
+                                exist = true;
+                                break;
+                            }
+                        }
                     }
                 }
             }
