@@ -1035,7 +1035,7 @@ namespace Intel.PVT.Detection
 		{
 			get
 			{
-				return PlatformService.FindService(HYPER_V_SERVICE, PlatformService.ServiceType.KernelMode) == null;
+				return PlatformService.FindService(HYPER_V_SERVICE, PlatformService.ServiceType.KernelMode) != null;
 			}
 		}
 
@@ -2198,7 +2198,7 @@ namespace Intel.PVT.Detection
 							case "M":
 								return "CPUMOD_XEON_E_23_M";
 							case "G":
-								return "CPUMOD_XEON_E_22_G";
+								return "CPUMOD_XEON_E_23_G";
 						}
 						return null;
 					default:
