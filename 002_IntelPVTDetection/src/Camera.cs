@@ -74,9 +74,8 @@ namespace Intel.PVT.Detection
         {
             get
             {
-                // Counts every camera the API returns, without the physical filter. It can
-                // therefore be true while CameraCount is 0.
-                return DetectionEngine.CameraApi.GetCameras().Count > 0;
+                // Counts only physical cameras, matching CameraCount.
+                return CameraDev.GetAllPhysicalCamerasSorted().Count > 0;
             }
         }
 
