@@ -538,6 +538,7 @@ namespace Intel.PVT.Detection
             if (_controllerHubs.Count == 0)
             {
                 _controllerHubs.Clear();
+                ControllerHub currentChipset = GetCurrentChipset();
                 var controllerHubFactory = new ControllerHubFactory(_pciExCfg);
 
                 // Looks for the MCH at a BdfEx built from MCH_DEVICE_NUMBER, which is zero, in all
@@ -555,7 +556,7 @@ namespace Intel.PVT.Detection
                 
                 
                 // Key 31 always holds the same cached object that GetCurrentChipset returns.
-                _controllerHubs.Add(ICH_DEVICE_NUMBER, GetCurrentChipset());
+                _controllerHubs.Add(ICH_DEVICE_NUMBER, currentChipset);
             }
         }
 
