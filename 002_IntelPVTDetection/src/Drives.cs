@@ -106,7 +106,8 @@ namespace Intel.PVT.Detection
                 var drivesModelList = new List<string>();
                 int driveNum = 0;
                 var selectQuery = new SelectQuery("Win32_DiskDrive");
-                foreach (var mo in GetWMIMgmtObject(CIMV2_NAMESPACE, selectQuery))
+                using (var results = GetWMIMgmtObject(CIMV2_NAMESPACE, selectQuery))
+                foreach (var mo in results)
                 {
                     // Drives that report no model are skipped, so index n is the n-th drive that
                     // has a model, not necessarily the n-th drive WMI lists.
@@ -124,7 +125,8 @@ namespace Intel.PVT.Detection
             {
                 var drivesSizeList = new List<ulong>();
                 var selectQuery = new SelectQuery("Win32_DiskDrive");
-                foreach (var mo in GetWMIMgmtObject(CIMV2_NAMESPACE, selectQuery))
+                using (var results = GetWMIMgmtObject(CIMV2_NAMESPACE, selectQuery))
+                foreach (var mo in results)
                 {
                     // Size must be present and must parse as an unsigned integer. A drive that
                     // fails either test is skipped, so positions in this list can differ from
@@ -152,7 +154,8 @@ namespace Intel.PVT.Detection
                     var selectQuery = new SelectQuery("Win32_DiskDrive");
                     // Zero drives returns 0 without throwing. Any exception from the query is
                     // replaced by a TestFailureException, and the original details are dropped.
-                    driveCount = (ulong)GetWMIMgmtObject(CIMV2_NAMESPACE, selectQuery).Count;
+                    using (var results = GetWMIMgmtObject(CIMV2_NAMESPACE, selectQuery))
+                        driveCount = (ulong)results.Count;
                 }
                 catch (Exception)
                 {
