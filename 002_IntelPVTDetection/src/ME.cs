@@ -156,7 +156,7 @@ namespace Intel.PVT.Detection
                 {
                     try
                     {
-                        ManagementPath newManagementPath = new ManagementPath(@"\\root\Intel_ME");
+                        ManagementPath newManagementPath = new ManagementPath(@"\\.\root\Intel_ME");
                         ManagementScope meWmiScope = new ManagementScope
                         {
                             Path = newManagementPath
