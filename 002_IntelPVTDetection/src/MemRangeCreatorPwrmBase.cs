@@ -58,8 +58,8 @@ namespace Intel.PVT.Detection
             }
             if (PchFactory.GetPch().IsCannonPointLpPch || PchFactory.GetPch().IsCometPointLpPch)
             {
-                // LP variants also read offset 0x10, but mask with Bits30To12.
-                pwrmbaseMask = Bits30To12;
+                // LP variants also read offset 0x10, but mask with Bits31To12.
+                pwrmbaseMask = Bits31To12;
                 pwrmbaseOffset = 0x10;
             }
             // A single 32-bit read, so the base always lies below 4 GB.
