@@ -40,8 +40,9 @@ namespace Intel.PVT.Detection
         /// <returns>Flag indicating if region is enabled</returns>
         public bool GetIsRegionEnabled()
         {
-            // Reads the value captured by GetLowAddress; if called before it, RawRegisterValue is
-            // still 0 and the region reads as disabled.
+            // Reads the value captured by GetLowAddress, which is called first so the register
+            // has been read.
+            GetLowAddress();
             return (RawRegisterValue & 0x1) == 1;          
         }
 
