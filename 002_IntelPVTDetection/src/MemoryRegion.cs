@@ -294,7 +294,7 @@ namespace Intel.PVT.Detection
         /// <returns>MemoryRegion object as specified by the template and LP parameters.</returns>
         public static MemoryRegion MakeRegion<T>(ILogicalProcessor lp) where T : IMemoryRegionCreator, new()
         {
-            return MakeRegion(new MemRegionCreatorLocalAPIC(lp));
+            return MakeRegion((T)Activator.CreateInstance(typeof(T), lp));
         }
         /// <summary>
         /// MakeRegion method that takes an IMemRegCreator
