@@ -801,7 +801,10 @@ namespace Intel.PVT.Detection
             {
                 // True when some physical SD, USB or PCI adapter from WMI has a matching
                 // NetworkInterface of type Ethernet.
-                return GetWiredNetworkAdapter() != null;
+                using (ManagementObject wiredAdapter = GetWiredNetworkAdapter())
+                {
+                    return wiredAdapter != null;
+                }
             }
         }
 
@@ -923,8 +926,8 @@ namespace Intel.PVT.Detection
             get
             {
                 // Starts from new Version(), which is 0.0, and replaces it with the parsed
-                // WigigDriverVersion text when that text is not empty.
-                string driverVersion = WigigDriverVersion;
+                // driver version text of the WiGig adapter when that text is not empty.
+                string driverVersion = DetectionEngine.WigigApi.GetWigigAdapter().DriverVersion;
                 Version v = new Version();
                 if (driverVersion != "")
                 {
@@ -942,22 +945,27 @@ namespace Intel.PVT.Detection
         {
             // Asks WMI only for adapters flagged as physical, so virtual adapters never reach the
             // filter below.
-            ManagementObjectCollection adaptors = Common.WmiHelper.QueryWmi("root\\CIMV2", "Select * From Win32_NetworkAdapter WHERE PhysicalAdapter = 'True'");
-
             List<ManagementObject> networkAdapters = new List<ManagementObject>();
 
-            foreach (ManagementObject adaptor in adaptors)
+            using (ManagementObjectCollection adaptors = Common.WmiHelper.QueryWmi("root\\CIMV2", "Select * From Win32_NetworkAdapter WHERE PhysicalAdapter = 'True'"))
             {
-                // Splits the PNPDeviceID on backslashes and tests the first segment. For example,
-                // "PCI\X\Y" gives "PCI" and is kept, while a prefix such as "ROOT" is dropped.
-                string[] deviceID = adaptor.Properties["PNPDeviceID"].Value.ToString().Split('\\');
-
-                // Check the device id to make sure we are only interested
-                // in system devices, usb devices, and pci devices.
-                if (deviceID[0] == "SD" || deviceID[0] == "USB"
-                    || deviceID[0] == "PCI")
+                foreach (ManagementObject adaptor in adaptors)
                 {
-                    networkAdapters.Add(adaptor);
+                    // Splits the PNPDeviceID on backslashes and tests the first segment. For example,
+                    // "PCI\X\Y" gives "PCI" and is kept, while a prefix such as "ROOT" is dropped.
+                    string[] deviceID = adaptor.Properties["PNPDeviceID"].Value.ToString().Split('\\');
+
+                    // Check the device id to make sure we are only interested
+                    // in system devices, usb devices, and pci devices.
+                    if (deviceID[0] == "SD" || deviceID[0] == "USB"
+                        || deviceID[0] == "PCI")
+                    {
+                        networkAdapters.Add(adaptor);
+                    }
+                    else
+                    {
+                        adaptor.Dispose();
+                    }
                 }
             }
 
@@ -994,6 +1002,7 @@ namespace Intel.PVT.Detection
                         return networkAdapter;
                     }
                 }
+                networkAdapter.Dispose();
             }
             return null;
         }
@@ -1005,12 +1014,14 @@ namespace Intel.PVT.Detection
         /// </summary>
         private NetworkInterface GetWiredNetworkInterface()
         {
-            ManagementObject networkAdapter = GetWiredNetworkAdapter();
-            if (networkAdapter == null)
+            using (ManagementObject networkAdapter = GetWiredNetworkAdapter())
             {
-                return null;
+                if (networkAdapter == null)
+                {
+                    return null;
+                }
+                return GetNetworkInterface(networkAdapter);
             }
-            return GetNetworkInterface(networkAdapter);
         }
 
         /// <summary>
