@@ -126,7 +126,9 @@ namespace Intel.PVT.Detection
                 // Win32_DiskDrive yields one object per physical disk drive.
                 SelectQuery query = new SelectQuery("Win32_DiskDrive");
 
-                foreach (ManagementObject info in GetWMIMgmtObject(CIMV2_NAMESPACE, query))
+                using (ManagementObjectCollection drives = GetWMIMgmtObject(CIMV2_NAMESPACE, query))
+                foreach (ManagementObject info in drives)
+                using (info)
                 {
                     // Drives whose Model is null are skipped, so this list can hold fewer entries
                     // than there are drives.
@@ -157,7 +159,9 @@ namespace Intel.PVT.Detection
                 var ret = new List<ulong>();
                 SelectQuery query = new SelectQuery("Win32_DiskDrive");
 
-                foreach (ManagementObject info in GetWMIMgmtObject(CIMV2_NAMESPACE, query))
+                using (ManagementObjectCollection drives = GetWMIMgmtObject(CIMV2_NAMESPACE, query))
+                foreach (ManagementObject info in drives)
+                using (info)
                 {
                     ulong size;
                     // A null or non-numeric Size is skipped. DrivesModel filters on its own
