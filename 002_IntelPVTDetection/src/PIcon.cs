@@ -33,27 +33,33 @@ namespace Intel.PVT.Detection
             {
                 ManagementObjectSearcher wmiChecker;
                 
+                List<ProcessName> pList = new List<ProcessName>();
+
                 try
                 {
                     // Building the searcher does not run the query; WMI executes it when Get() is
                     // enumerated below.
                     wmiChecker = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_Process");
+                    using (wmiChecker)
+                    using (ManagementObjectCollection results = wmiChecker.Get())
+                    {
+                        foreach (ManagementBaseObject wmiObj in results)
+                        {
+                            using (wmiObj)
+                            {
+                                // Caption is cast straight to string, so a missing Caption gives a ProcessName
+                                // whose Process is null rather than the empty-string default.
+                                ProcessName pname = new ProcessName((string)((ManagementObject)wmiObj)["Caption"]);
+                                pList.Add(pname);
+                            }
+                        }
+                    }
                 }
                 catch (ManagementException e)
                 {
-                    // WMI failures raised while building the searcher are rethrown as
-                    // DetectionException carrying the original message.
+                    // WMI failures raised while building the searcher or running the query are
+                    // rethrown as DetectionException carrying the original message.
                     throw new DetectionException("An error occurred while querying for WMI data: " + e.Message);
-                }
-
-                List<ProcessName> pList = new List<ProcessName>();
-
-                foreach (ManagementBaseObject wmiObj in wmiChecker.Get())
-                {
-                    // Caption is cast straight to string, so a missing Caption gives a ProcessName
-                    // whose Process is null rather than the empty-string default.
-                    ProcessName pname = new ProcessName((string)((ManagementObject)wmiObj)["Caption"]);
-                    pList.Add(pname);
                 }
 
                 return pList.ToArray();
