@@ -218,6 +218,15 @@ namespace Intel.PVT.Detection.Platform.PlatformLib.SPI
                 // Fall back to generic opcode if SFDP is not available for the media used.
                 opcodesToCheck.Add(FourkSubsectorEraseOpcode);
             }
+            catch (Exception e)
+            {
+                // Missing, empty or short SFDP data also falls back to the generic opcode.
+                if (!(e is NullReferenceException || e is DetectionException || e is IndexOutOfRangeException))
+                {
+                    throw;
+                }
+                opcodesToCheck.Add(FourkSubsectorEraseOpcode);
+            }
             // True means at least one of the candidate 4K erase opcodes sits in an OPMENU slot.
             return CheckOpmenuForOpcodes(opcodesToCheck, baseAddr);
         }
