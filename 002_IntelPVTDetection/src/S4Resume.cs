@@ -140,6 +140,7 @@ namespace Intel.PVT.Detection
         {
             get
             {
+                bool settingsSaved = false;
                 try
                 {
                     // Set before anything can fail, so later event-log reads follow the RapidStart
@@ -153,6 +154,7 @@ namespace Intel.PVT.Detection
                     // after resume.
                     _savedRapidStartSettings = RapidStartDriverCommunication.GetRapidStartSettings();
                     _savedRapidStartS4TransitionDelay = RapidStartDriverCommunication.GetRapidStartTimerValue();
+                    settingsSaved = true;
 
                     RapidStartDriverCommunication.SetRapidStartSettings(RAPID_START_ENABLED_SETTING);
                     uint newRapidStartSettings = RapidStartDriverCommunication.GetRapidStartSettings();
@@ -182,6 +184,18 @@ namespace Intel.PVT.Detection
                 }
                 catch (Exception)
                 {
+                    if (settingsSaved)
+                    {
+                        try
+                        {
+                            RapidStartDriverCommunication.SetRapidStartTimerValue(_savedRapidStartS4TransitionDelay);
+                            RapidStartDriverCommunication.SetRapidStartSettings(_savedRapidStartSettings);
+                        }
+                        catch (Exception)
+                        {
+                            Logger.Write("Failed to restore RapidStart settings", THIS_MODULE, 1);
+                        }
+                    }
                     Logger.Write("RapidStart S4 failed", THIS_MODULE, 1);
                     throw new TestFailureException("RapidStart S4 failed");
                 }
@@ -521,6 +535,9 @@ namespace Intel.PVT.Detection
             // The log is matched by its display name, so a machine whose System log has a
             // different display name fails with DetectionException.
             var powerLog = logs.FirstOrDefault(e => e.LogDisplayName == "System");
+            foreach (var log in logs)
+                if (log != powerLog)
+                    log.Dispose();
             if(powerLog == null)
                 throw new DetectionException("ERROR: Failed to get Windows System logs");
 
@@ -528,11 +545,14 @@ namespace Intel.PVT.Detection
             // Every entry in the System log is scanned on each call, keeping only
             // Power-Troubleshooter entries newer than the timestamp, newest first.
             var powerEvents = new List<EventLogEntry>();
-            powerEvents.AddRange(
-                from EventLogEntry e in powerLog.Entries
-                where e.Source == "Microsoft-Windows-Power-Troubleshooter" && e.TimeGenerated > oldTimeStamp
-                orderby e.TimeGenerated descending
-                select e);
+            using (powerLog)
+            {
+                powerEvents.AddRange(
+                    from EventLogEntry e in powerLog.Entries
+                    where e.Source == "Microsoft-Windows-Power-Troubleshooter" && e.TimeGenerated > oldTimeStamp
+                    orderby e.TimeGenerated descending
+                    select e);
+            }
 
 
             // NEVER expect to see case 2, but we check anyway
@@ -593,9 +613,9 @@ namespace Intel.PVT.Detection
                     catch(DetectionException ex)
                     {
                         // DetectionException (no System log, or more than one candidate) stops the
-                        // retries at once and returns instead of throwing.
+                        // retries at once and is passed on to the caller.
                         Logger.Write("Error getting event log: " + ex.Message, THIS_MODULE, 1);
-                        return;
+                        throw;
                     }
                     catch(Exception)
                     {
@@ -633,7 +653,7 @@ namespace Intel.PVT.Detection
                     catch (DetectionException ex)
                     {
                         Logger.Write("Error getting event log: " + ex.Message, THIS_MODULE, 1);
-                        return;
+                        throw;
                     }
                     catch (Exception)
                     {
