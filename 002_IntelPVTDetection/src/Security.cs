@@ -3553,8 +3553,8 @@ namespace Intel.PVT.Detection
                     }
 
                     // IsMSRLockedPkg throws when bit 35 is clear on any package, so past the early
-                    // exit this property returns true or throws; IsPFATLockBitSet catches that
-                    // exception, IsLockedPFATEnabled lets it out.
+                    // exit this property returns true or throws; IsPFATLockBitSet and
+                    // IsLockedPFATEnabled both catch that exception as "not supported".
                     return IsMSRLockedPkg(CPU.MSR_0xCE_PLATFORM_INFO, BIT_OFFSET_PFAT_SUPPORT);
                 }
             }
@@ -4094,8 +4094,18 @@ namespace Intel.PVT.Detection
                 using (var tracer = new Tracer(THIS_MODULE))
                 {
                     // Any TestFailureException from IsSupportedPFAT, including the one thrown when
-                    // the support bit is clear, leaves this getter uncaught.
-                    if (!IsSupportedPFAT)
+                    // the support bit is clear, is treated as "not supported".
+                    bool isSupportedPFAT;
+                    try
+                    {
+                        isSupportedPFAT = IsSupportedPFAT;
+                    }
+                    catch (TestFailureException)
+                    {
+                        isSupportedPFAT = false;
+                    }
+
+                    if (!isSupportedPFAT)
                     {
                         return true;
                     }
