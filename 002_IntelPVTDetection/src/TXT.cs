@@ -45,8 +45,8 @@ namespace Intel.PVT.Detection
 
 
 	    /// <summary>
-	    /// Init sets this before its reads. That lets Init's own closing log line go through the
-	    /// accessors without calling Init again.
+	    /// Init sets this after its reads and before its closing log line. That lets the log line
+	    /// go through the accessors without calling Init again.
 	    /// </summary>
 	    bool _initialized = false;
 
@@ -626,9 +626,8 @@ namespace Intel.PVT.Detection
 		{
 			using (new Tracer(THIS_MODULE))
 			{
-				// The flag is set before the reads. If a read throws, the flag stays set, Init is
-				// not tried again, and any fields not yet read stay zero.
-				_initialized = true;
+				// The flag is set after the reads. If a read throws, it stays clear and Init is
+				// tried again on the next access.
 				_sinitSize = DetectionEngine.Mmio.MMIoRead_32(SINIT_SIZE_ADDR);
                 Logger.Write("Sinit size Address: 0x" + SINIT_SIZE_ADDR.ToString("X"), THIS_MODULE, 3);
 				_sinitBase = DetectionEngine.Mmio.MMIoRead_64(SINIT_BASE_ADDR);
@@ -636,6 +635,7 @@ namespace Intel.PVT.Detection
 				_heapSize = DetectionEngine.Mmio.MMIoRead_32(HEAP_SIZE_ADDR);
 				_heapBase = DetectionEngine.Mmio.MMIoRead_64(HEAP_BASE_ADDR);
 				_dpr = DetectionEngine.Mmio.MMIoRead_32(DPR_ADDR);
+				_initialized = true;
 
                 // These accessors return the fields directly because the flag is already set.
                 Logger.Write("SinitSize: 0x" + SinitSize.ToString("X") + " SinitBase: 0x" +SinitBase.ToString("X") +
