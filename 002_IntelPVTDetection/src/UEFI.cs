@@ -68,6 +68,10 @@ namespace Intel.PVT.Detection
             // redirected copy.
             var root = Directory.GetParent(Environment.GetFolderPath(Environment.SpecialFolder.System));
             var file = root + @"\sysnative\bcdedit.exe";
+            if (!File.Exists(file))
+            {
+              file = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.System), "bcdedit.exe");
+            }
             if (File.Exists(file))
             {
               // Redirecting the output streams requires UseShellExecute to be false.
@@ -78,8 +82,15 @@ namespace Intel.PVT.Detection
                 RedirectStandardError = true
               };
 
-              var result = Process.Start(procInfo).StandardOutput;
-              var error = Process.Start(procInfo).StandardError.ReadToEnd();
+              string output;
+              string error;
+              using (var process = Process.Start(procInfo))
+              {
+                output = process.StandardOutput.ReadToEnd();
+                error = process.StandardError.ReadToEnd();
+                process.WaitForExit();
+              }
+              var result = new StringReader(output);
               string line;
               // Lines not starting with "path" are skipped, and the first one that does decides
               // the result. For example, "path \Windows\system32\winload.efi" contains ".efi"
