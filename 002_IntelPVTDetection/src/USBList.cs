@@ -126,19 +126,19 @@ namespace Intel.PVT.Detection
 
                 if (device.GetPropertyValue("NumberOfConfigs") != null)
                 {
-                    // Unboxing requires these exact WMI types, ushort here and uint for
-                    // USBVersion. Another boxed type would throw InvalidCastException.
-                    numberofconfigs = (ushort)device.GetPropertyValue("NumberOfConfigs");
+                    // The boxed WMI value is converted, so any numeric type that fits is accepted,
+                    // ushort here and uint for USBVersion.
+                    numberofconfigs = Convert.ToUInt16(device.GetPropertyValue("NumberOfConfigs"));
                 }
 
                 if (device.GetPropertyValue("NumberOfPorts") != null)
                 {
-                    numberofports = (ushort)device.GetPropertyValue("NumberOfPorts");
+                    numberofports = Convert.ToUInt16(device.GetPropertyValue("NumberOfPorts"));
                 }
 
                 if (device.GetPropertyValue("USBVersion") != null)
                 {
-                    usbVersion = (uint)device.GetPropertyValue("USBVersion");
+                    usbVersion = Convert.ToUInt32(device.GetPropertyValue("USBVersion"));
                 }
                 // The constructor takes PNPDeviceID before Description, while the CSV puts
                 // Description first. Keep both orders in mind when changing either one.
@@ -195,6 +195,9 @@ namespace Intel.PVT.Detection
                 string newLine = string.Format("{0},{1}{2}", Antecedent , Dependent, Environment.NewLine);
                 willstore.Append(newLine);
             }
+
+            // housekeeping
+            collection.Dispose();
 
             // Write the data to the file
             File.AppendAllText(filename, willstore.ToString());
