@@ -759,7 +759,8 @@ namespace Intel.PVT.Detection
                     // then verify that the RMRR isn't overlapping any physical memory (that would be very bad)
                     if (bSuccess && physMemList.Count > 0)
                     {
-                        bSuccess = AddressRangeValidation(RMRRs[i], physMemList, AddressOutOfRange);
+                        bSuccess = !AddressRangeValidation(RMRRs[i], physMemList,
+                            (s, e, rs, re) => !AddressOutOfRange(s, e, rs, re));
                     }
 
                     if (!bSuccess)
@@ -3302,9 +3303,8 @@ namespace Intel.PVT.Detection
 
 
         /// <summary>
-        /// This function returns true if return value is true and false if condition fails.
-        /// Returns true if start and end address are out of range. Returns false if
-        /// either startAddress or endAddress is within range of rangeStartAddress to rangeEndAddress
+        /// Compares an RMRR (startAddress to endAddress) with one descriptor range
+        /// (rangeStartAddress to rangeEndAddress).
         /// </summary>
         /// <param name="startAddress"></param>
         /// <param name="endAddress"></param>
@@ -3314,15 +3314,14 @@ namespace Intel.PVT.Detection
         private delegate bool AddressComparer(ulong startAddress, ulong endAddress, ulong rangeStartAddress, ulong rangeEndAddress);
 
         /// <summary>
-        /// True when neither endpoint of the RMRR lies inside the descriptor. RMRR 0x1000–0x1FFF
+        /// True when the RMRR shares no address with the descriptor. RMRR 0x1000–0x1FFF
         /// against descriptor 0x3000–0x3FFF gives true. RMRR 0x2800–0x37FF gives false because its
         /// limit falls inside the descriptor.
         /// </summary>
         private static bool AddressOutOfRange(ulong startAddress, ulong endAddress, ulong rangeStartAddress,
             ulong rangeEndAddress)
         {
-            bool bResult = (startAddress < rangeStartAddress || startAddress > rangeEndAddress)
-                && (endAddress < rangeStartAddress || endAddress > rangeEndAddress);
+            bool bResult = (endAddress < rangeStartAddress || startAddress > rangeEndAddress);
 
             Logger.Write(string.Format("Out of range, RMMR start=:0x{0:X}, end=0x{1:X}, descriptor start=0x{2:X}, end=0x{3:X}, result={4}",
                     startAddress, endAddress, rangeStartAddress, rangeEndAddress, bResult),
