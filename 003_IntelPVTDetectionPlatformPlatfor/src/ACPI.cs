@@ -56,8 +56,8 @@ namespace Intel.PVT.Detection.Platform.PlatformLib
         {
             using (new Tracer(THIS_MODULE))
             {
-                hTimer.SetHandleAsInvalid();
                 hTimer.Close();
+                hTimer.SetHandleAsInvalid();
                 hTimer.Dispose();
             }
         }
@@ -337,6 +337,10 @@ namespace Intel.PVT.Detection.Platform.PlatformLib
                     {
                         SetAllowWakeTimers(activeSchemeGuidPtr, retValueUsingAC, Pinvoke.DISABLE_ALLOW_WAKE_TIMER_INDEX);
                     }
+                    if (activeSchemeGuidPtr != IntPtr.Zero)
+                    {
+                        Marshal.FreeHGlobal(activeSchemeGuidPtr);
+                    }
                 }
 
                 return true;
@@ -442,6 +446,10 @@ namespace Intel.PVT.Detection.Platform.PlatformLib
                     if (isAllowWakeTimersDisabled)
                     {
                         SetAllowWakeTimers(activeSchemeGuidPtr, retValueUsingAC, Pinvoke.DISABLE_ALLOW_WAKE_TIMER_INDEX);
+                    }
+                    if (activeSchemeGuidPtr != IntPtr.Zero)
+                    {
+                        Marshal.FreeHGlobal(activeSchemeGuidPtr);
                     }
                 }
                 return true;
