@@ -6,7 +6,7 @@
  * addresses. The mapped addresses are later read through the driver, either one signature at a
  * time by GetTable or all at once by GetAllTables. GetAllTables also dumps the SSDTs and builds
  * the namespace file. After that one full pass, GetTable answers from the cached list instead of
- * reading memory again.
+ * reading memory again, except for SSDTs, which are still read from memory.
  */
 namespace Intel.PVT.Detection.Platform.PlatformLib
 {
@@ -75,7 +75,7 @@ namespace Intel.PVT.Detection.Platform.PlatformLib
 
         /// <summary>
         /// Set only at the end of the full pass; it switches GetTable from physical memory reads to
-        /// filtering _acpiTables.
+        /// filtering _acpiTables (SSDT excepted).
         /// </summary>
         private bool _allTableRetrieved;
 
@@ -117,7 +117,10 @@ namespace Intel.PVT.Detection.Platform.PlatformLib
 
             // Only the RSDT, FADT and DSDT subkeys are used; any other child of HARDWARE\ACPI is
             // ignored.
-            foreach (string subKeyName in regKey.GetSubKeyNames())
+            string[] rootSubKeyNames = regKey.GetSubKeyNames();
+            regKey.Close();
+
+            foreach (string subKeyName in rootSubKeyNames)
             {
                 if (subKeyName == RSDT_TABLE_NAME)
                 {
@@ -149,6 +152,7 @@ namespace Intel.PVT.Detection.Platform.PlatformLib
                             keyPath.Append(@"\");
                             keyPath.Append(subKeys[0]);
 
+                            acpiRegKey.Close();
                             acpiRegKey = Registry.LocalMachine.OpenSubKey(keyPath.ToString());
                         } while (acpiRegKey != null);
                       
@@ -167,6 +171,7 @@ namespace Intel.PVT.Detection.Platform.PlatformLib
                             {
                                 //No valid data for this subKey, continue with the next subkey.
                                 //For WIN10 FADT is a null value.
+                                acpiRegKey.Close();
                                 continue;
                             }
                             
@@ -175,6 +180,7 @@ namespace Intel.PVT.Detection.Platform.PlatformLib
                             // lets through only keys that have at least one value, and
                             // valueNames[0] exists. Its data is the raw table, header included.
                             byte[] regTableBuffer = (byte[])acpiRegKey.GetValue(valueNames[0]);
+                            acpiRegKey.Close();
 
                             // An empty value is only logged; the table is still handled below.
                             if (regTableBuffer.Length == 0)
@@ -240,6 +246,7 @@ namespace Intel.PVT.Detection.Platform.PlatformLib
                 keyPath.Append(@"\");
                 keyPath.Append(subKeys[0]);
 
+                regKey.Close();
                 regKey = Registry.LocalMachine.OpenSubKey(keyPath.ToString());
             } 
             while (regKey != null);
@@ -256,10 +263,12 @@ namespace Intel.PVT.Detection.Platform.PlatformLib
             // before the bytes are parsed.
             if (GetACPITableSizeInRegistry(regKey, valueNames[0]) == 0)
             {
+                regKey.Close();
                 throw new DetectionException(string.Format("Table size for {0} is zero. Detection->ACPIRegistryTables.GetACPITableFromReg()", RSDT_TABLE_NAME));
             }
 
             byte[] regTableBuffer = (byte[])regKey.GetValue(valueNames[0]);
+            regKey.Close();
 
             Logger.Write(string.Format("**Adding ACPI table: RSDT size {0} ", regTableBuffer.Length), THIS_MODULE , 3 /*Debug*/);
             _acpiTables.Add(new RsdtTable(regTableBuffer));
@@ -441,7 +450,7 @@ namespace Intel.PVT.Detection.Platform.PlatformLib
 
 
             // Set last, after all dumps and the namespace file are done. From here on,
-            // GetAllTables returns the cached list and GetTable filters it.
+            // GetAllTables returns the cached list and GetTable filters it (SSDT excepted).
             _allTableRetrieved = true;
         }
 
@@ -647,8 +656,8 @@ namespace Intel.PVT.Detection.Platform.PlatformLib
             }
 
             // Before the full pass, each call reads memory anew through RetrieveTable; after it,
-            // the call only filters the cached list by TableName.
-            List<AcpiTable> acpiTableList = _allTableRetrieved ? _acpiTables.FindAll(t => t.TableName == signature) :
+            // the call filters the cached list by TableName, except for SSDTs, which are never cached.
+            List<AcpiTable> acpiTableList = _allTableRetrieved && signature != SSDT_TABLE_NAME ? _acpiTables.FindAll(t => t.TableName == signature) :
                                                                  RetrieveTable(signature);
             //DetectionException if no table found
             if (acpiTableList.Count == 0)
