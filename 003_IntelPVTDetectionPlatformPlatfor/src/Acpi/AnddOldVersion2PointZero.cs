@@ -74,11 +74,12 @@ namespace Intel.PVT.Detection.Platform.PlatformLib.Acpi
             {
                 // The name is everything after the four leading bytes; a 10-byte structure yields
                 // 6 bytes copied from index 4.
-                int acpiObjectNameLength = RawBytes.Length - 4;
-                if (RawBytes == null || RawBytes.Length < 4 + acpiObjectNameLength)
+                if (RawBytes == null || RawBytes.Length < 4)
                 {
                     return new byte[0];
                 }
+
+                int acpiObjectNameLength = RawBytes.Length - 4;
 
                 byte[] acpiObjectName = new byte[acpiObjectNameLength];
                 Array.ConstrainedCopy(RawBytes, 4, acpiObjectName, 0, acpiObjectNameLength);
