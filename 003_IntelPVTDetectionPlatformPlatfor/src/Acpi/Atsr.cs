@@ -76,9 +76,9 @@ namespace Intel.PVT.Detection.Platform.PlatformLib.Acpi
         {
             get
             {
-                // The guard requires 9 bytes for the read at bytes 6–7, so a structure of exactly
-                // 8 bytes reports segment 0.
-                if (RawBytes == null || RawBytes.Length < 9)
+                // The guard requires 8 bytes for the read at bytes 6–7, so a shorter structure
+                // reports segment 0.
+                if (RawBytes == null || RawBytes.Length < 8)
                 {
                     return 0;
                 }
