@@ -111,11 +111,12 @@ namespace Intel.PVT.Detection.Platform.PlatformLib.Acpi
             {
                 // The path is everything from index 6 to the end of RawBytes. A 10-byte entry
                 // yields a 4-byte path, of which GetBdfString reads only the first two bytes.
-                int pathLength = RawBytes.Length - DEVICE_SCOPE_OFFSET_PATH;
-                if (RawBytes == null || RawBytes.Length < 6 + pathLength)
+                if (RawBytes == null || RawBytes.Length < DEVICE_SCOPE_OFFSET_PATH)
                 {
                     return new byte[0];
                 }
+
+                int pathLength = RawBytes.Length - DEVICE_SCOPE_OFFSET_PATH;
 
                 byte[] path = new byte[pathLength];
                 Array.ConstrainedCopy(RawBytes, DEVICE_SCOPE_OFFSET_PATH, path, 0, pathLength);
