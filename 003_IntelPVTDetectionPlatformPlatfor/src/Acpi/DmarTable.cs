@@ -74,9 +74,9 @@ namespace Intel.PVT.Detection.Platform.PlatformLib.Acpi
         {
             get
             {
-                // Requires 49 bytes, although the ten reserved bytes end at index 47; shorter
+                // Requires 48 bytes, since the ten reserved bytes end at index 47; shorter
                 // tables get an empty array.
-                if (RawBytes == null || RawBytes.Length < 49)
+                if (RawBytes == null || RawBytes.Length < DMAR_OFFSET_REMAPPING_STRUCTURES)
                 {
                     return new byte[0];
                 }
