@@ -107,9 +107,8 @@ namespace Intel.PVT.Detection.Platform.PlatformLib.Acpi
         {
             get
             {
-                // Requires 17 bytes for the read at 8–15; a 16-byte structure with no scopes
-                // reports base address 0.
-                if (RawBytes == null || RawBytes.Length < 17)
+                // Requires 16 bytes for the read at 8–15.
+                if (RawBytes == null || RawBytes.Length < 16)
                 {
                     return 0;
                 }
