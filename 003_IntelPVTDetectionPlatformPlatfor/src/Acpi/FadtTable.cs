@@ -38,9 +38,9 @@ namespace Intel.PVT.Detection.Platform.PlatformLib.Acpi
         {
             get
             {
-                // The guard asks for 0x75 bytes while the field occupies 0x70–0x73, so shorter
+                // The field occupies 0x70–0x73, so shorter
                 // tables report flags 0.
-                if (RawBytes == null || RawBytes.Length < 0x70 + sizeof(uint) + 1)
+                if (RawBytes == null || RawBytes.Length < 0x70 + sizeof(uint))
                 {
                     return 0;
                 }
