@@ -67,6 +67,10 @@ namespace Intel.PVT.Detection.Platform.PlatformLib.Acpi
                     // final record shorter than 16 bytes makes BitConverter throw, which is
                     // reported as a malformed list.
                     int tmpLength = (rawPerformanceRecords)[recordLengthOffset];
+                    if (tmpLength == 0)
+                    {
+                        throw new DetectionException("A PerformanceRecord has a length of zero");
+                    }
                     var recordType = BitConverter.ToUInt16(rawPerformanceRecords, start);
               
 
