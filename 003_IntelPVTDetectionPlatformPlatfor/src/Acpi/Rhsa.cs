@@ -39,9 +39,9 @@ namespace Intel.PVT.Detection.Platform.PlatformLib.Acpi
         {
             get
             {
-                // Each guard is one byte past the last byte read (9 for bytes 4–7, 17 for 8–15, 21
-                // for 16–19). A structure that ends exactly at a field therefore reports 0 for
-                // that field.
+                // The first two guards are one byte past the last byte read (9 for bytes 4–7, 17
+                // for 8–15); the ProximityDomain guard is 20 for bytes 16–19. A structure that ends
+                // exactly at either of the first two fields therefore reports 0 for that field.
                 if (RawBytes == null || RawBytes.Length < 9)
                 {
                     return 0;
@@ -70,7 +70,7 @@ namespace Intel.PVT.Detection.Platform.PlatformLib.Acpi
         {
             get
             {
-                if (RawBytes == null || RawBytes.Length < 21)
+                if (RawBytes == null || RawBytes.Length < 20)
                 {
                     return 0;
                 }
