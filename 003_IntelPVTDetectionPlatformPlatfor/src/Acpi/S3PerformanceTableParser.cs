@@ -45,10 +45,10 @@ namespace Intel.PVT.Detection.Platform.PlatformLib.Acpi
                 );
             }
 
-            // The record byte count is the single byte at LENGTH_OFFSET minus the header size; for
-            // example, 0x34 (52) gives 44 bytes copied from offset 8, and a byte below 8 gives a
+            // The record byte count is the parsed Length field minus the header size; for
+            // example, 0x34 (52) gives 44 bytes copied from offset 8, and a length below 8 gives a
             // negative size, so the array allocation throws.
-            int numRecordBytes = rawBytes[S3PerformanceTable.LENGTH_OFFSET] - S3PerformanceTable.RECORD_START_OFFSET;
+            int numRecordBytes = (int)s3PerformanceTable.Length - S3PerformanceTable.RECORD_START_OFFSET;
             byte[] recordBytes = new byte[numRecordBytes];
 
             Array.Copy(rawBytes, S3PerformanceTable.RECORD_START_OFFSET, recordBytes, 0, numRecordBytes);
@@ -187,6 +187,10 @@ namespace Intel.PVT.Detection.Platform.PlatformLib.Acpi
                     // A record whose fields run past the end of rawRecords makes BitConverter or
                     // the indexer throw, and the catch below reports this as a malformed table.
                     int recordLength = rawRecords[index + 2];
+                    if (recordLength == 0)
+                    {
+                        throw new DetectionException(string.Format("S3 Performance Record at offset {0} has zero length", index));
+                    }
 
                     if (runtimeRecordType == BasicS3ResumePerformanceRecord.REQUIRED_RECORD_TYPE)
                     {
