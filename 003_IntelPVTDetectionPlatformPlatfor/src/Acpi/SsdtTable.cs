@@ -13,6 +13,7 @@ namespace Intel.PVT.Detection.Platform.PlatformLib.Acpi
     {
         public SsdtTable()
         { 
+            Init();
         }
 
         private void Init()
