@@ -539,7 +539,7 @@ namespace Intel.PVT.Detection.Platform.PlatformLib
             var path = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
             var wizard = WizardName();
 
-            if (wizard.Contains("UBVT"))
+            if (wizard.Contains("UBVT") || wizard.Contains("UVT"))
             {
                 path += "\\Intel\\Ultrabook(TM) Verification Tool\\";
             }
@@ -657,8 +657,8 @@ namespace Intel.PVT.Detection.Platform.PlatformLib
                 }
 
                 // Integer filters and table integers both lose their leading '0' characters, so
-                // "000A" and "0A" compare equal. A filter made only of zeros trims to empty and
-                // then matches every device.
+                // "000A" and "0A" compare equal. An HID or CID filter made only of zeros trims to
+                // empty and then matches every device; a zero unique id is kept as "0".
                 var numberChar = new[] { '0' };
 
                 string regName = string.Empty, regNamespace = string.Empty, regHId = string.Empty, regCid = string.Empty, regUId = string.Empty;
@@ -689,7 +689,7 @@ namespace Intel.PVT.Detection.Platform.PlatformLib
 
                 if (!string.IsNullOrEmpty(uniqueId))
                 {
-                    regUId = uniqueId.TrimStart(numberChar);
+                    regUId = uniqueId.TrimStart(numberChar).Length > 0 ? uniqueId.TrimStart(numberChar) : "0";
                 }
 
                 // Each device's fields are normalized on every pass, and null fields stay empty
@@ -746,7 +746,7 @@ namespace Intel.PVT.Detection.Platform.PlatformLib
 
                     if (!string.IsNullOrEmpty(device.UidInteger))
                     {
-                        uniqueInteger = device.UidInteger.TrimStart(numberChar);
+                        uniqueInteger = device.UidInteger.TrimStart(numberChar).Length > 0 ? device.UidInteger.TrimStart(numberChar) : "0";
                     }
 
                     // Every comparison ignores case, and each nested test passes when its filter
