@@ -121,6 +121,8 @@ namespace Intel.PVT.Detection.Platform.PlatformLib
         private List<BatteryInfoStruct> GetBatteryInfo()
         {
             List<BatteryInfoStruct> batteryInfoStructList = new List<BatteryInfoStruct>();
+            ManagementObjectCollection staticDataMgmntCol = null;
+            ManagementObjectCollection fullChargeCapacityMgmntCol = null;
 
             try
             {
@@ -129,8 +131,8 @@ namespace Intel.PVT.Detection.Platform.PlatformLib
 
                 SelectQuery fullChargeCapacityQuery = new SelectQuery("BatteryFullChargedCapacity");
 
-                ManagementObjectCollection staticDataMgmntCol = GetWMIMgmtObject(WMI_NAMESPACE, batteryStaticDataQuery);
-                ManagementObjectCollection fullChargeCapacityMgmntCol = GetWMIMgmtObject(WMI_NAMESPACE, fullChargeCapacityQuery);
+                staticDataMgmntCol = GetWMIMgmtObject(WMI_NAMESPACE, batteryStaticDataQuery);
+                fullChargeCapacityMgmntCol = GetWMIMgmtObject(WMI_NAMESPACE, fullChargeCapacityQuery);
 
                 // Copied into an array so the full-charge results can be indexed in step with the
                 // static-data loop.
@@ -181,6 +183,17 @@ namespace Intel.PVT.Detection.Platform.PlatformLib
                 const string Msg = "An error occurred while querying for WMI battery data: ";
                 Logger.Write(Msg + e.Message, THIS_MODULE, (int)Log.LoggingCategory.Error);
                 throw new DetectionException(Msg + e.Message);
+            }
+            finally
+            {
+                if (staticDataMgmntCol != null)
+                {
+                    staticDataMgmntCol.Dispose();
+                }
+                if (fullChargeCapacityMgmntCol != null)
+                {
+                    fullChargeCapacityMgmntCol.Dispose();
+                }
             }
 
             return batteryInfoStructList;
