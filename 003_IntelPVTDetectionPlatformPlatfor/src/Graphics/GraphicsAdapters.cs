@@ -151,14 +151,16 @@ namespace Intel.PVT.Detection.Platform.PlatformLib.Graphics
             string gpuName = string.Empty;
 
             //Find GPU Device Name
+            using (objectCollection)
             foreach (ManagementObject managementObject in objectCollection)
+            using (managementObject)
             {
                 // The match is whole-word and case-sensitive: "Intel Corporation" passes, while
                 // "Intelligent" or "intel" does not. The first matching controller in WMI order is
                 // used and any later Intel adapters are ignored.
-                if (Regex.IsMatch(managementObject.Properties["AdapterCompatibility"].Value.ToString(), @"\b(Intel)\b"))
+                if (Regex.IsMatch(Convert.ToString(managementObject.Properties["AdapterCompatibility"].Value), @"\b(Intel)\b"))
                 {
-                    gpuName = managementObject.Properties["Description"].Value.ToString();
+                    gpuName = Convert.ToString(managementObject.Properties["Description"].Value);
                     break;
                 }
             }
@@ -218,9 +220,11 @@ namespace Intel.PVT.Detection.Platform.PlatformLib.Graphics
             // The SetupDi device list is fetched once before the loop and reused for every
             // controller. Unlike GetIntegratedGraphicsDevice, this keeps adapters from any
             // manufacturer.
+            using (objectCollection)
             foreach (ManagementObject managementObject in objectCollection)
+            using (managementObject)
             {
-                gpuName = managementObject.Properties["Description"].Value.ToString();
+                gpuName = Convert.ToString(managementObject.Properties["Description"].Value);
                 // Controllers with an empty Description, or with no SetupDi device of the same
                 // description, are left out, so the result can be shorter than the WMI list or
                 // empty.
@@ -231,7 +235,7 @@ namespace Intel.PVT.Detection.Platform.PlatformLib.Graphics
                     {
                         // Model comes from the SetupDi description, which here equals the WMI
                         // Description, and Manufacturer comes from AdapterCompatibility.
-                        gfxAdapters.Add(new GraphicsAdapter(managementObject.Properties["AdapterCompatibility"].Value.ToString(), device.GetDescription()));
+                        gfxAdapters.Add(new GraphicsAdapter(Convert.ToString(managementObject.Properties["AdapterCompatibility"].Value), device.GetDescription()));
                     }
                 }
             }
