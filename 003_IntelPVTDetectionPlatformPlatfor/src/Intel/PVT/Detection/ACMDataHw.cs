@@ -229,14 +229,14 @@ namespace Intel.PVT.Detection
             {                
                 // Reads both the type and vendor dwords at each 1 KB boundary and stops at the
                 // first candidate whose type is the client or server value and whose vendor value
-                // is 0x808E.
+                // is 0x8086.
                 for (ulong addr = ACM_START_ADDR; addr <= ACM_END_ADDR; addr += 0x400)
                 {
                     uint typeNum = DriverLib.MMIoRead_32(addr + ACM_MODULE_TYPE_OFFSET);
                     uint vendorValue = DriverLib.MMIoRead_32(addr + ACM_MODULE_VENDOR_OFFSET);
                     if (typeNum == MODULE_TYPE_FOR_CLIENTS || typeNum == MODULE_TYPE_FOR_SERVERS)
                     {
-                        if (vendorValue == 0x808E)
+                        if (vendorValue == 0x8086)
                         {
                             // Copies the first 0x18 bytes of the matched module into the header
                             // buffer before returning its address.
