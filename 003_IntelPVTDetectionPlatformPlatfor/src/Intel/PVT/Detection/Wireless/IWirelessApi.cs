@@ -84,7 +84,7 @@ namespace Intel.PVT.Detection.Wireless
         [XmlEnum(Name = "802.11ax")]
         Dot11AX = (0x0000000A),
         [XmlEnum(Name = "Unknown")]
-        Unknown = (0x00000008),
+        Unknown = (0x00000000),
         [XmlEnum(Name = "Undefined")]
         Undefined = (0x00000009)
         
