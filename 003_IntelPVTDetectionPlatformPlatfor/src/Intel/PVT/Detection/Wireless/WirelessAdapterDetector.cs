@@ -214,10 +214,16 @@ namespace Intel.PVT.Detection.Wireless
             {
                 return;
             }
-            // The status is read once right after Start, which does not wait for the service, so a
-            // service still starting counts as a failure.
+            // Start does not wait for the service, so it is given up to 30 seconds to run before
+            // its status is checked.
             service.Start();
-            service.Refresh();
+            try
+            {
+                service.WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromSeconds(30));
+            }
+            catch (System.ServiceProcess.TimeoutException)
+            {
+            }
             if (service.Status != ServiceControllerStatus.Running)
             {
                 Logger.Write(string.Format("Unable to start wlan service, service name = {0}", service.ServiceName), "Wireless", (int)LogLevel.Info);
@@ -293,7 +299,9 @@ namespace Intel.PVT.Detection.Wireless
             List<WirelessAdapter> adapterList = new List<WirelessAdapter>();
             ManagementObjectCollection moc = WmiHelper.QueryWmi("root\\CIMV2", @"Win32_NetworkAdapter");
             Logger.Write(String.Format("In GetAllWifiAdaptersWmi(), number of adapters = {0}", moc.Count), "WirelessAdapterDetector", (int)LogLevel.Debug);
+            using (moc)
             foreach (ManagementObject mObj in moc)
+            using (mObj)
             {
                 PropertyData physicalAdapter = mObj.Properties["PhysicalAdapter"];
                 PropertyData adapterType = mObj.Properties["NetConnectionID"];
