@@ -1,9 +1,9 @@
 /*
  * Builds, sends and checks firmware commands for the PTHI client. A command is a 12-byte header
  * (version 1.1, zero reserved field, command ID, payload length) followed by the payload. The
- * PerformCommand overloads pass it to MECommunication.ExecuteCommand, map the reply onto a
- * caller-chosen struct with Marshal.PtrToStructure, then run VerifyResponse, which throws on a bad
- * reply. A null reply yields null, not an exception. Firmware update requests go through
+ * PerformCommand overloads pass it to MECommunication.ExecuteCommand, run VerifyResponse, which
+ * throws on a bad reply, and map the reply onto a caller-chosen struct with Marshal.PtrToStructure
+ * (the overload that hands back the reply's address maps it first). A null reply yields null, not an exception. Firmware update requests go through
  * AmtFirmwareUpdateCommand, which has its own format and checks.
  */
 using System;
@@ -163,10 +163,25 @@ namespace Intel.PVT.Detection.Platform.PlatformLib.ME
             var response = mc.ExecuteCommand(cmd);
             if (response != null)
             {
-                // The struct is copied from the reply before it is checked; if VerifyResponse
-                // throws, the copy is dropped and the DetectionException reaches the caller.
-                var tStructure = (T)Marshal.PtrToStructure(Marshal.UnsafeAddrOfPinnedArrayElement(response, 0), typeof(T));
+                // The reply is checked before the struct is copied from it; if VerifyResponse
+                // throws, the DetectionException reaches the caller.
                 cmd.VerifyResponse(response);
+                // A reply that ends in a variable-length field (CFG_GetFQDN with a short host name)
+                // can be shorter than T; the missing tail reads as zeros.
+                if (response.Length < Marshal.SizeOf(typeof(T)))
+                {
+                    Array.Resize(ref response, Marshal.SizeOf(typeof(T)));
+                }
+                T tStructure;
+                var handle = GCHandle.Alloc(response, GCHandleType.Pinned);
+                try
+                {
+                    tStructure = (T)Marshal.PtrToStructure(handle.AddrOfPinnedObject(), typeof(T));
+                }
+                finally
+                {
+                    handle.Free();
+                }
                 return tStructure;
             }
             return null;
@@ -198,9 +213,16 @@ namespace Intel.PVT.Detection.Platform.PlatformLib.ME
             var response = mc.ExecuteCommand(cmd);
             if (response != null)
             {
-                var tStructure = (T)Marshal.PtrToStructure(Marshal.UnsafeAddrOfPinnedArrayElement(response, 0), typeof(T));
                 cmd.VerifyResponse(response);
-                return tStructure;
+                var handle = GCHandle.Alloc(response, GCHandleType.Pinned);
+                try
+                {
+                    return (T)Marshal.PtrToStructure(handle.AddrOfPinnedObject(), typeof(T));
+                }
+                finally
+                {
+                    handle.Free();
+                }
             }
             return null;
         }
