@@ -45,8 +45,8 @@ namespace Intel.PVT.Detection.Platform.PlatformLib
 
         public bool IsEmpty()
         {
-            return ((this.Device.ToString() == string.Empty)
-                && (this.SubFunction.ToString() == string.Empty)
+            return ((this.Device == 0)
+                && (this.SubFunction == 0)
                 && (this.Description == string.Empty)
                 && (this.MACAddress == string.Empty));
         }
