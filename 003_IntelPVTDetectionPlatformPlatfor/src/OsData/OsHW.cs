@@ -69,11 +69,17 @@ namespace Intel.PVT.Detection.Platform.PlatformLib.OsData
                 SelectQuery query1 = new SelectQuery("Win32_OperatingSystem");
                 // Every returned instance is visited, so if several report a Caption the last
                 // non-null one wins.
-                foreach (ManagementObject os in GetWMIMgmtObject(CIMV2_NAMESPACE, query1))
+                using (ManagementObjectCollection coll = GetWMIMgmtObject(CIMV2_NAMESPACE, query1))
                 {
-                    if (os.Properties["Caption"].Value != null)
+                    foreach (ManagementObject os in coll)
                     {
-                        osCaption = os.Properties["Caption"].Value.ToString();
+                        using (os)
+                        {
+                            if (os.Properties["Caption"].Value != null)
+                            {
+                                osCaption = os.Properties["Caption"].Value.ToString();
+                            }
+                        }
                     }
                 }
 
@@ -114,20 +120,26 @@ namespace Intel.PVT.Detection.Platform.PlatformLib.OsData
             {
                 var osBitSize = string.Empty;
                 SelectQuery query1 = new SelectQuery("Win32_OperatingSystem");
-                foreach (ManagementObject os in GetWMIMgmtObject(CIMV2_NAMESPACE, query1))
+                using (ManagementObjectCollection coll = GetWMIMgmtObject(CIMV2_NAMESPACE, query1))
                 {
-                    if (os.Properties["OSArchitecture"].Value != null)
+                    foreach (ManagementObject os in coll)
                     {
-                        osBitSize = os.Properties["OSArchitecture"].Value.ToString();
-
-                        // EndsWith here ignores case, so values such as "64-bit" or "64 Bit" are
-                        // kept unchanged.
-                        if (!osBitSize.EndsWith("bit", true, CultureInfo.CurrentCulture))
+                        using (os)
                         {
-                            // Any other value is rebuilt from its first two characters, so "32
-                            // bits" becomes "32-bit". A value shorter than two characters throws
-                            // here, and the method returns null.
-                            osBitSize = string.Format("{0}-bit", os.Properties["OSArchitecture"].Value.ToString().Substring(0, 2));
+                            if (os.Properties["OSArchitecture"].Value != null)
+                            {
+                                osBitSize = os.Properties["OSArchitecture"].Value.ToString();
+
+                                // EndsWith here ignores case, so values such as "64-bit" or "64 Bit" are
+                                // kept unchanged.
+                                if (!osBitSize.EndsWith("bit", true, CultureInfo.CurrentCulture))
+                                {
+                                    // Any other value is rebuilt from its first two characters, so "32
+                                    // bits" becomes "32-bit". A value shorter than two characters throws
+                                    // here, and the method returns null.
+                                    osBitSize = string.Format("{0}-bit", os.Properties["OSArchitecture"].Value.ToString().Substring(0, 2));
+                                }
+                            }
                         }
                     }
                 }
