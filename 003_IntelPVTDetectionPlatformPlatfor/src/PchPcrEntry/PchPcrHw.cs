@@ -95,10 +95,11 @@ namespace Intel.PVT.Detection.Platform.PlatformLib.PchPcrEntry
                 Logger.Write(THIS_MODULE + ": Unhiding P2SB Devices was successful", THIS_MODULE, (int)Common.LogLevel.DBG);
                 return true;
             }
-            catch
+            catch (Exception ex)
             {
                 // Any exception from the address lookup or the MMIO calls becomes false, so
                 // callers cannot tell a driver error from a rejected write.
+                Logger.Write(string.Format(THIS_MODULE + ": Setting the P2SB Devices hide bit to {0} failed with exception: {1}", (byte)hideAction, ex), THIS_MODULE, (int)Common.LogLevel.DBG);
                 return false;
             }
         }
