@@ -1,7 +1,7 @@
 /*
  * Holds the process-wide list of PCI and PCI Express devices and answers searches over it.
  * Subclasses supply the scan through EnumeratePciExConfigSpace and the raw dumps through
- * GetPciDataTables. Enumerate and ReEnumerate run that scan under a lock on the list and then log
+ * GetPciDataTables. Enumerate and ReEnumerate run that scan under a shared lock and then log
  * the result. Initialize, FindDevices, GetDevices and GetCurrentChipset scan on demand when the
  * list is empty. FindDevice, FindPciDevice, GetDevicesInRange and GetEnabledDevices read the list
  * as it stands and never trigger a scan.
@@ -43,6 +43,9 @@ namespace Intel.PVT.Detection.Platform.PlatformLib.PciExpress
 
         // Enumerated PCI devices
         protected static List<PciExDevice> _devList = new List<PciExDevice>();
+
+        // Guards scans and swaps of _devList; stays the same object when the list is replaced.
+        private static readonly object _devListLock = new object();
 
         /// <summary>
         /// GetRCRB reads this offset in the chipset device's space as a 32-bit value.
@@ -99,7 +102,7 @@ namespace Intel.PVT.Detection.Platform.PlatformLib.PciExpress
             // The lock and the second emptiness check inside it keep concurrent callers from
             // scanning twice. The returned value is the shared static list itself, so callers see
             // any later in-place changes.
-            lock (_devList)
+            lock (_devListLock)
             {
                 if (IsDevlistEmpty)
                 {
@@ -121,7 +124,7 @@ namespace Intel.PVT.Detection.Platform.PlatformLib.PciExpress
         {
             // Clears the existing list in place, so lists returned earlier show the new scan, and
             // rescans even when the list already has entries.
-            lock (_devList)
+            lock (_devListLock)
             {
                 if (_devList != null)
                 {
@@ -165,7 +168,7 @@ namespace Intel.PVT.Detection.Platform.PlatformLib.PciExpress
         {
             // Swaps in a new empty list instead of clearing, so lists handed out earlier keep
             // their old contents; the next Initialize, Enumerate or GetDevices call scans again.
-            lock (_devList)
+            lock (_devListLock)
             {
                 _devList = new List<PciExDevice>();
             }
