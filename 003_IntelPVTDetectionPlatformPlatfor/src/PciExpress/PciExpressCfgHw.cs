@@ -68,19 +68,18 @@ namespace Intel.PVT.Detection.Platform.PlatformLib.PciExpress
         }
 
         /// <summary>
-        /// Indexes the allocation list by segment number, relying on structure i describing segment
-        /// i, as Init assumes.
+        /// Finds the allocation structure whose SegGrpNum equals the segment number.
         /// </summary>
         public byte GetStartBus(ushort seg)
         {
             VerifySegment(seg);
-            return _allocationStructs[seg].StartBus;
+            return GetAllocationStructForSegment(seg).StartBus;
         }
 
         public byte GetEndBus(ushort seg)
         {
             VerifySegment(seg);
-            return _allocationStructs[seg].EndBus;
+            return GetAllocationStructForSegment(seg).EndBus;
         }
 
         public uint GetPciRegVal32(BdfEx bdf, uint regOffset)
@@ -157,8 +156,8 @@ namespace Intel.PVT.Detection.Platform.PlatformLib.PciExpress
 
         #region Helpers
         /// <summary>
-        /// Reads the MCFG table and determines the range of segments. Segment # is assumed to correspond
-        /// to the index in the MCFG allocation structures.
+        /// Reads the MCFG table and determines the range of segments; lookups match the allocation
+        /// structures' segment group numbers.
         /// </summary>
         private void Init(IDriverLibAPI drvLib)
         {           
@@ -217,7 +216,7 @@ namespace Intel.PVT.Detection.Platform.PlatformLib.PciExpress
             // BDF with device 32 or function 8 throws before any address is built.
             if (seg > 0xffff || bus > 0xff || dev > 0x1f || func > 0x7)           
             {                
-                throw new ArgumentNullException(String.Format("{0} is trying to read bad BDF({1},{2},{3},{4})", caller, seg, bus, dev, func));
+                throw new ArgumentOutOfRangeException("bdf", String.Format("{0} is trying to read bad BDF({1},{2},{3},{4})", caller, seg, bus, dev, func));
             }
         }
 
@@ -259,7 +258,7 @@ namespace Intel.PVT.Detection.Platform.PlatformLib.PciExpress
         /// <returns></returns>
         internal ulong GetHostAddressForPciExDevice(BdfEx bdf, ulong regOffset)
         {
-            // Unlike GetStartBus, this finds the structure by SegGrpNum rather than by index.
+            // Like GetStartBus, this finds the structure by SegGrpNum rather than by index.
             var baseAddress = GetAllocationStructForSegment(bdf.Segment).BaseAddress;
             return GetHostAddressForPciExDevice(baseAddress, bdf, regOffset);
         }
