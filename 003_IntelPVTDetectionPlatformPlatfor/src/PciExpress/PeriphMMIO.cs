@@ -81,16 +81,15 @@ namespace Intel.PVT.Detection.Platform.PlatformLib.PciExpress
 
         #region Structure member getters
         /// <summary>
-        /// Gets the base address of the configuration space (the lower 32 bits of the 64 bit field).
+        /// Gets the base address of the configuration space (the full 64 bit field).
         /// </summary>
         public ulong BaseAddress
         {
             get
             {
-                // Reads only bytes 0-3 in host byte order and widens them to ulong; bytes 4-7
-                // never reach the result. For example, bytes 00 00 00 E0 followed by anything give
-                // 0xE0000000 on a little-endian host.
-                return BitConverter.ToUInt32(_rawBytes, ALLOC_STRUCT_OFFSET_BASEADDRESS);
+                // Reads bytes 0-7 in host byte order. For example, bytes 00 00 00 E0 followed by
+                // four zero bytes give 0xE0000000 on a little-endian host.
+                return BitConverter.ToUInt64(_rawBytes, ALLOC_STRUCT_OFFSET_BASEADDRESS);
             }
         }
 
