@@ -102,7 +102,7 @@ namespace Intel.PVT.Detection.Platform.PlatformLib.SetupDi
             IntPtr hdevInfo = Pinvoke.SetupDiGetClassDevs(ref guid, IntPtr.Zero, IntPtr.Zero, flags);
 
             // -1 is the failure handle value that SetupDiGetClassDevs returns.
-            if (((Int32)hdevInfo) == -1)
+            if (hdevInfo == new IntPtr(-1))
             {
                 throw new DetectionException("Device.GetDevices Failed to GetClassDevs");
             }
