@@ -222,7 +222,7 @@ namespace Intel.PVT.Detection.Platform.PlatformLib.ThunderboltData
         /// </summary>
         public static bool AcpiWmiRegistryKeyPresent()
         {
-            RegistryKey wmiAcpiKey = Registry.LocalMachine.OpenSubKey(ACPIMOF_REG_PATH, true);
+            RegistryKey wmiAcpiKey = Registry.LocalMachine.OpenSubKey(ACPIMOF_REG_PATH, false);
             if (wmiAcpiKey == null)
             {
                 //key not found, not good!
@@ -231,6 +231,7 @@ namespace Intel.PVT.Detection.Platform.PlatformLib.ThunderboltData
 
             //key exists
             object mofImageValue = wmiAcpiKey.GetValue(ACPIMOF_REG_KEY);
+            wmiAcpiKey.Close();
             if (mofImageValue == null || (string)mofImageValue != ACPIMOF_REG_VALUE)
             {
                 //value is not set correctly, not good!
@@ -279,6 +280,7 @@ namespace Intel.PVT.Detection.Platform.PlatformLib.ThunderboltData
                 //value is not set correctly, set it
                  wmiAcpiKey.SetValue(ACPIMOF_REG_KEY, ACPIMOF_REG_VALUE);
             }
+            wmiAcpiKey.Close();
         }
 
         /// <summary>
