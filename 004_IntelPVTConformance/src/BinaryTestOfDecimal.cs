@@ -31,16 +31,14 @@ namespace Intel.PVT.Conformance
 
         /// <summary>
         /// Drops digits past the given precision, toward zero and without rounding, by working in
-        /// double. At precision 2, 2.3456 becomes 234.56, is truncated to 234 and divided back to
+        /// decimal. At precision 2, 2.3456 becomes 234.56, is truncated to 234 and divided back to
         /// 2.34; -2.345 becomes -2.34. Precision 0 keeps only the whole part.
         /// </summary>
         public static decimal Truncate(this decimal dOrig, uint precision)
         {
-            double doubleResult;
-            double dToDouble = Convert.ToDouble(dOrig);
             if (0 == precision)
             {
-                doubleResult = Math.Truncate(dToDouble);
+                return Math.Truncate(dOrig);
             }
             else
             {
@@ -48,10 +46,9 @@ namespace Intel.PVT.Conformance
                 // computed.
                 double pow10 = (PowersOf10.Length <= precision) ? Math.Pow(10, precision) : PowersOf10[precision];
 
-                doubleResult = (Math.Truncate(dToDouble * pow10) / pow10);
+                decimal decPow10 = Convert.ToDecimal(pow10);
+                return Math.Truncate(dOrig * decPow10) / decPow10;
             }
-
-            return Convert.ToDecimal(doubleResult);
         }
 
         /// <summary>
@@ -228,9 +225,9 @@ namespace Intel.PVT.Conformance
         /// <param name="strVal">The value to convert to required value.</param>
         protected sealed override void ParseRequiredValue(string strVal)
         {
-            // Decimal.Parse reads the text with the current culture's separators, and malformed
+            // Decimal.Parse reads the text with the invariant culture's separators, and malformed
             // text throws FormatException.
-            this.ReqVal = Decimal.Parse(strVal);
+            this.ReqVal = Decimal.Parse(strVal, CultureInfo.InvariantCulture);
         }
 
         /// <summary>
