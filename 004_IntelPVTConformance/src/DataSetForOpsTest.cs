@@ -7,6 +7,7 @@
  */
 using System;
 using System.ComponentModel;
+using System.Globalization;
 using System.Xml.Serialization;
 using System.Collections.Generic;
 using System.Xml;
@@ -40,7 +41,7 @@ namespace Intel.PVT.Conformance
             get
             {
                 //Prepend base path if requested.
-                if (_path.Substring(0, 1) == "." && !string.IsNullOrEmpty(BasePath))
+                if (!string.IsNullOrEmpty(_path) && _path.Substring(0, 1) == "." && !string.IsNullOrEmpty(BasePath))
                 {
                     return (BasePath + _path.TrimStart('.'));
                 }
@@ -113,10 +114,10 @@ namespace Intel.PVT.Conformance
                 }
                 else
                 {
-                    // Convert.ToDecimal parses with the current culture, so a separator such as
-                    // "1,5" reads differently across locales, and a non-numeric value throws
+                    // Convert.ToDecimal parses with the invariant culture, so the result does not
+                    // depend on the machine's locale, and a non-numeric value throws
                     // FormatException.
-                    data.Data.Add(Convert.ToDecimal(r.StrDetectedValue));
+                    data.Data.Add(Convert.ToDecimal(r.StrDetectedValue, CultureInfo.InvariantCulture));
                 }
             }
 
