@@ -97,9 +97,9 @@ namespace Intel.PVT.Conformance
 
         protected override void ParseRequiredValue(string strVal)
         {
-            // decimal.Parse uses the current culture and throws FormatException on a non-numeric
+            // decimal.Parse uses the invariant culture and throws FormatException on a non-numeric
             // required value.
-            ReqVal = decimal.Parse(strVal);
+            ReqVal = decimal.Parse(strVal, CultureInfo.InvariantCulture);
         }
 
         override internal string FormatRequiredValue()
@@ -524,7 +524,7 @@ namespace Intel.PVT.Conformance
         {
             // Parses the full-precision total, so the truncated display value never changes the
             // outcome. Example: a total of 12 with ReqVal 10 and GE passes.
-            decimal detValue = decimal.Parse(retVal.UntruncatedDetectedValue);
+            decimal detValue = decimal.Parse(retVal.UntruncatedDetectedValue, CultureInfo.InvariantCulture);
 
             bool testPassed;
             switch (Op)
