@@ -115,6 +115,7 @@ namespace Intel.PVT.Conformance
 				    string sourceFilePath = Path.Combine(programDataDirectory, fileWithPath);
 				    string destinationFilePath = Path.Combine(attachmentsDirectory,fileWithPath);
 				    FileInfo fileInfo = new FileInfo(destinationFilePath);
+				    fileInfo.Directory.Create();
 				    // Deleting the old copy first keeps a file that is no longer in the data
 				    // directory from being attached from an earlier run. FileInfo.Delete does
 				    // nothing when the file is absent.
@@ -214,8 +215,8 @@ namespace Intel.PVT.Conformance
 		{
 			using (new Tracer("PVTResultsFormatConverter"))
 			{
-				Logger.Write("ToAscii. Source[0]= " + source.Substring(0, 100));
-				Logger.Write("ToAscii. Source[1600]= " + source.Substring(1600, 100));
+				Logger.Write("ToAscii. Source[0]= " + source.Substring(0, Math.Min(100, source.Length)));
+				Logger.Write("ToAscii. Source[1600]= " + (source.Length > 1600 ? source.Substring(1600, Math.Min(100, source.Length - 1600)) : string.Empty));
 
 				// Symbols with no ASCII form are spelled out before the conversion below so they
 				// are not lost. The comparison signs become XML-escaped text because the output is
@@ -241,8 +242,8 @@ namespace Intel.PVT.Conformance
 				// the output starts at the XML markup.
 				outStr = outStr.Substring(outStr.IndexOf('<'));
 
-				Logger.Write("ToAscii. outStr[0]= " + outStr.Substring(0, 100));
-				Logger.Write("ToAscii. outStr[1600]= " + outStr.Substring(1600, 100));
+				Logger.Write("ToAscii. outStr[0]= " + outStr.Substring(0, Math.Min(100, outStr.Length)));
+				Logger.Write("ToAscii. outStr[1600]= " + (outStr.Length > 1600 ? outStr.Substring(1600, Math.Min(100, outStr.Length - 1600)) : string.Empty));
 
 				return (outStr);
 			}
