@@ -146,7 +146,9 @@ namespace Intel.PVT.Conformance
 		                          EvalIterationResultDelegate evalIterationResult)
 		{
 			// Get test count
+			retVal.TestPass = true;
 			GetCount(ref retVal);
+			bool countFailed = !retVal.TestPass;
 
 			// Reset success count
 			ulong successCount = 0;
@@ -213,7 +215,7 @@ namespace Intel.PVT.Conformance
 			}
 
 			// successCount counts whole instances, not individual conditions.
-			retVal.TestPass = evalIterationResult(successCount);
+			retVal.TestPass = evalIterationResult(successCount) && !countFailed;
 
 			if (retVal.TestPass)
 			{
