@@ -69,11 +69,31 @@ namespace Intel.PVT.Conformance
 		//ReqVal & ReqValType are members of TestItem
 		private string _strReqVal2;
 
+		private decimal _reqVal2;
+
+		private bool _reqVal2Pending;
+
 		/// <summary>
 		/// Native second comparator.
 		/// </summary>
 		[XmlIgnore]
-		public decimal ReqVal2 { get; set; }
+		public decimal ReqVal2
+		{
+			get
+			{
+				if (_reqVal2Pending && ReqVal2Type != RequiredValueType.PATH)
+				{
+					_reqVal2 = decimal.Parse(_strReqVal2, CultureInfo.InvariantCulture);
+					_reqVal2Pending = false;
+				}
+				return _reqVal2;
+			}
+			set
+			{
+				_reqVal2 = value;
+				_reqVal2Pending = false;
+			}
+		}
 
 		/// <summary>
 		///  Second comparator.
@@ -86,15 +106,9 @@ namespace Intel.PVT.Conformance
 			{
 				_strReqVal2 = value;
 
-				// ReqVal2Type is read as it stands when this setter runs, so it must already be
-				// PATH for a path string to stay unparsed. Otherwise decimal.Parse throws
-				// FormatException on it.
-				if (ReqVal2Type != RequiredValueType.PATH)
-				{
-					// decimal.Parse uses the current culture, whereas FormatRequiredValue writes
-					// invariant text.
-					ReqVal2 = decimal.Parse(value);
-				}
+				// The string is parsed as invariant text when ReqVal2 is next read, so ReqVal2Type
+				// may be set before or after it; a PATH string stays unparsed.
+				_reqVal2Pending = true;
 			}
 		}
 
@@ -129,7 +143,8 @@ namespace Intel.PVT.Conformance
 			Path = path;
 			Op = op;
 			ReqVal1 = val1;
-			// Setting the numeric bound directly leaves StrReqVal2 null.
+			// The string form of the second bound is kept alongside the numeric one.
+			_strReqVal2 = val2.ToString(CultureInfo.InvariantCulture);
 			ReqVal2 = val2;
 			DisplayPrecision = displayPrecision;
 		}
@@ -174,7 +189,7 @@ namespace Intel.PVT.Conformance
 		protected override void ParseRequiredValue (string strVal)
 		{
 			// Parsed with decimal.Parse, so a non-numeric string throws here.
-			ReqVal1 = decimal.Parse(strVal);
+			ReqVal1 = decimal.Parse(strVal, CultureInfo.InvariantCulture);
 		}
 
 		/// <summary>
