@@ -85,7 +85,7 @@ namespace Intel.PVT.Conformance
 			{
 				_strReqVal2 = value;
 
-				// As with the decimal test, ReqVal2Type must already be PATH when this runs, or a
+				// ReqVal2Type must already be PATH when this runs, or a
 				// path string is handed to ParseUlongValue.
 				if (ReqVal2Type != RequiredValueType.PATH)
 				{
@@ -122,6 +122,7 @@ namespace Intel.PVT.Conformance
 
 			ReqVal1 = val1;
 			ReqVal2 = val2;
+			_strReqVal2 = val2.ToString();
 		}
 
 		#endregion
