@@ -161,6 +161,10 @@ namespace Intel.PVT.Conformance
         {
             bool seenWildCard = false;
             var arTokens = strVal.Split('.');
+            if (arTokens.Length < 4)
+            {
+                throw new ConformanceEngineException("TernaryTestOfVersion.Malformed wild-card version " + strVal);
+            }
             // Exactly four dot-separated fields are checked. Once an "x" is seen, every later
             // field must also be "x": "1.x.x.x" is accepted, while "1.x.3.x" throws
             // ConformanceEngineException.
@@ -214,6 +218,14 @@ namespace Intel.PVT.Conformance
             string build = v.Build == int.MaxValue ? "x" : Convert.ToString(v.Build);
             string rev = v.Revision == int.MaxValue ? "x" : Convert.ToString(v.Revision);
 
+            if (v.Build < 0)
+            {
+                return String.Format("{0}.{1}", maj, min);
+            }
+            if (v.Revision < 0)
+            {
+                return String.Format("{0}.{1}.{2}", maj, min, build);
+            }
             return String.Format("{0}.{1}.{2}.{3}", maj, min, build, rev);
         }
     }
