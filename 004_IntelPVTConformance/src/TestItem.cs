@@ -107,7 +107,7 @@ namespace Intel.PVT.Conformance
                 // A leading "." makes the path relative to BasePath: all leading dots are trimmed
                 // and BasePath is prefixed, so BasePath "/A/B" with "./C" yields "/A/B/C". Without
                 // a BasePath the raw text is returned.
-                if ((_path.Substring(0,1) == ".") && !String.IsNullOrEmpty(BasePath))
+                if (!String.IsNullOrEmpty(_path) && (_path.Substring(0,1) == ".") && !String.IsNullOrEmpty(BasePath))
                 {
                     return BasePath + _path.TrimStart(new[] {'.'});
                 }
@@ -295,7 +295,7 @@ namespace Intel.PVT.Conformance
 
                 // One line is logged at priority 4 for every detection attempt, holding the
                 // result's path, the exception name ("NO exceptions." on success) and the message.
-                exceptionName1 = String.Format("SetDetectedValue0, path: {1}, ex: {0}, msg: {2}. ", testResult.Path, exceptionName1, failMessage);
+                exceptionName1 = String.Format("SetDetectedValue0, path: {0}, ex: {1}, msg: {2}. ", testResult.Path, exceptionName1, failMessage);
                 Logger.Write(exceptionName1, THIS_MODULE, 4);
             }
         }
@@ -371,6 +371,10 @@ namespace Intel.PVT.Conformance
                 return retVal;
             }
             catch (FormatException e)
+            {
+                throw new ConformanceEngineException("Invalid numeric value.", e);
+            }
+            catch (OverflowException e)
             {
                 throw new ConformanceEngineException("Invalid numeric value.", e);
             }
