@@ -147,7 +147,7 @@ namespace Intel.PVT.Conformance
 
                 foreach (TestList tg in TestGroups)
                 {
-                    stopOnFail = EvalInnerList(tg, stopOnFail, testSpecResult);
+                    stopOnFail |= EvalInnerList(tg, stopOnFail, testSpecResult);
                 }
 
                 return testSpecResult;
