@@ -187,6 +187,7 @@ namespace Intel.PVT.Conformance
              || trm.GetType() == typeof(BinaryTestResultOfDecimal)
              || trm.GetType() == typeof(TernaryTestResultOfUInt64)
              || trm.GetType() == typeof(TernaryTestResultOfDecimal)
+             || trm.GetType() == typeof(TernaryTestResultOfVersion)
              || trm.GetType() == typeof(InfoTestResult))
             {
                 return ((IPathableResult)trm).TestRunComplete;
@@ -200,12 +201,9 @@ namespace Intel.PVT.Conformance
                   || trm.GetType().IsSubclassOf(typeof(TestListResult)))
             {
                 TestListResult tlr = trm as TestListResult;   
-                if(tlr == null)
-                {
-                    return false;
-                }
+                List<TestTermResult> results = tlr != null ? tlr.Results : ((DataSetForOpsTestResult)trm).Results;
                 bool listComplete = true;
-                foreach (var x in tlr.Results)
+                foreach (var x in results)
                 {
                     listComplete = listComplete && GetTermCompleted(x);
                 }
@@ -246,6 +244,7 @@ namespace Intel.PVT.Conformance
              || trm.GetType() == typeof(BinaryTestResultOfDecimal)
              || trm.GetType() == typeof(TernaryTestResultOfUInt64)
              || trm.GetType() == typeof(TernaryTestResultOfDecimal)
+             || trm.GetType() == typeof(TernaryTestResultOfVersion)
              || trm.GetType() == typeof(InfoTestResult))
             {
                 return ((IPathableResult)trm).TestError;
@@ -259,12 +258,9 @@ namespace Intel.PVT.Conformance
                   || trm.GetType().IsSubclassOf(typeof(TestListResult)))
             {
                 TestListResult tlr = trm as TestListResult;
-                if (tlr == null)
-                {
-                    return true;
-                }
+                List<TestTermResult> results = tlr != null ? tlr.Results : ((DataSetForOpsTestResult)trm).Results;
                 bool listErr = false;
-                foreach (var x in tlr.Results)
+                foreach (var x in results)
                 {
                     listErr = listErr || GetAnyTestError(x);
                 }
