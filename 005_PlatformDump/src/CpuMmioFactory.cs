@@ -342,9 +342,9 @@ namespace PlatformDump
 
                 // Read for every family that reaches this helper, after the family-specific
                 // blocks. An earlier failure therefore skips them too.
-                mmios.Add(new Mmio64(baseAddr + GDXCBAR, DetectionEngine.Mmio.MMIoRead_32(baseAddr + GDXCBAR), string.Format("MCHBAR + 0x{0:X}", GDXCBAR)));
+                mmios.Add(new Mmio64(baseAddr + GDXCBAR, DetectionEngine.Mmio.MMIoRead_64(baseAddr + GDXCBAR), string.Format("MCHBAR + 0x{0:X}", GDXCBAR)));
 
-                mmios.Add(new Mmio64(baseAddr + EDRAMBAR, DetectionEngine.Mmio.MMIoRead_32(baseAddr + EDRAMBAR), string.Format("MCHBAR + 0x{0:X}", EDRAMBAR)));
+                mmios.Add(new Mmio64(baseAddr + EDRAMBAR, DetectionEngine.Mmio.MMIoRead_64(baseAddr + EDRAMBAR), string.Format("MCHBAR + 0x{0:X}", EDRAMBAR)));
             }
             catch (Exception ex)
             {
