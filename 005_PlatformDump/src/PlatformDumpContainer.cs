@@ -971,7 +971,7 @@ namespace PlatformDump
             // combined with a simulated registry therefore still marks the table as simulated.
             AcpiTable mcfgTable = AcpiTableFactory.CreateTable("MCFG", mcfgTableData);
             ( (McfgTable) mcfgTable ).AddSimulatedAttribute = !( DetectionEngine.PciExpressCfg is PciExpressCfgHw )
-                || !( DetectionEngine.AcpiRegistryApi is AcpiApiSim );
+                || ( DetectionEngine.AcpiRegistryApi is AcpiApiSim );
 
             return mcfgTable;
         }
