@@ -4,8 +4,8 @@
  * the pointer at FIT_POINTER_ADDR, checks that it falls in range, and checks the signature against
  * FIT_SIGNATURE_HEX. It then copies the raw table into _data. GetUcodePatchEntries then walks
  * Table for type-1 entries. The static fields FitTableAddr, _data and Table carry results from the
- * first step to the later ones, so GetFitTableEntries must run first, and their values stay in
- * place between calls.
+ * first step to the later ones, so GetFitTableEntries must run first; a rejected pointer clears
+ * Table and _data, and a bad signature clears Table.
  */
 #region
 
@@ -35,8 +35,7 @@ namespace PlatformDump
         private const ulong FIT_SIGNATURE_HEX = 0x20205F5449465F5F;
         /// <summary>
         /// Starts empty. Only GetFitTableEntries replaces it, with either the full table or 8 bytes
-        /// taken at a bad-signature address. When the pointer is out of range it keeps its previous
-        /// contents.
+        /// taken at a bad-signature address. When the pointer is out of range it is reset to empty.
         /// </summary>
         private static byte[] _data = new byte[0x00];
 
@@ -112,10 +111,12 @@ namespace PlatformDump
             FitTableAddr = (uint)DetectionEngine.Mmio.MMIoRead_32(FIT_POINTER_ADDR);
 
             // Range check on the pointer. For example, 0xFFF00000 passes, while 0xFEFFFFFF and
-            // 0xFFFFFFC0 both fail and leave Table and _data untouched.
+            // 0xFFFFFFC0 both fail and clear Table and _data.
             if ((FitTableAddr < FIT_POINTER_BOUND_LOWER) || (FitTableAddr > FIT_POINTER_BOUND_HIGH))
             {
                 Logger.Write(String.Format("FIT pointer is invalid = 0x{0:X}.", FitTableAddr), THIS_MODULE, 1);
+                _data = new byte[0x00];
+                Table = null;
                 return;
             }
             // The first 16-byte entry is the header. The value that its GetAddress returns must
@@ -127,7 +128,7 @@ namespace PlatformDump
                 Logger.Write(String.Format("FIT signature is invalid = 0x{0:X}.", fitSignature), THIS_MODULE, 1);
                 // On a signature mismatch, the first 8 bytes at the table address are kept in
                 // _data in little-endian order, so the dump still shows what was found. Table is
-                // not set on this path.
+                // cleared on this path.
                 var invalidDump = new byte[0x8];
            
                 var localValue =
@@ -142,6 +143,7 @@ namespace PlatformDump
                 invalidDump[5] = (byte)((localValue & 0x0000FF00) >> 8);
                 invalidDump[6] = (byte)((localValue & 0x00FF0000) >> 16);
                 invalidDump[7] = (byte)((localValue & 0xFF000000) >> 24);
+                Table = null;
                 _data = invalidDump;
                 return;        
             }
