@@ -36,7 +36,15 @@ namespace Intel.PVT.Detection
             byte[] buff = GetResponseFromTable(commandName);
             if (buff != null)
             {
-                return (T)Marshal.PtrToStructure(Marshal.UnsafeAddrOfPinnedArrayElement(buff, 0), typeof(T));
+                GCHandle handle = GCHandle.Alloc(buff, GCHandleType.Pinned);
+                try
+                {
+                    return (T)Marshal.PtrToStructure(handle.AddrOfPinnedObject(), typeof(T));
+                }
+                finally
+                {
+                    handle.Free();
+                }
             }
             return null;
         }
@@ -63,7 +71,15 @@ namespace Intel.PVT.Detection
             byte[] buff = GetResponseFromTable(commandName);
             if (buff != null)
             {
-                return (T)Marshal.PtrToStructure(Marshal.UnsafeAddrOfPinnedArrayElement(buff, 0), typeof(T));
+                GCHandle handle = GCHandle.Alloc(buff, GCHandleType.Pinned);
+                try
+                {
+                    return (T)Marshal.PtrToStructure(handle.AddrOfPinnedObject(), typeof(T));
+                }
+                finally
+                {
+                    handle.Free();
+                }
             }
             return null;
         }
