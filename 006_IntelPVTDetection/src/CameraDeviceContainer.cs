@@ -68,6 +68,8 @@ namespace Intel.PVT.Detection
                  // with the meaning fetched count, which according to the COM spec needs to be non-NULL,
                  // even though the documentation for the C# sample claims otherwise
                  var ptrNumMonikersReturned = Marshal.AllocHGlobal(sizeof(int));
+                 try
+                 {
                  // Next returns S_OK only while it delivers a moniker; any other result, including
                  // the end of the enumeration, stops the loop.
                  while (enumMoniker.Next(1, moniker, ptrNumMonikersReturned) == S_OK)
@@ -81,7 +83,11 @@ namespace Intel.PVT.Detection
 
                     tmpCameraList.Add(camera);
                  }
-                 Marshal.FreeHGlobal(ptrNumMonikersReturned);
+                 }
+                 finally
+                 {
+                     Marshal.FreeHGlobal(ptrNumMonikersReturned);
+                 }
                  return tmpCameraList;
             }
             catch (Exception ex)
@@ -215,6 +221,7 @@ namespace Intel.PVT.Detection
             int hr = streamConfigInterface.GetStreamCaps(index, out mediaTypePtr, caps);
             if (hr != S_OK)
             {
+                Marshal.FreeHGlobal(caps);
                 throw new Exception(string.Format("GetStreamCaps failed, HRESULT = 0x{0:X}", hr));
             }
 
@@ -261,9 +268,10 @@ namespace Intel.PVT.Detection
                 }
             }
 
-            // Both buffers are released whether or not a filter was made. The returned filter
-            // holds only value copies.
-            Marshal.FreeHGlobal(mediaTypePtr);
+            // The media type, its format block and the caps buffer are released whether or not a
+            // filter was made. The returned filter holds only value copies.
+            Marshal.FreeCoTaskMem(mediaType.pbFormat);
+            Marshal.FreeCoTaskMem(mediaTypePtr);
             Marshal.FreeHGlobal(caps);
 
             return filter;
