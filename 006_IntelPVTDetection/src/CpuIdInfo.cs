@@ -560,16 +560,24 @@ namespace Intel.PVT.Detection
                 }
 
                 /// <summary>
-                /// Lays the four registers end to end in the order A, B, C, D, each as four bytes
+                /// Lays the four registers end to end in the order A, B, C, D, or B, D, C for the
+                /// vendor leaf (its EAX is left out), each as four bytes
                 /// in BitConverter's machine byte order. It then decodes the 16 bytes as ASCII and
                 /// trims trailing NUL characters, so a string shorter than 16 bytes loses its zero
-                /// padding. Other control characters (leaf 0's EAX) are left out: XML has no place
+                /// padding. Other control characters are left out: XML has no place
                 /// for them.
                 /// </summary>
                 private string AxBxCxDxToAscii()
                 {
                     var enc = new ASCIIEncoding();
                     var values = new byte[16];
+                    if (QueryType == CpuQueryType.VendorString1)
+                    {
+                        Array.Copy(BitConverter.GetBytes(B), 0, values, 0, 4);
+                        Array.Copy(BitConverter.GetBytes(D), 0, values, 4, 4);
+                        Array.Copy(BitConverter.GetBytes(C), 0, values, 8, 4);
+                        return new string(Array.FindAll(enc.GetString(values).TrimEnd("\0".ToCharArray()).ToCharArray(), c => c >= ' '));
+                    }
                     Array.Copy(BitConverter.GetBytes(A), 0, values, 0, 4);
                     Array.Copy(BitConverter.GetBytes(B), 0, values, 4, 4);
                     Array.Copy(BitConverter.GetBytes(C), 0, values, 8, 4);
