@@ -109,9 +109,9 @@ namespace Intel.PVT.Detection
 
                     //scan thorugh file to find the next element (acmheader or acmchipsettable)
                     //in case there are nonelement whitespace chars or document endelements
-                    do
+                    while ((reader.NodeType != XmlNodeType.Element && reader.NodeType != XmlNodeType.EndElement) && reader.Read())
                     {
-                    } while (reader.Read() && (reader.NodeType != XmlNodeType.Element && reader.NodeType != XmlNodeType.EndElement));
+                    }
 
                     //scanned to the end of the ACMData element, done reading
                     if (reader.NodeType == XmlNodeType.EndElement && reader.LocalName == "ACMData")
@@ -168,7 +168,7 @@ namespace Intel.PVT.Detection
                     //scan thorugh file to  the end of the data element
                     do
                     {
-                    } while (reader.Read() && (reader.NodeType != XmlNodeType.EndElement && reader.LocalName != "ACMDataInfo"));
+                    } while (reader.Read() && (reader.NodeType != XmlNodeType.EndElement || reader.LocalName != "ACMDataInfo"));
                     reader.Read();
                 }
             }
