@@ -63,10 +63,12 @@ namespace Intel.PVT.Detection
             {
                 case "IoRead_8":
                     Type = IoDataType.IoRead_8;
+                    Is8Bit = true;
                     break;
 
                 case "IoRead_32":
                     Type = IoDataType.IoRead_32;
+                    Is8Bit = false;
                     break;
             }
         }
