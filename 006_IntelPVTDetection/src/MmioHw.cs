@@ -79,7 +79,7 @@ namespace Intel.PVT.Detection
                 {
                     // A failure in the driver library's own static setup is rethrown as
                     // DriverLibException carrying only the inner message.
-                    throw new DriverLibException("Unable to access driver due to error: " + ex.Message);
+                    throw new DriverLibException("Unable to access driver due to error: " + (ex.InnerException ?? ex).Message);
                 }
 
                 return driverLib;
