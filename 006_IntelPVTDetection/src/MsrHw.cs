@@ -95,9 +95,14 @@ namespace Intel.PVT.Detection
             // The driver read runs on whatever processor the calling thread is on, so affinity is
             // set to the requested logical processor just before and reset right after; this path
             // runs on 32-bit systems and after any pipe failure.
-            var retVal = _driverLib.ReadMSR(msrAddress);
-            logicalProcessorToReadFrom.ResetAffinity();
-            return retVal;
+            try
+            {
+                return _driverLib.ReadMSR(msrAddress);
+            }
+            finally
+            {
+                logicalProcessorToReadFrom.ResetAffinity();
+            }
         }
     
     }
