@@ -20,8 +20,8 @@ namespace Intel.PVT.Detection
     public class PciExpressCfgSim : IPciExpressCfg
     {
         /// <summary>
-        /// One entry per MCFG allocation. GetStartBus and GetEndBus index this list by the segment
-        /// number itself.
+        /// One entry per MCFG allocation. GetStartBus and GetEndBus look up the entry whose segment
+        /// number matches.
         /// </summary>
         private IList<AddressAllocationStruct> _allocationStructs;
 
@@ -100,13 +100,23 @@ namespace Intel.PVT.Detection
         public byte GetStartBus(ushort seg)
         {
             VerifySegment(seg);
-            return _allocationStructs[seg].StartBus;
+            return FindAllocation(seg).StartBus;
         }
 
         public byte GetEndBus(ushort seg)
         {
             VerifySegment(seg);
-            return _allocationStructs[seg].EndBus;
+            return FindAllocation(seg).EndBus;
+        }
+
+        private AddressAllocationStruct FindAllocation(ushort seg)
+        {
+            foreach (AddressAllocationStruct mcfg in _allocationStructs)
+            {
+                if (mcfg.SegGrpNum == seg)
+                    return mcfg;
+            }
+            throw new ArgumentOutOfRangeException("seg", String.Format("No MCFG allocation found for segment {0}", seg));
         }
 
         public UInt64 GetPciRegVal64(BdfEx bdf, UInt32 regOffset)
@@ -125,7 +135,7 @@ namespace Intel.PVT.Detection
                     string s = new System.Diagnostics.StackTrace().GetFrame(1).GetMethod().Name;
                     Logger.Write(string.Format("Method {0} called GetPciRegVal64 with {3} and an out of bounds offset (offset=0x{2:X}) into the simulated Pci data, must be between 0X0 and 0x{1:X}, returning all F's ", s, devData.Length, regOffset, bdf.AsString()),
                                 THIS_MODULE, (int)PvtLogLevel.BasicLevelWarning);
-                    return 0xFFFFFFFF;
+                    return 0xFFFFFFFFFFFFFFFF;
                 }
             }
             else
@@ -134,7 +144,7 @@ namespace Intel.PVT.Detection
                 // offset; only the log tells the two cases apart.
                 Logger.Write(string.Format("Simulated Pci seg={0}, bus={1}, dev={2}, fun={3} was not found, returning all F's",
                     bdf.Segment, bdf.Bus, bdf.Device, bdf.Function), THIS_MODULE, (int)PvtLogLevel.BasicLevelWarning);
-                return 0xFFFFFFFF;
+                return 0xFFFFFFFFFFFFFFFF;
             }
         }
 
@@ -217,7 +227,7 @@ namespace Intel.PVT.Detection
 
         /// <summary>
         /// Logs the calling method's name, then throws, so GetStartBus and GetEndBus stop before
-        /// indexing _allocationStructs.
+        /// looking up _allocationStructs.
         /// </summary>
         private void VerifySegment(ushort seg)
         {
