@@ -163,7 +163,7 @@ namespace Intel.PVT.Detection
 
             if (!string.IsNullOrEmpty(Detected))
             {
-                writer.WriteAttributeString("Detected", "none");
+                writer.WriteAttributeString("Detected", Detected);
             }
         }
 
