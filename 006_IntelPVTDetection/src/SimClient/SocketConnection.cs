@@ -24,15 +24,19 @@ namespace SimClient
         public void ConnectServer()
         {
             _remoteEP = new IPEndPoint(_ipAddress, SERVER_PORT);
+            if (_serverSender != null) _serverSender.Close();
             _serverSender = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-            _serverSender.Connect(_remoteEP);
+            try { _serverSender.Connect(_remoteEP); }
+            catch { _serverSender.Close(); throw; }
         }
 
         public void ConnectClient()
         {
             _remoteEP = new IPEndPoint(_ipAddress, TPM_PORT);
+            if (_tpmSender != null) _tpmSender.Close();
             _tpmSender = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-            _tpmSender.Connect(_remoteEP);
+            try { _tpmSender.Connect(_remoteEP); }
+            catch { _tpmSender.Close(); throw; }
         }
 
         public int SendData(byte[] data)
