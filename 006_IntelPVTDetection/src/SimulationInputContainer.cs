@@ -235,7 +235,7 @@ namespace Intel.PVT.Detection
             // steps off the root start tag, and the loop keeps reading until it reaches an element
             // node, where section handling begins.
             reader.Read();
-            while (reader.Read() && reader.NodeType != XmlNodeType.Element) ;
+            while (reader.NodeType != XmlNodeType.Element && reader.Read()) ;
 
             // Runs until the end of the stream. Every branch must move the reader forward: a
             // branch that left the reader on the same element would match it again on every pass
@@ -375,9 +375,8 @@ namespace Intel.PVT.Detection
                         // For an unrecognized element, the reader steps one node forward, usually
                         // into the element's content. If that content holds child elements, the
                         // skip loop then reaches them and dispatches each by its own name.
-                        reader.Read();
-                        // The name logged is that of the node reached after the Read. Text and
-                        // whitespace nodes have an empty LocalName, so nothing is logged for them.
+                        // The name logged is that of the unrecognized element, taken before the
+                        // Read. At the end of the stream LocalName is empty, so nothing is logged.
                         if (reader.LocalName.Length != 0)
                         {
                             // Uses Enterprise Library's Logger.Write overload that takes a
@@ -385,6 +384,7 @@ namespace Intel.PVT.Detection
                             // the priority is 3.
                             Logger.Write(String.Format("XML element {0} in Simulator input file not recognized, ignoring", reader.LocalName), "Simulator", 3);
                         }
+                        reader.Read();
                         break;
                 }
 
