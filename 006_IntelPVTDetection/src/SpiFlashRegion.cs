@@ -37,7 +37,7 @@ namespace Intel.PVT.Detection
         {
             Name = reader["Name"];
             // Convert.ToUInt64 with base 10 parses the decimal text written by WriteXml.
-            ComponentNumber = Convert.ToUInt64(reader[COMPONENT_ATTRIBUTE_NAME], 10);
+            ComponentNumber = reader[COMPONENT_ATTRIBUTE_NAME] == null ? (ulong?)null : Convert.ToUInt64(reader[COMPONENT_ATTRIBUTE_NAME], 10);
             reader.ReadToFollowing("Data");
             
             Data.ReadXml(reader);
