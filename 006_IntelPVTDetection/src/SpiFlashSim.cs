@@ -71,9 +71,9 @@ namespace Intel.PVT.Detection
 
         public override byte[] GetSpiComponentSection(IPch currentPch)
         {
-            // Find takes the first region with this name, so a later duplicate is ignored; a
-            // region whose data is zero-length is reported as missing.
-            var theComponentSection = _spiFlashRegions.Find(p => p.Name == XmlNameForComponentSection).Data.Bytes;
+            // The first region with this name is taken, so a later duplicate is ignored; a missing
+            // region, or one whose data is zero-length, is reported as missing.
+            var theComponentSection = _spiFlashRegions.Where(p => p.Name == XmlNameForComponentSection).Select(p => p.Data.Bytes).FirstOrDefault() ?? new byte[0];
             if (theComponentSection.Length == 0)
             {
                 throw new DetectionException("Simulator does not contain a Component Section for the SPI_Flash");
@@ -83,7 +83,7 @@ namespace Intel.PVT.Detection
 
         public override byte[] GetSpiMasterSection(IPch currentPch)
         {
-            var theMasterSection = _spiFlashRegions.Find(p => p.Name == XmlNameForMasterSection).Data.Bytes;
+            var theMasterSection = _spiFlashRegions.Where(p => p.Name == XmlNameForMasterSection).Select(p => p.Data.Bytes).FirstOrDefault() ?? new byte[0];
             if (theMasterSection.Length == 0)
             {
                 throw new DetectionException("Simulator does not contain a Master Section for the SPI_Flash");
@@ -93,7 +93,7 @@ namespace Intel.PVT.Detection
 
         public override byte[] GetSpiRegionSection(IPch currentPch)
         {
-            var theRegionSection = _spiFlashRegions.Find(p => p.Name == XmlNameForRegionSection).Data.Bytes;
+            var theRegionSection = _spiFlashRegions.Where(p => p.Name == XmlNameForRegionSection).Select(p => p.Data.Bytes).FirstOrDefault() ?? new byte[0];
             if (theRegionSection.Length == 0)
             {
                 throw new DetectionException("Simulator does not contain a Region Section for the SPI_Flash");
@@ -103,7 +103,7 @@ namespace Intel.PVT.Detection
 
         public override byte[] GetSpiDescriptorMap(IPch currentPch)
         {
-            var theDescriptorMap = _spiFlashRegions.Find(p => p.Name == XmlNameForDescriptorMap).Data.Bytes;
+            var theDescriptorMap = _spiFlashRegions.Where(p => p.Name == XmlNameForDescriptorMap).Select(p => p.Data.Bytes).FirstOrDefault() ?? new byte[0];
             if (theDescriptorMap.Length == 0)
             {
                 throw new DetectionException("Simulator does not contain a Descriptor Map Section for the SPI_Flash");
@@ -132,7 +132,7 @@ namespace Intel.PVT.Detection
             dev0[0] = _spiFlashData.ManufacturerID0Val;
             dev0[1] = _spiFlashData.Capacity0Val;
             dev0[2] = _spiFlashData.MemoryType0Val;
-            Microsoft.Practices.EnterpriseLibrary.Logging.Logger.Write(string.Format("dev0[0]", dev0), "SPI", 3);
+            Microsoft.Practices.EnterpriseLibrary.Logging.Logger.Write(string.Format("dev0: {0}", System.BitConverter.ToString(dev0)), "SPI", 3);
             byte[] dev1 = new byte[3];
             dev1[0] = _spiFlashData.ManufacturerID1Val;
             dev1[1] = _spiFlashData.Capacity1Val;
