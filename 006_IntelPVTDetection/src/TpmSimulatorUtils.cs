@@ -4,7 +4,7 @@
  * message on the server channel, issues TPMStartup, then sends the caller's command and
  * disconnects. Both exchanges write a fixed 4-byte header, a one-byte tag, the size and the
  * command body, with half-second pauses between writes. Each then reads a 4-byte size and a
- * fixed-length body.
+ * body of that size.
  */
 using System;
 using System.Diagnostics;
@@ -47,19 +47,21 @@ namespace Intel.PVT.Detection
             Thread.Sleep(500);
 
             // The size is read before the body, so the body read starts at the reply itself; the
-            // body goes into a fixed 527-byte buffer.
+            // body goes into a buffer of the reported size.
             byte[] protocolTpmCmdResponseSize = new byte[4];
             sc.GetResponse(ref protocolTpmCmdResponseSize);
 
-            byte[] protocolTpmCmdResponse = new byte[527];
+            int responseSize = (protocolTpmCmdResponseSize[0] << 24) | (protocolTpmCmdResponseSize[1] << 16)
+                | (protocolTpmCmdResponseSize[2] << 8) | protocolTpmCmdResponseSize[3];
+            byte[] protocolTpmCmdResponse = new byte[responseSize];
             sc.GetResponse(ref protocolTpmCmdResponse);
             return protocolTpmCmdResponse;
         }
 
         /// <summary>
         /// Called by Simulate20Command before every command on the new connection. It reads the
-        /// 4-byte size and the 10-byte Startup reply so they do not mix with the next command's
-        /// response.
+        /// 4-byte size, the 10-byte Startup reply and the 4-byte zero that ends every exchange, so
+        /// they do not mix with the next command's response.
         /// </summary>
         private static void TpmSimulatorStartUp(SocketConnection sc)
         {
@@ -110,6 +112,9 @@ namespace Intel.PVT.Detection
             byte[] protocolTpmCmdResponseTpmStartUp = new byte[10];
             sc.GetResponse(ref protocolTpmCmdResponseTpmStartUp);
 
+            byte[] protocolTpmCmdAckTpmStartUp = new byte[4];
+            sc.GetResponse(ref protocolTpmCmdAckTpmStartUp);
+
         }
 
 
@@ -129,9 +134,9 @@ namespace Intel.PVT.Detection
             startServerResponse = TpmSimRunCommand(numberOfCmdBytes, cmdBuf, sockConnection);
             sockConnection.DisconnectServer();
             sockConnection.DisconnectTPM();
-            // removes the protocol from the response, to match what the hardware would have returned
-            byte[] modifiedResponse = new byte[startServerResponse.Length - 4];
-            Array.Copy(startServerResponse, 4, modifiedResponse, 0, startServerResponse.Length - 4);
+            // the protocol size was already read apart, so the response matches what the hardware would have returned
+            byte[] modifiedResponse = new byte[startServerResponse.Length];
+            Array.Copy(startServerResponse, 0, modifiedResponse, 0, startServerResponse.Length);
             return modifiedResponse;
         }
 
