@@ -23,7 +23,7 @@ namespace Intel.PVT.Detection.USB
 
         public bool IsPnpDevicePresent(string deviceName)
         {
-            foreach (var pnp in _pnpList)
+            foreach (var pnp in GetPnPInfoList())
             {
                 // Presence is a case-sensitive substring test on DeviceId, so "ABC" matches a
                 // device ID of "USB\ABC&123". The first hit returns true.
