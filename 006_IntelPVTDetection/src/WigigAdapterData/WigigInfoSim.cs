@@ -12,10 +12,10 @@ namespace Intel.PVT.Detection.WigigAdapterData
     {
         private readonly WigigAdapter _wigigInfo;
         /// <summary>
-        /// Static, so the first adapter built is returned by every instance for the rest of the
-        /// process, even one created with different input.
+        /// The first adapter built by this instance is returned by it for the rest of its
+        /// lifetime.
         /// </summary>
-        private static WigigAdapter _adapter = null;
+        private WigigAdapter _adapter = null;
 
         private readonly WigigInfoHW _wigigInfoHw = new WigigInfoHW();
 
