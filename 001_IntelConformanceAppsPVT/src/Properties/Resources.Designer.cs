@@ -174,7 +174,7 @@ namespace Intel.ConformanceApps.PVT.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to There was a problem exporting the saved results: {0}.
+        ///   Looks up a localized string similar to There was a problem exporting the saved results: .
         /// </summary>
         internal static string ErrorExportResult {
             get {
