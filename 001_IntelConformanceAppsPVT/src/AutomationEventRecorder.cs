@@ -38,9 +38,9 @@ namespace Intel.ConformanceApps.PVT
         private static DateTime _startTime = DateTime.Now;
         /// <summary>
         /// The name is fixed once at type initialization, so every recording in the process uses
-        /// the same name; the hour uses the 12-hour 'hh' format with no AM/PM marker.
+        /// the same name; the hour uses the 24-hour 'HH' format.
         /// </summary>
-        private static readonly string _recordFilename = "RecordedEvents" + DateTime.Now.ToString("-yyyy_MM_dd.hh_mm") + ".xml";
+        private static readonly string _recordFilename = "RecordedEvents" + DateTime.Now.ToString("-yyyy_MM_dd.HH_mm") + ".xml";
         private static readonly string _recordFilepath = Path.Combine(App.BasePath, _recordFilename);
         /// <summary>
         /// Removes every character outside U+001F to U+007F from the window title, so the temp file

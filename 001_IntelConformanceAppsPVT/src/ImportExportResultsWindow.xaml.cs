@@ -322,8 +322,8 @@ namespace Intel.ConformanceApps.PVT
 
         /// <summary>
         /// Puts a generated name in the chosen folder. For test "Battery Life" in C:\Data, the text
-        /// becomes C:\Data\Export_BatteryLife_, then the yyyy_MM_dd.hh_mm timestamp and .xml; hh is
-        /// the 12-hour hour.
+        /// becomes C:\Data\Export_BatteryLife_, then the yyyy_MM_dd.HH_mm timestamp and .xml; HH is
+        /// the 24-hour hour.
         /// </summary>
         protected void exportBrowseButton_Click(object sender, RoutedEventArgs e)
         {
@@ -347,7 +347,7 @@ namespace Intel.ConformanceApps.PVT
 
                     filePathTextBox.Text = filePathTextBox.Text + "Export_" +
                                            UBVTTestInfoMgr.GetSelectedTestInfo().TestName.Replace(" ", "") + "_" +
-                                           DateTime.Now.ToString("yyyy_MM_dd.hh_mm") + ".xml";
+                                           DateTime.Now.ToString("yyyy_MM_dd.HH_mm") + ".xml";
                     // Setting the text in code raises no key-up, so the check from
                     // textBox_PreviewKeyUp is repeated here.
                     if (!string.IsNullOrEmpty(ProjectNameBlock.Text) &&

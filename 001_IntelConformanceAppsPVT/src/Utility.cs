@@ -189,12 +189,12 @@ namespace Intel.ConformanceApps.PVT
         }
 
         /// <summary>
-        /// The time stamp the wizard puts in file names: yyyy_MM_dd.hh_mm, hh on the 12-hour
+        /// The time stamp the wizard puts in file names: yyyy_MM_dd.HH_mm, HH on the 24-hour
         /// clock.
         /// </summary>
         public static string GenerateTimeStampForFilename()
         {
-            return DateTime.Now.ToString("yyyy_MM_dd.hh_mm");
+            return DateTime.Now.ToString("yyyy_MM_dd.HH_mm");
         }
 
         /// <summary>
