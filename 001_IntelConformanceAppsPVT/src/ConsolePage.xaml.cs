@@ -913,7 +913,7 @@ namespace Intel.ConformanceApps.PVT
                     {
                         // In simulator mode the test gets "/simulator" followed by the full path
                         // of the simulated data file; otherwise it starts with no arguments.
-                        string lsParms = "/simulator " + App.SimulatedDataFile.FullName;
+                        string lsParms = "/simulator \"" + App.SimulatedDataFile.FullName + "\"";
                         app.StartInfo.Arguments = lsParms;
                     }
 

@@ -389,7 +389,7 @@ namespace Intel.ConformanceApps.PVT
                 {
                     // Any exception from starting iexplore.exe is shown as the browser-not-found
                     // message; the catch swallows it, so the cursor is restored either way.
-                    Process.Start("iexplore.exe", skipURL);
+                    Process.Start("iexplore.exe", "\"" + skipURL + "\"");
                     e.Handled = true;
                 }
                 catch
