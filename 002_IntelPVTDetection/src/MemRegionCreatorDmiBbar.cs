@@ -40,8 +40,9 @@ namespace Intel.PVT.Detection
         /// <returns>Flag indicating if region is enabled</returns>
         public bool GetIsRegionEnabled()
         {
-            // Depends on GetLowAddress having run first; before that, RawRegisterValue is 0 and
-            // this returns false.
+            // Reads the value captured by GetLowAddress, which is called first so the register
+            // has been read.
+            GetLowAddress();
             return (RawRegisterValue & 0x1) == 1;
         }
 
