@@ -3614,6 +3614,10 @@ namespace Intel.PVT.Detection
                     // Advances by the record's own length word. For example, a type 0x00 record at
                     // 0x24 with length 0x14 moves the walk to 0x38. A record of type 0x82 there is
                     // matched as RCTL before its last-record bit is checked.
+                    if (recordLength == 0)
+                    {
+                        break;
+                    }
                     recordEntry += recordLength;
                 }
 
@@ -3715,6 +3719,10 @@ namespace Intel.PVT.Detection
                         break;
                     }
                     uint recordLength = BitConverter.ToUInt16(asfTable, (int)recordEntry + (int)ASF_INFO_RECORD_LENGTH_OFFSET);
+                    if (recordLength == 0)
+                    {
+                        break;
+                    }
                     recordEntry += recordLength;
                 }
 

@@ -188,6 +188,10 @@ namespace Intel.PVT.Detection
                         // For example, the 48-byte header, then a 24-byte DRHD (16 fixed bytes
                         // plus one 8-byte scope), then a 32-byte RMRR puts the next structure at
                         // 104.
+                        if (remappingStructLength == 0)
+                        {
+                            throw new Exception("Remapping structure at offset " + remappingStructOffset + " has a length of zero");
+                        }
                         remappingStructOffset += remappingStructLength;
                     }
                 }

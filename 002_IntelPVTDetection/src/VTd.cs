@@ -530,6 +530,10 @@ namespace Intel.PVT.Detection
                 }
 
                 // Entries of every other type are stepped over using their own length byte.
+                if (length == 0)
+                {
+                    break;
+                }
                 mapStructOffset += length;
             }
             Logger.Write("MADT IOAPIC count = " + madt.IOAPICs.Count, THIS_MODULE, (int)TraceLevels.trace);

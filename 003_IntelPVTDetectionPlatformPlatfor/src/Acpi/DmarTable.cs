@@ -92,8 +92,8 @@ namespace Intel.PVT.Detection.Platform.PlatformLib.Acpi
         public List<RemappingStructure> RemappingStructures { get; set; }
 
         /// <summary>
-        /// Returns false at the first unrecognized type byte and keeps the structures already
-        /// added. Returns true once fewer than two bytes remain.
+        /// Returns false at the first unrecognized type byte or zero length and keeps the
+        /// structures already added. Returns true once fewer than two bytes remain.
         /// </summary>
         public bool ParseRemappingStructures()
         {
@@ -173,6 +173,15 @@ namespace Intel.PVT.Detection.Platform.PlatformLib.Acpi
                     // its length without being stored.
                     default:
                         break;
+                }
+
+                if (structureLength == 0)
+                {
+                    Logger.Write(
+                        $"Failed to parse a Remapping structure at offset 0x{offset:X} in the DMAR Table, length is zero",
+                        "ParseRemappingStructures");
+
+                    return false;
                 }
             }
 
