@@ -618,8 +618,8 @@ namespace Intel.PVT.Conformance
                 decimal result;
                 // Entries whose cap is not a decimal, or that lack exactly one comma, are ignored.
                 // A repeated name throws ArgumentException from Add.
-                if (parts.Length == 2 && decimal.TryParse(parts[1].Trim(), out result))
-                    retVal.Add(parts[0].Trim(), decimal.Parse(parts[1].Trim()));
+                if (parts.Length == 2 && decimal.TryParse(parts[1].Trim(), NumberStyles.Number, CultureInfo.InvariantCulture, out result))
+                    retVal.Add(parts[0].Trim(), result);
             }
 
             foreach (var entry in retVal)

@@ -519,7 +519,7 @@ namespace Intel.PVT.Conformance
                 if(String.IsNullOrEmpty(points))
                     return points;
 
-                return NumHelper.ApplyPrecision(decimal.Parse(points), DisplayPrecision);
+                return NumHelper.ApplyPrecision(decimal.Parse(points, System.Globalization.CultureInfo.InvariantCulture), DisplayPrecision);
             }
             set
             {
