@@ -1324,7 +1324,7 @@ namespace Intel.PVT.Detection
 		/// <summary>
 		/// Returns "Service not found", an immediate "Running", or the service status after polling
 		/// every waitTime milliseconds until it runs or maxWait milliseconds have passed on
-		/// Environment.TickCount.
+		/// GetTickCount64.
 		/// </summary>
 		public static string WaitForServiceStarted(string svcName, int maxWait, int waitTime)
 		{
@@ -1342,8 +1342,8 @@ namespace Intel.PVT.Detection
 					return ServiceControllerStatus.Running.ToString();
 				}
 
-				int now = Environment.TickCount;
-				int deadline = now + maxWait;
+				long now = (long)Pinvoke.GetTickCount64();
+				long deadline = now + maxWait;
 				int waited = 0;
 				// The deadline is tested before each sleep, so the last sleep can end up to
 				// waitTime after it: with maxWait 5000 and waitTime 1000 the loop sleeps five or
@@ -1356,7 +1356,7 @@ namespace Intel.PVT.Detection
 					service.Refresh();
 					waited += waitTime;
 					Logger.Write("Wait time: " + waited + ",  status: " + service.Status, THIS_MODULE, 3);
-					now = Environment.TickCount;
+					now = (long)Pinvoke.GetTickCount64();
 				}
 
 				Logger.Write(string.Format("After waiting for {0} milliseconds, service {1} status is {2}.", maxWait, service.ServiceName, service.Status), THIS_MODULE, 3);
