@@ -122,8 +122,14 @@ namespace Intel.PVT.Detection.Platform.PlatformLib
 
             // Wraps the fallback query between lp.SetAffinity and lp.ResetAffinity, in that order.
             lp.SetAffinity();
-            platformLib.GetCpuId(queryType, ecxValue, out a, out b, out c, out d);
-            lp.ResetAffinity();
+            try
+            {
+                platformLib.GetCpuId(queryType, ecxValue, out a, out b, out c, out d);
+            }
+            finally
+            {
+                lp.ResetAffinity();
+            }
 
             return new CpuId(a, b, c, d);
         }
