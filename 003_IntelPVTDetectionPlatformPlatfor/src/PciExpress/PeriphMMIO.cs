@@ -665,7 +665,7 @@ namespace Intel.PVT.Detection.Platform.PlatformLib.PciExpress
             {
                 // Wraps a failed singleton initialization in DriverLibException and keeps only the
                 // inner message.
-                throw new DriverLibException("Unable to access driver in PciExDevice.cs due to error: " + ex.Message);
+                throw new DriverLibException("Unable to access driver in PciExDevice.cs due to error: " + (ex.InnerException ?? ex).Message);
             }
 
             retVal = drvLib.MMIoRead_32(addr);

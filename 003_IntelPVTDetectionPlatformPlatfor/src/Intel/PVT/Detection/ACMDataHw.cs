@@ -81,7 +81,7 @@ namespace Intel.PVT.Detection
                 }
                 catch (TypeInitializationException exc)
                 {
-                    throw new DriverLibException("Unable to access driver due to error: " + exc.Message);
+                    throw new DriverLibException("Unable to access driver due to error: " + (exc.InnerException ?? exc).Message);
                 }
                 return driverObject;
             }
