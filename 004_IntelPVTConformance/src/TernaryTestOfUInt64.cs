@@ -68,11 +68,31 @@ namespace Intel.PVT.Conformance
 
 		private string _strReqVal2;
 
+		private ulong _reqVal2;
+
+		private bool _reqVal2Pending;
+
 		/// <summary>
 		/// Second required value of test.
 		/// </summary>
 		[XmlIgnore]
-		public ulong ReqVal2 { get; set; }
+		public ulong ReqVal2
+		{
+			get
+			{
+				if (_reqVal2Pending && ReqVal2Type != RequiredValueType.PATH)
+				{
+					_reqVal2 = ParseUlongValue(_strReqVal2);
+					_reqVal2Pending = false;
+				}
+				return _reqVal2;
+			}
+			set
+			{
+				_reqVal2 = value;
+				_reqVal2Pending = false;
+			}
+		}
 
 		/// <summary>
 		///  Raw data inputted as second comparator string.
@@ -85,12 +105,9 @@ namespace Intel.PVT.Conformance
 			{
 				_strReqVal2 = value;
 
-				// ReqVal2Type must already be PATH when this runs, or a
-				// path string is handed to ParseUlongValue.
-				if (ReqVal2Type != RequiredValueType.PATH)
-				{
-					ReqVal2 = ParseUlongValue(value);
-				}
+				// The string is parsed when ReqVal2 is next read, so ReqVal2Type may be set before
+				// or after it; a PATH string stays unparsed.
+				_reqVal2Pending = true;
 			}
 		}
 

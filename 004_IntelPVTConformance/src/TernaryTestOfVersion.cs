@@ -59,8 +59,28 @@ namespace Intel.PVT.Conformance
         [XmlIgnore]
         public Version ReqVal1 { get; set; }
 
+        private Version _reqVal2;
+
+        private bool _reqVal2Pending;
+
         [XmlIgnore]
-        public Version ReqVal2 { get; set; }
+        public Version ReqVal2
+        {
+            get
+            {
+                if (_reqVal2Pending && ReqVal2Type == RequiredValueType.LITERAL)
+                {
+                    _reqVal2 = TryParseVersion(_strReqVal2);
+                    _reqVal2Pending = false;
+                }
+                return _reqVal2;
+            }
+            set
+            {
+                _reqVal2 = value;
+                _reqVal2Pending = false;
+            }
+        }
 
         /// <summary>
         /// Description attribute is provided in the XML configuration File
@@ -75,8 +95,8 @@ namespace Intel.PVT.Conformance
             }
 
             // The raw text is stored before any check, so the getter returns the configuration
-            // text even when the TOKEN branch throws. The branch taken depends on ReqVal2Type at
-            // the moment this setter runs; for PATH neither branch runs and ReqVal2 keeps whatever
+            // text even when the TOKEN branch throws. A literal is parsed when ReqVal2 is next
+            // read, so ReqVal2Type may be set before or after it; for PATH ReqVal2 keeps whatever
             // it held before.
             set
             {
@@ -86,10 +106,7 @@ namespace Intel.PVT.Conformance
                 {
                     throw new ConformanceEngineException("TOKENs not allowed in Version expressions.");
                 }
-                else if (ReqVal2Type == RequiredValueType.LITERAL)
-                {
-                    ReqVal2 = TryParseVersion(value);
-                }
+                _reqVal2Pending = true;
             }
 
         }
