@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -234,6 +235,38 @@ namespace Intel.PVT.Tests
                 Assert.Equal("SCTUeAudit", audit.Root.Name.LocalName);
                 Assert.Equal(new[] { "Silver", "FAIL", "Gold", "PASS" },
                     new[] { "Name", "Result", "DetectedLevelName", "DetectedResult" }.Select(a => (string)level.Attribute(a)));
+            }
+        }
+
+        [Fact]
+        public void ASmallPolicyUnderAnotherCultureRunsToCompletionAndEncrypts()
+        {
+            // A policy's numbers are invariant text whatever the machine's culture; a data set and
+            // a version range complete like any term; a report of one group still encrypts.
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");    // ',' is its decimal point
+            Write("data.xml", "<results xmlns='http://www.bapco.com'><version>11.2.3</version></results>");
+            try
+            {
+                using (ConformanceEngine engine = StartAndRun(Group("One", "",
+                    "<TestTerm xsi:type='DataSetForOps' Name='Set' Path='/Set'>" +
+                    "<TestTerm xsi:type='InfoTest' Name='a' Path='/Test/TestUlong' DataType='DECIMAL' /></TestTerm>",
+                    "<TestTerm xsi:type='BinaryTestOfDecimal' Name='Decimal' Path='/Set/Average' Op='GT' ReqVal='41.5' />",
+                    "<TestTerm xsi:type='TernaryTestOfVersion' Name='Version' Path='/Xpath/data.xml#/data:results/data:version' Op='RANGE' ReqVal='11.0.0.0' ReqVal2='11.x.x.x' />")))
+                {
+                    XDocument results = XDocument.Parse(engine.Results);
+                    Assert.True(Passed(results, "Decimal"));
+                    XElement spec = results.Root.Element("TestSpec.Results");
+                    Assert.Equal(new[] { "true", "false" }, new[] { "TestSpec.RanToCompletion", "Error" }.Select(a => (string)spec.Attribute(a)));
+                }
+                using (ConformanceEngine engine = StartAndRun(Group("One", "", Ulong("Ulong", TestUlong, "EQ", "42"))))
+                {
+                    Assert.Equal("SCTU", XDocument.Parse(Decrypt(PortalResultsFormatter.GenerateEncryptedSctuResults(engine), Constants.ConformanceAESKey)).Root.Name.LocalName);
+                }
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
             }
         }
 
