@@ -26,7 +26,7 @@ namespace Intel.PVT.Conformance
             DISPLAY_ALWAYS = 0,
             DISPLAY_ON_FAIL,
             DISPLAY_ON_PASS,
-            ALWAYS_DISPLAY = DISPLAY_ALWAYS     // Testspec.2.cs's spelling
+            ALWAYS_DISPLAY = DISPLAY_ALWAYS     // TestTermsAndResults.cs's spelling
         };
 
         /// <summary>
