@@ -1,5 +1,5 @@
 /*
- * The data files that ship with the wizard (001 src/Resources, src/XmlConfigs, src/Schemas, copied
+ * The data files that ship with the wizard (its src/Resources, src/XmlConfigs, src/Schemas, copied
  * into AppData\ and beside the test assembly): a platform's policy loads (validated against the
  * shipped schemas) and runs on a small simulation file, the stylesheets turn results, a
  * fingerprint and form answers into tables, and a submission made under the wizard's

@@ -1,5 +1,5 @@
 /*
- * The device and OS categories of 002, asked through the dispatcher by path as the conformance
+ * The device and OS categories, asked through the dispatcher by path as the conformance
  * engine asks them, on a simulation file that each test writes. DetectionEngine and the category
  * singletons keep their state for the whole process, so each test loads its file in a fresh
  * AppDomain and hands back the values read as text.

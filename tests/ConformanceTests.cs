@@ -28,8 +28,8 @@ namespace Intel.PVT.Tests
 
     /// <summary>
     /// The conformance engine's jobs and the evaluation rules they rest on, run through
-    /// ConformanceEngine on a simulation file and policies written here. Paths are those of 002's
-    /// Test.cs fixture: /Test/TestUlong = 42, /Test/InstanceArray has 10 elements whose testUlong
+    /// ConformanceEngine on a simulation file and policies written here. Paths are those of the
+    /// detection Test.cs fixture: /Test/TestUlong = 42, /Test/InstanceArray has 10 elements whose testUlong
     /// is 43 and whose own elements' testUlong is 44.
     /// </summary>
     [Collection("Conformance engine")]

@@ -6,8 +6,8 @@ using static Intel.PVT.Tests.SimulationTestHelpers;
 namespace Intel.PVT.Tests
 {
     /// <summary>
-    /// The path rules that 002's Test.cs fixture states, asked through the dispatcher as the
-    /// conformance engine joins it.
+    /// The path rules that the detection Test.cs fixture states, asked through the dispatcher as
+    /// the conformance engine joins it.
     /// </summary>
     public class DispatcherTests
     {

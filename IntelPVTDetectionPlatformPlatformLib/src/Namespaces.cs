@@ -1,5 +1,5 @@
 /*
- * Namespaces of the detection assembly that the platform dump (005 PlatformDumpContainer) imports
+ * Namespaces of the detection assembly that the platform dump (PlatformDumpContainer) imports
  * but from which it uses no type. An assembly records a namespace only through the types in it,
  * so each holds one internal, empty marker class; nothing uses them.
  */
