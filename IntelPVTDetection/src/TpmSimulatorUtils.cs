@@ -135,9 +135,7 @@ namespace Intel.PVT.Detection
             sockConnection.DisconnectServer();
             sockConnection.DisconnectTPM();
             // the protocol size was already read apart, so the response matches what the hardware would have returned
-            byte[] modifiedResponse = new byte[startServerResponse.Length];
-            Array.Copy(startServerResponse, 0, modifiedResponse, 0, startServerResponse.Length);
-            return modifiedResponse;
+            return startServerResponse;
         }
 
         /// <summary>

@@ -51,7 +51,7 @@ namespace Intel.PVT.Detection.Platform.PlatformLib
                 Logger.Write("Service already running: " + svcName, THIS_MODULE, (int)Severity.Warning);
                 return ServiceControllerStatus.Running.ToString();
             }
-            var count = (ulong)Pinvoke.GetTickCount64();
+            var count = Pinvoke.GetTickCount64();
             Logger.Write("First Tick: " + count + ",  maxWait: " + maxWait, THIS_MODULE, (int)Severity.Warning);
             // Deadline in tick counts. Example: a first tick of 1000 and maxWait 5000 give 6000.
             // With waitTime 1000 the loop sleeps about five or six times, because the deadline is
@@ -67,7 +67,7 @@ namespace Intel.PVT.Detection.Platform.PlatformLib
                 svc.Refresh();
                 waitCount += waitTime;
                 Logger.Write("Wait time: " + waitCount + ",  status: " + svc.Status, THIS_MODULE, (int)Severity.Warning);
-                count = (ulong)Pinvoke.GetTickCount64();
+                count = Pinvoke.GetTickCount64();
                 Logger.Write("New tick count: " + count + ",  status: " + svc.Status, THIS_MODULE, (int)Severity.Warning);
             }
             Logger.Write(string.Format("After waiting for {0} milliseconds, service {1} status is {2}.", maxWait, svc.ServiceName, svc.Status), THIS_MODULE, (int)Severity.Warning);
