@@ -40,11 +40,10 @@ namespace Intel.PVT.Detection.Platform.PlatformLib.Acpi
             {
                 // The field occupies 0x70–0x73, so shorter
                 // tables report flags 0.
-                if (RawBytes == null || RawBytes.Length < 0x70 + sizeof(uint))
+                if (RawBytes == null || RawBytes.Length < ACPI_FADT_FLAG_OFFSET + sizeof(uint))
                 {
                     return 0;
                 }
-                BitConverter.ToUInt32(RawBytes, ACPI_FADT_FLAG_OFFSET);
                 return BitConverter.ToUInt32(RawBytes, ACPI_FADT_FLAG_OFFSET);
             }
         }
