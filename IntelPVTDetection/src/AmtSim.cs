@@ -36,15 +36,7 @@ namespace Intel.PVT.Detection
             byte[] buff = GetResponseFromTable(commandName);
             if (buff != null)
             {
-                GCHandle handle = GCHandle.Alloc(buff, GCHandleType.Pinned);
-                try
-                {
-                    return (T)Marshal.PtrToStructure(handle.AddrOfPinnedObject(), typeof(T));
-                }
-                finally
-                {
-                    handle.Free();
-                }
+                return AmtCommand.MapReply<T>(buff);
             }
             return null;
         }
@@ -71,15 +63,7 @@ namespace Intel.PVT.Detection
             byte[] buff = GetResponseFromTable(commandName);
             if (buff != null)
             {
-                GCHandle handle = GCHandle.Alloc(buff, GCHandleType.Pinned);
-                try
-                {
-                    return (T)Marshal.PtrToStructure(handle.AddrOfPinnedObject(), typeof(T));
-                }
-                finally
-                {
-                    handle.Free();
-                }
+                return AmtCommand.MapReply<T>(buff);
             }
             return null;
         }

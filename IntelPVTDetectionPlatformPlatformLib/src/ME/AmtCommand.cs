@@ -172,19 +172,25 @@ namespace Intel.PVT.Detection.Platform.PlatformLib.ME
                 {
                     Array.Resize(ref response, Marshal.SizeOf(typeof(T)));
                 }
-                T tStructure;
-                var handle = GCHandle.Alloc(response, GCHandleType.Pinned);
-                try
-                {
-                    tStructure = (T)Marshal.PtrToStructure(handle.AddrOfPinnedObject(), typeof(T));
-                }
-                finally
-                {
-                    handle.Free();
-                }
-                return tStructure;
+                return MapReply<T>(response);
             }
             return null;
+        }
+
+        /// <summary>
+        /// Maps a reply onto T from its first byte, with the array pinned while it is read.
+        /// </summary>
+        internal static T MapReply<T>(byte[] reply) where T : struct
+        {
+            var handle = GCHandle.Alloc(reply, GCHandleType.Pinned);
+            try
+            {
+                return (T)Marshal.PtrToStructure(handle.AddrOfPinnedObject(), typeof(T));
+            }
+            finally
+            {
+                handle.Free();
+            }
         }
 
         public T? PerformCommand<T>(uint commandId, uint responseId, string commandName, out IntPtr addressOfData) where T : struct
@@ -214,15 +220,7 @@ namespace Intel.PVT.Detection.Platform.PlatformLib.ME
             if (response != null)
             {
                 cmd.VerifyResponse(response);
-                var handle = GCHandle.Alloc(response, GCHandleType.Pinned);
-                try
-                {
-                    return (T)Marshal.PtrToStructure(handle.AddrOfPinnedObject(), typeof(T));
-                }
-                finally
-                {
-                    handle.Free();
-                }
+                return MapReply<T>(response);
             }
             return null;
         }
