@@ -40,7 +40,7 @@ namespace Intel.ConformanceApps.PVT
         /// The name is fixed once at type initialization, so every recording in the process uses
         /// the same name; the hour uses the 24-hour 'HH' format.
         /// </summary>
-        private static readonly string _recordFilename = "RecordedEvents" + DateTime.Now.ToString("-yyyy_MM_dd.HH_mm") + ".xml";
+        private static readonly string _recordFilename = "RecordedEvents-" + Utility.GenerateTimeStampForFilename() + ".xml";
         private static readonly string _recordFilepath = Path.Combine(App.BasePath, _recordFilename);
         /// <summary>
         /// Removes every character outside U+001F to U+007F from the window title, so the temp file

@@ -347,7 +347,7 @@ namespace Intel.ConformanceApps.PVT
 
                     filePathTextBox.Text = filePathTextBox.Text + "Export_" +
                                            UBVTTestInfoMgr.GetSelectedTestInfo().TestName.Replace(" ", "") + "_" +
-                                           DateTime.Now.ToString("yyyy_MM_dd.HH_mm") + ".xml";
+                                           Utility.GenerateTimeStampForFilename() + ".xml";
                     // Setting the text in code raises no key-up, so the check from
                     // textBox_PreviewKeyUp is repeated here.
                     if (!string.IsNullOrEmpty(ProjectNameBlock.Text) &&

@@ -109,7 +109,7 @@ namespace Intel.ConformanceApps.PVT
                     }));
                     // The same stamp goes to the test and is rebuilt into the result file names
                     // below, so both must use this format; HH is a 24-hour clock.
-                    var timeStamp = DateTime.Now.ToString("yyyy_MM_dd.HH_mm");
+                    var timeStamp = Utility.GenerateTimeStampForFilename();
 
                     _configFile = Path.Combine(App.BasePath + App.ConfigPath, BrandsDataMgr.SelectedPlatform(Intel.ConformanceApps.PVT.UBVTTestInfoMgr._tl.EL).ConfigFile);
                     var testWorker = new TestCallback(TestErrorCallback);

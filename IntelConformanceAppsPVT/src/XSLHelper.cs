@@ -78,7 +78,7 @@ namespace Intel.ConformanceApps.PVT
                     }
 
 
-                    timeStamp = System.DateTime.Now.ToString("yyyy_MM_dd.HH_mm");
+                    timeStamp = Utility.GenerateTimeStampForFilename();
                     string xmlFile = "xmlResults." + timeStamp + ".XML";
                     xmlFilename = xmlFile;
                     File.WriteAllText(xmlFile, results);
