@@ -100,9 +100,9 @@ namespace Intel.ConformanceApps.PVT
             {
                 bw.DoWork += delegate(object o, DoWorkEventArgs args)
                 {
-                    pictureBoxLoading.Image = System.Drawing.Image.FromFile(App.BasePath + App.ImagePath + "wheel.gif");
                     Dispatcher.BeginInvoke(new Action(() =>
                     {
+                        pictureBoxLoading.Image = System.Drawing.Image.FromFile(App.BasePath + App.ImagePath + "wheel.gif");
                         this.fullReportButton.IsEnabled = false;
                         this.ShowTableHeaders(false);
                         this.WheelAnimation.Visibility = Visibility.Visible;
