@@ -204,6 +204,7 @@ namespace Intel.PVT.Tests
 
                 engine.RunTest("Stopper", out pass, out completed, out continueRunning);
                 Assert.False(pass);
+                Assert.True(completed);
                 Assert.False(continueRunning);
                 Assert.Null(engine.GetNamedTestResults("First"));
 
@@ -267,6 +268,23 @@ namespace Intel.PVT.Tests
             finally
             {
                 Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
+        public void TwoMatricesScoreTheSameVectorsAlike()
+        {
+            // Both matrices take the larger of the two "Numbers" points, 3.
+            Func<string, string, string, string> scored = (reqVal, op, points) =>
+                "<TestTerm xsi:type='BinaryTestOfUInt64' Name='" + op + "' Path='" + TestUlong + "' Op='" + op + "' ReqVal='" + reqVal + "'>" +
+                "<Vector Name='Numbers' ResultsAchieved='" + op + " " + reqVal + "' Points='" + points + "' /></TestTerm>";
+            Func<string, string> matrix = name =>
+                "<TestTerm xsi:type='InnovationMatrixTest' Name='" + name + "' Op='EQ' ReqVal='3' SelectSingleValue='Numbers,max' />";
+            using (ConformanceEngine engine = StartAndRun(Group("Scored", "", scored("42", "EQ", "3"), scored("32", "GE", "1")) +
+                Group("Matrices", "", matrix("First"), matrix("Second"))))
+            {
+                XDocument results = XDocument.Parse(engine.Results);
+                Assert.Equal(new[] { true, true }, new[] { "First", "Second" }.Select(n => Passed(results, n)));
             }
         }
 
@@ -434,7 +452,8 @@ namespace Intel.PVT.Tests
                     term("BinaryTestOfUInt64", "/File/data.xml/Size", new FileInfo(data).Length.ToString())) +
                 Group("Sets", "",
                     gather("Set", "<TestTerm xsi:type='InfoTest' Name='a' Path='/Test/TestUlong' DataType='DECIMAL' />" +
-                                  "<TestTerm xsi:type='InfoTest' Name='b' Path='/Test/InstanceArray[0]/testUlong' DataType='DECIMAL' />"),
+                                  "<TestTerm xsi:type='InfoTest' Name='b' Path='/Test/InstanceArray[0]/testUlong' DataType='DECIMAL' />" +
+                                  Ulong("Not a value", TestUlong, "EQ", "42")),    // only an InfoTest gives a value
                     term("BinaryTestOfDecimal", "/Set/Average", "42.5"),
                     term("BinaryTestOfDecimal", "/Set/Max", "43"),
                     gather("Later", ""),        // a set gathered during the run is seen at once

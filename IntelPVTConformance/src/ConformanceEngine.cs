@@ -287,6 +287,7 @@ namespace Intel.PVT.Conformance
                     TestListResult tlr = (TestListResult)tl.Eval(false, "", TestAction.CONTINUE);
                     ConformanceResults.TestSpecResult.UpdateTestResults(tlr);
                     testPassed = tlr.TestPass;
+                    testCompleted = true;
 
                     //If test failed and Action == FAIL_STOP, set continue to false
                     if (tl.Action == TestAction.FAIL_STOP && !testPassed)

@@ -97,15 +97,20 @@ namespace Intel.PVT.Conformance
             // Starts true. Any child with an empty detected value turns it off for the whole set,
             // but the loop never stops early and still collects the other values.
             bool addToTestSpec = true;
-            // Every child result is cast to InfoTestResult, so a child returning any other result
-            // type throws InvalidCastException and ends this evaluation.
+            // Every child result is kept, but only an InfoTestResult gives the set a value; other
+            // result types are skipped.
             foreach (TestTerm t in Tests)
             {
                 //there could be any type of formsengine form in this list.
                 //simplest way to handle this is to just check to see if it is an infotest.
                 //and if so, it was pretty well possible it is a form in this list
-                InfoTestResult r = (InfoTestResult)t.Eval(stopOnFail, failReason, TestAction.CONTINUE);
-                tlr.Results.Add(r);
+                TestTermResult result = t.Eval(stopOnFail, failReason, TestAction.CONTINUE);
+                tlr.Results.Add(result);
+                InfoTestResult r = result as InfoTestResult;
+                if (r == null)
+                {
+                    continue;
+                }
 
                 //If test result Data set is not visible, it means that we can't access data from DP
                 if (string.IsNullOrEmpty(r.StrDetectedValue))

@@ -225,6 +225,9 @@ namespace Intel.PVT.Conformance
 
                 //Check for duplicate vectors in the required 
                 //and select single value sections and add a numeric suffix
+                // The rows are copies, so the suffix leaves the terms' own vectors, which a later
+                // matrix groups by name again, as they are.
+                retVal.Results = retVal.Results.ConvertAll(v => new TestTermVector { Name = v.Name, ResultsAchieved = v.ResultsAchieved, UntruncatedDetectedPoints = v.UntruncatedDetectedPoints, TestPass = v.TestPass });
 
                 foreach (var result in retVal.Results)
                 {
