@@ -95,6 +95,25 @@ namespace Intel.PVT.Tests
             Assert.StartsWith("DetectionException: ", read["/TPM/Activated"]);
             // A 2.0 query on a 1.2 platform
             Assert.StartsWith(FAILED, read["/TPM/TPM_2/SpecDayMonth"]);
+
+            // An LCP index whose public data reports 70 bytes where 54 can be read, under the
+            // global lock, on a TPM whose NV is not locked
+            var lcp = new byte[54];
+            lcp[0] = 2;     // major version
+            lcp[3] = 1;     // policy type
+            read = AskPaths(Platform("TCPA", 0x00010000,
+                Pair("TPM_CAP_VERSION_INFO", GetCap12(0x1A), Rsp12(true, 0x00, 0x30, 1, 2, 0, 0, 0x00, 0x02, 2, (byte)'I', (byte)'N', (byte)'T', (byte)'C', 0, 0)),
+                Pair("TPM_PERMANENT_FLAGS ", GetCap12(0x04, 0, 0, 1, 0x08), Rsp12(true, Flags(0x1F, 20, 1))),
+                Pair("TPM_STCLEAR_FLAGS ", GetCap12(0x04, 0, 0, 1, 0x09), Rsp12(true, Flags(0x20, 5, 4))),
+                Pair("NV_PUBLIC_DATA_FOR_LCP_INDEX_50000001", GetCap12(0x11, 0x50, 0, 0, 1), Rsp12(true, NvDataPublic(0x50000001, 0x8000, 70))),
+                Pair("TPM_READ_DATA_AT_LCP_INDEX_50000001", NvRead12(0x50000001, 54), Rsp12(false, new byte[] { 0, 0, 0, 54 }.Concat(lcp).ToArray())),
+                Pair("FAILED_TPM_READ_DATA_AT_LCP_INDEX_50000001", NvRead12(0x50000001, 55), Bytes(0x00, 0xC4, 0, 0, 0, 10, 0, 0, 0, 0x11), "00000001")),
+                "/TPM/NvmLockedEx", "/TPM/LCP_Index/Size", "/TPM/LCP_Policy/Type", "/TPM/LCP_Index/WriteProtected");
+            Assert.Equal("False", read["/TPM/NvmLockedEx"]);
+            Assert.Equal(FAILED + "Incorrect size for LCP index.", read["/TPM/LCP_Index/Size"]);
+            // The policy is read at the size that probing finds.
+            Assert.Equal("1", read["/TPM/LCP_Policy/Type"]);
+            Assert.Equal("False", read["/TPM/LCP_Index/WriteProtected"]);
         }
 
         #region simulation file

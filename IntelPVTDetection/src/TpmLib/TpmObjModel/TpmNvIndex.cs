@@ -176,7 +176,7 @@ namespace TpmLib.TpmObjModel
 
             var indexSize = CalcNvIndexSizeBinary(index, tlib, newHigh, newLow, newOffset);
 
-            byte[] cmd, result = ReadNvIndexData(tlib, index, indexSizeReported, out cmd);
+            byte[] cmd, result = ReadNvIndexData(tlib, index, indexSize, out cmd);
 
             return new TpmNvIndex(cmd, result, index, indexSizeReported, indexSize, tpmNvPubData);
         }
@@ -216,7 +216,8 @@ namespace TpmLib.TpmObjModel
         }
 
         /// <summary>
-        /// Returns true if index is write protected due to permanent or non-permanent lock
+        /// Returns true if index is write protected due to permanent or non-permanent lock. With the
+        /// permanent nvLocked flag clear the TPM enforces no NV access control, so nothing is locked.
         /// </summary>
         /// <param name="permFlagsNvLocked"></param>
         /// <param name="stClearFlagsGlobalLock"></param>
@@ -254,7 +255,7 @@ namespace TpmLib.TpmObjModel
                         Index, PublicData.Permissions.TpmNvPerWriteStclear, PublicData.WriteStClear), LOG_CLASS, 3);
             }
             
-            var index = perWriteDefinedAndWriteDefined || perGlobalLockAndGlobalLock || perWriteStClearAndWriteStClear;
+            var index = permFlagsNvLocked && (perWriteDefinedAndWriteDefined || perGlobalLockAndGlobalLock || perWriteStClearAndWriteStClear);
             Logger.Write(String.Format("Index({0:X}) {1} locked.", Index, (index ? "is" : "is not")), LOG_CLASS, 3);
             return index;
         }
