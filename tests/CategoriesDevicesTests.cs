@@ -67,7 +67,7 @@ namespace Intel.PVT.Tests
 	</BroadbandAdapters>
 	<AcpiTables>" + McfgTable + @"
 	</AcpiTables>
-	<PciConfig>" + Pci(25, 0, 16, 0, 0x15028086, 4, 4, 0x00100006, 4, 8, 0x02000004, 4) + Pci(31, 6, 16, 0, 0x15D88086, 4, 4, 0x00100006, 4, 8, 0x02000021, 4) + @"
+	<PciConfig>" + Pci(25, 0, 48, 0, 0x15028086, 4, 4, 0x00100006, 4, 8, 0x02000004, 4, 0x2C, 0x22468086, 4) + Pci(31, 6, 16, 0, 0x15D88086, 4, 4, 0x00100006, 4, 8, 0x02000021, 4) + @"
 	</PciConfig>
 	<NicAdapters>
 		<NICAdapter Device=""15D8"" SubFunction=""2246"" Description=""Intel(R) Ethernet Connection (4) I219-V"" DriverEnabled=""True"" DriverVersion=""12.15.25.6"" MACAddress=""00:11:22:33:44:66"" />
@@ -148,7 +148,7 @@ namespace Intel.PVT.Tests
                 "/Camera/Cameras/IsPresent", "/Camera/Cameras/Count", "/Camera/Cameras[0]/Name",
                 "/Camera/Cameras[0]/Video/Is1080p", "/Camera/Cameras[1]/Video/MaxWidth", "/Camera/Cameras[1]/Video/Is720p",
                 "/NIC/NICs/Count", "/NIC/NICs[0]/Model", "/NIC/NICs[0]/Driver_Version", "/NIC/NICs[1]/Model",
-                "/NIC/NICs[1]/BrandString", "/NIC/LM82579ExistsAndIsEnabled",
+                "/NIC/NICs[1]/SubFunc", "/NIC/NICs[1]/BrandString", "/NIC/LM82579ExistsAndIsEnabled",
                 "/MicrophoneArray/MicrophoneArrayIsPresent", "/MicrophoneArray/ProcessingMicrophoneArrayIsPresent",
                 "/MicrophoneArray/Count", "/MicrophoneArray/FriendlyName",
                 "/Broadband/Count", "/BroadBand/Model",
@@ -171,6 +171,7 @@ namespace Intel.PVT.Tests
             Assert.Equal("15D8", read["/NIC/NICs[0]/Model"]);
             Assert.Equal("12.15.25.6", read["/NIC/NICs[0]/Driver_Version"]);
             Assert.Equal("1502", read["/NIC/NICs[1]/Model"]);
+            Assert.Equal("2246", read["/NIC/NICs[1]/SubFunc"]);     // the subsystem ID, not its vendor
             Assert.Equal("", read["/NIC/NICs[1]/BrandString"]);
             Assert.Equal("True", read["/NIC/LM82579ExistsAndIsEnabled"]);
             // node types are told apart; the count takes every entry

@@ -107,7 +107,7 @@ namespace Intel.PVT.Detection
                 using (new Tracer("NIC"))
                 {
                     _dev = device.DeviceID;
-                    _subfunc = device.SubsystemVendorId;
+                    _subfunc = device.SubsystemId;
 
                     // WMI fields not supported right now.
                     _driverEnabled = false;
