@@ -35,7 +35,7 @@ namespace Intel.PVT.Detection
         {
             get
             {
-                return _id;
+                return _parent.Id;
             }
         }
 
