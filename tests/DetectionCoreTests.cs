@@ -2,9 +2,9 @@
  * The detection core's jobs: a simulation file loads through DetectionEngine.InitializeInterfaces
  * and the Sim objects answer from it, read through DetectionEngine's static interfaces as the
  * category code reads them; the hardware path runs on the stand-ins and ends in the project's
- * DetectionException or DriverLibException. DetectionEngine and its factories keep their objects
- * in static fields for the whole process (the MSR, CPUID and processor model factories have no
- * Reset), so each job runs in a fresh AppDomain and hands back what it read as name/value text.
+ * DetectionException or DriverLibException, and ResetInterfaces switches it to a simulation file.
+ * DetectionEngine and its factories keep their objects in static fields for the whole process, so
+ * each job runs in a fresh AppDomain and hands back what it read as name/value text.
  */
 using System;
 using System.Collections.Generic;
@@ -82,12 +82,13 @@ namespace Intel.PVT.Tests
         [Fact]
         public void HardwarePathEndsInTheProjectsDetectionErrors()
         {
-            Dictionary<string, string> read = RunInFreshDomain(InitializeHardware, null);
+            Dictionary<string, string> read = RunInFreshDomain(InitializeHardware, SimFile);
 
             // Here the ACPI registry is missing (DetectionException); on Windows without the PVT
             // driver the stand-in's DriverLibException comes first.
             Assert.Contains(read["initialize"], new[] { typeof(DetectionException).Name, typeof(DriverLibException).Name });
             Assert.Equal(typeof(DriverLibException).Name, read["MSR CE"]);
+            Assert.Equal("80838F11900", read["MSR CE after reset"]);
         }
 
         #region jobs run in the fresh domain
@@ -137,6 +138,9 @@ namespace Intel.PVT.Tests
             {
                 Report("MSR CE", e.GetType().Name);
             }
+            DetectionEngine.ResetInterfaces();
+            DetectionEngine.InitializeInterfaces((string)AppDomain.CurrentDomain.GetData("file"));
+            Report("MSR CE after reset", DetectionEngine.Msr.ReadMSR(0xCE).ToString("X"));
         }
 
         #endregion

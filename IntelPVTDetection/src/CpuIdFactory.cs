@@ -1,6 +1,5 @@
 /*
- * Caches one static ICpuId, either CpuIdHw or CpuIdSim; the first Make call decides, and nothing
- * in this class clears the cached instance afterwards.
+ * Caches one static ICpuId, either CpuIdHw or CpuIdSim; the first Make call after Reset decides.
  */
 using System;
 using Intel.PVT.Common.Exceptions;
@@ -12,6 +11,11 @@ namespace Intel.PVT.Detection
     public class CpuIdFactory
     {
         private static ICpuId _cpuId;
+
+        public static void Reset()
+        {
+            _cpuId = null;
+        }
 
         public static ICpuId MakeCpuId()
         {

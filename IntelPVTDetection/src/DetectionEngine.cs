@@ -393,11 +393,8 @@ namespace Intel.PVT.Detection
         /// </summary>
         public static void ResetInterfaces()
         {
-            // Only the factories' cached objects are cleared. The public fields of this class
-            // still hold their old objects, so both InitializeInterfaces overloads still return
-            // early while SmbiosApi or IoReadApi is set. InitializeSimInterfaces has no such guard
-            // and picks up fresh factory objects. The ProcessorModel, CpuId, Msr and Amt factories
-            // are not among those reset here.
+            // The factories' cached objects are cleared, and so are SmbiosApi and IoReadApi, the
+            // guards of the two InitializeInterfaces overloads, so the next call builds afresh.
             SmbiosApiFactory.Reset();
             AcpiApiFactory.Reset();
             TPMFactory.Reset();
@@ -422,6 +419,12 @@ namespace Intel.PVT.Detection
             PnPInfoApiFactory.Reset();
             Intel.PVT.Detection.AuthenticateInfo.AuthenticateApiFactory.Reset();
             Intel.PVT.Detection.Bluetooth.BluetoothApiFactory.Reset();
+            ProcessorModelFactory.Reset();
+            CpuIdFactory.Reset();
+            MsrFactory.Reset();
+            AmtFactory.Reset();
+            SmbiosApi = null;
+            IoReadApi = null;
         }
 
         // MSR simulation must be set as a whole set; if even one MSR is off, then all MSRs simulated must be off.

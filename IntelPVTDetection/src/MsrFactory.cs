@@ -1,7 +1,7 @@
 /*
  * Keeps one shared IMsr for the process, made on the first MakeMsr call either as a hardware
- * reader or as a simulator over the given records; every later call returns that first instance,
- * whichever overload is used.
+ * reader or as a simulator over the given records; every later call until Reset returns that first
+ * instance, whichever overload is used.
  */
 using System.Collections.Generic;
 using Intel.PVT.Common;
@@ -12,6 +12,11 @@ namespace Intel.PVT.Detection
     public class MsrFactory
     {
         private static IMsr _msr;
+
+        public static void Reset()
+        {
+            _msr = null;
+        }
 
         public static IMsr MakeMsr()
         {

@@ -1,7 +1,7 @@
 /*
  * Creates the process-wide processor model once. The first call picks either the hardware
  * ProcessorModel or a SimProcessorModel built from recorded MSRs. Every later call of either
- * overload returns that instance and ignores its argument.
+ * overload returns that instance and ignores its argument, until Reset.
  */
 using System;
 using Intel.PVT.Common;
@@ -12,6 +12,11 @@ namespace Intel.PVT.Detection
     internal class ProcessorModelFactory
     {
         private static IProcessorModel _processorModel;
+
+        public static void Reset()
+        {
+            _processorModel = null;
+        }
 
         public static IProcessorModel MakeProcessorModel()
         {
