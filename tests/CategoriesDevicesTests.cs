@@ -104,6 +104,22 @@ namespace Intel.PVT.Tests
 				00 00 00 00
 			</RspBuff>
 		</AMTData>
+		<AMTData CmdType=""CFG_GetCodeVersions"" Status=""AMT_STATUS_SUCCESS"">
+			<CmdBuff numBytes=""12"">
+				01 01 00 00 1A 00 00 04 00 00 00 00
+			</CmdBuff>
+			<RspBuff numBytes=""129"">
+				01 01 00 00 1A 00 80 04 75 00 00 00 00 00 00 00
+				00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00
+				00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00
+				00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00
+				00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00
+				00 01 00 00 00 05 00 46 6C 61 73 68 00 00 00 00
+				00 00 00 00 00 00 00 00 00 00 00 07 00 31 31 2E
+				38 2E 35 30 00 00 00 00 00 00 00 00 00 00 00 00
+				00
+			</RspBuff>
+		</AMTData>
 	</AMTCommandResponsePairs>
 	<TbControllerInfo PowerUpStatus=""Success"" SkipThunderboltForcePower=""False"" DeviceIDInfoOnly=""15D2"" SubSystemIDInfoOnly=""2246"" Description=""Thunderbolt(TM) Controller - 15D2"" DriverVersion=""17.4.79.500"" />
 	<AuthenticateData DalEnabled=""TRUE"" JhiEnabled=""True"" PtdEnabled=""false"" TlsEnabledInMe=""false"" MeCapabilities=""00040000"" />
@@ -155,7 +171,7 @@ namespace Intel.PVT.Tests
                 "/Battery/Exists", "/Battery/Battery1DesignCapacity",
                 "/Graphics/IntelGraphicsDriver_Version", "/OS/OSName", "/OS/ServicePack",
                 "/AMT/MEI/AMTProvisioningState", "/AMT/MEI/TLSSecurityEnabled", "/AMT/MEI/EnterpriseModeEnabled",
-                "/AMT/MEI/SecurityProvisioningState",
+                "/AMT/MEI/SecurityProvisioningState", "/AMT/MEI/FlashVersion",
                 "/Thunderbolt/HostControllerDeviceID", "/Thunderbolt/DriverVersionTernary",
                 "/Authenticate/DALEnabled", "/Authenticate/PTDEnabled");
 
@@ -190,6 +206,7 @@ namespace Intel.PVT.Tests
             Assert.Equal("Enabled", read["/AMT/MEI/TLSSecurityEnabled"]);
             Assert.Equal("Disabled", read["/AMT/MEI/EnterpriseModeEnabled"]);
             Assert.Equal("In", read["/AMT/MEI/SecurityProvisioningState"]);
+            Assert.Equal("11.8.50", read["/AMT/MEI/FlashVersion"]);     // an entry after the reply's fixed part
             Assert.Equal("15D2", read["/Thunderbolt/HostControllerDeviceID"]);
             Assert.Equal("17.4.79.500", read["/Thunderbolt/DriverVersionTernary"]);
             Assert.Equal("True", read["/Authenticate/DALEnabled"]);

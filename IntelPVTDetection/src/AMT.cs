@@ -934,6 +934,7 @@ namespace Intel.PVT.Detection
 						responseObj.Versions[(int)index] = (AmtCmdRspStructures.PT_VERSION_TYPE)Marshal.PtrToStructure(versionPtr, typeof(AmtCmdRspStructures.PT_VERSION_TYPE));
 						versionPtr = new IntPtr(versionPtr.ToInt64() + Marshal.SizeOf((object)responseObj.Versions[0]));
 					}
+					Marshal.FreeHGlobal(rawResponse);
 
 					// Status is checked only after the entries are copied; a non-success status
 					// falls through to the "Unable" text.

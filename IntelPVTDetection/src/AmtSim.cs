@@ -42,8 +42,8 @@ namespace Intel.PVT.Detection
         }
 
         /// <summary>
-        /// addressOfData stays IntPtr.Zero when no entry matches; otherwise it points at the
-        /// recorded buffer's first byte.
+        /// addressOfData stays IntPtr.Zero when no entry matches; otherwise it points at a copy of
+        /// the recorded buffer in unmanaged memory, which the caller frees.
         /// </summary>
         public T? PerformCommand<T>(uint commandId, uint responseId, string commandName, out IntPtr addressOfData) where T : struct
         {
@@ -51,7 +51,8 @@ namespace Intel.PVT.Detection
             byte[] buff = GetResponseFromTable(commandName);
             if (buff != null)
             {
-                addressOfData = Marshal.UnsafeAddrOfPinnedArrayElement(buff, 0);
+                addressOfData = Marshal.AllocHGlobal(buff.Length);
+                Marshal.Copy(buff, 0, addressOfData, buff.Length);
                 return (T)Marshal.PtrToStructure(addressOfData, typeof(T));
             }
             return null;

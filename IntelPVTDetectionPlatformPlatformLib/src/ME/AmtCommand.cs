@@ -201,13 +201,13 @@ namespace Intel.PVT.Detection.Platform.PlatformLib.ME
             var response = mc.ExecuteCommand(cmd);
             if (response != null)
             {
-                // Gives back the address of the reply's first byte so a caller can read data
-                // beyond T, such as the entries after PARTIAL_CFG_GET_CODE_VERSIONS_RESPONSE. It
-                // stays IntPtr.Zero when there is no reply.
-                addressOfData = Marshal.UnsafeAddrOfPinnedArrayElement(response, 0);
-                var tStructure = (T)Marshal.PtrToStructure(addressOfData, typeof(T));
+                // Gives back the address of a copy of the checked reply in unmanaged memory, which
+                // the caller frees, so it can read data beyond T, such as the entries after
+                // PARTIAL_CFG_GET_CODE_VERSIONS_RESPONSE. It stays IntPtr.Zero when there is no reply.
                 cmd.VerifyResponse(response);
-                return tStructure;
+                addressOfData = Marshal.AllocHGlobal(response.Length);
+                Marshal.Copy(response, 0, addressOfData, response.Length);
+                return (T)Marshal.PtrToStructure(addressOfData, typeof(T));
             }
             return null;
         }

@@ -19,6 +19,10 @@ namespace Intel.PVT.Detection.Platform.PlatformLib.ME
         T? PerformCommand<T>(UInt32 commandId, UInt32 responseId, String commandName, byte[] payload)
                         where T : struct;
 
+        /// <summary>
+        /// addressOfData points at a copy of the whole reply in unmanaged memory, or is IntPtr.Zero
+        /// when there is none; the caller frees it with Marshal.FreeHGlobal.
+        /// </summary>
         T? PerformCommand<T>(UInt32 commandId, UInt32 responseId, String commandName, out IntPtr addressOfData)
                         where T : struct;
 
