@@ -294,9 +294,10 @@ namespace Intel.ConformanceApps.PVT
                 }
                 catch (Exception e)
                 {                   
-                    // Any failure stops the loop: brands already added are kept and the rest are
-                    // skipped. The error is only logged, and the method returns true either way.
+                    // Any failure stops the loop and is logged, and false tells the caller that the
+                    // brand list is not complete.
                     Logger.Write("Exception occurred while reading Brands.XML: " + e.Message, "TestInfoMgr", 1);
+                    return false;
                 }
 
                 return true;
