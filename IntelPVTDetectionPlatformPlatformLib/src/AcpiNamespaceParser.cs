@@ -464,15 +464,13 @@ namespace Intel.PVT.Detection.Platform.PlatformLib
                     {
                         using (var streamReader = process.StandardOutput)
                         {
-                            // Reading all output before waiting keeps the child from blocking on a
-                            // full pipe. ReadToEnd returns only when the tool closes its output
-                            // stream.
-                            var output = streamReader.ReadToEnd();
-                            outputFile.WriteLine(output);
+                            // The output is read while waiting, which keeps the child from blocking
+                            // on a full pipe; the read ends when the tool's output stream closes.
+                            var output = streamReader.ReadToEndAsync();
 
-                            // Once output ends, the tool gets five more seconds. If it is still
-                            // running, it is killed together with the first process named
-                            // WerFault, and the output captured so far stays in the file.
+                            // The tool gets five seconds. If it is still running, for example held
+                            // open by error reporting, it is killed together with the first process
+                            // named WerFault, and the output captured so far goes to the file.
                             process.WaitForExit(5000);
                             if (!process.HasExited)
                             {
@@ -482,6 +480,7 @@ namespace Intel.PVT.Detection.Platform.PlatformLib
                                 process.Kill();
                                 KillProcess("WerFault");
                             }
+                            outputFile.WriteLine(output.Result);
                             outputFile.Close();
                         }
                     }
