@@ -51,9 +51,7 @@ namespace Intel.PVT.Detection
             byte[] buff = GetResponseFromTable(commandName);
             if (buff != null)
             {
-                addressOfData = Marshal.AllocHGlobal(buff.Length);
-                Marshal.Copy(buff, 0, addressOfData, buff.Length);
-                return (T)Marshal.PtrToStructure(addressOfData, typeof(T));
+                return AmtCommand.MapReply<T>(buff, out addressOfData);
             }
             return null;
 

@@ -193,6 +193,17 @@ namespace Intel.PVT.Detection.Platform.PlatformLib.ME
             }
         }
 
+        /// <summary>
+        /// Maps a reply onto T from a copy in unmanaged memory, whose address the caller frees with
+        /// Marshal.FreeHGlobal.
+        /// </summary>
+        internal static T MapReply<T>(byte[] reply, out IntPtr address) where T : struct
+        {
+            address = Marshal.AllocHGlobal(reply.Length);
+            Marshal.Copy(reply, 0, address, reply.Length);
+            return (T)Marshal.PtrToStructure(address, typeof(T));
+        }
+
         public T? PerformCommand<T>(uint commandId, uint responseId, string commandName, out IntPtr addressOfData) where T : struct
         {
             addressOfData = IntPtr.Zero;
@@ -205,9 +216,7 @@ namespace Intel.PVT.Detection.Platform.PlatformLib.ME
                 // the caller frees, so it can read data beyond T, such as the entries after
                 // PARTIAL_CFG_GET_CODE_VERSIONS_RESPONSE. It stays IntPtr.Zero when there is no reply.
                 cmd.VerifyResponse(response);
-                addressOfData = Marshal.AllocHGlobal(response.Length);
-                Marshal.Copy(response, 0, addressOfData, response.Length);
-                return (T)Marshal.PtrToStructure(addressOfData, typeof(T));
+                return MapReply<T>(response, out addressOfData);
             }
             return null;
         }
